@@ -1,0 +1,368 @@
+using NORNEZA.BaseData.Domain.Entities;
+using NORNEZA.BaseData.Domain.Enums;
+using NORNEZA.Infrastructure.Api;
+using NORNEZA.Infrastructure.Api.Utilities;
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Entities.BS;
+using NORNEZA.MS.Domain.Enums;
+using NORNEZA.MS.Services.Services.BS;
+using NORNEZA.Utility;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace NORNEZA.BS.WebApi.Controllers.Api
+{
+    /// <summary>
+    /// 日志接口类
+    /// </summary>
+    [Route("api/BS/BSOperateLog")]
+    public class BSOperateLogController : AuthorizeApiController<T_BS_OPERATE_LOG>
+    {
+        /// <summary>
+        /// 查询排序记录
+        /// </summary>
+        /// <param name="filter">过滤条件</param>
+        /// <returns>T_BS_OPERATE_LOG列表</returns>
+        [HttpPost]
+        [Route("OrderEntities")]
+        public JsonActionResult<IEnumerable<List<T_BS_OPERATE_LOG>>> OrderEntities([FromBody] KeywordFilter filter)
+        {
+            // Returns a list of stage groups. Index 0 holds the main inspection steps and index 1
+            // the delay and checker-change steps. Index 2 holds report-level steps, and one list
+            // per report item starts at index 3. A final list holds the wrong-report entry. Later
+            // steps index into rets by these fixed positions.
+            return SafeExecute(() =>
+            {
+
+                // An empty keyword gives an empty timeline rather than an error.
+                if (string.IsNullOrEmpty(filter.Keyword))
+                {
+                    return new List<List<T_BS_OPERATE_LOG>>();
+                }
+                // A keyword that is not a GUID throws here, and the failure is left to
+                // SafeExecute.
+                Guid tmpID = new Guid(filter.Keyword);
+
+                Guid? CheckID = null;
+                Guid? SubmitID = null;
+                Guid? SubmitContentID = null;
+                // The ID is tried as an inspection, then as a report, then as a report item. The
+                // first match decides which of the three IDs get filled.
+                T_BS_SAFE_CHECK check = GetEntity<T_BS_SAFE_CHECK>(tmpID);
+                T_BS_RISK_SUBMIT_CONTENT content = null;
+                T_BS_RISK_SUBMIT submit = null;
+
+                if (check != null)
+                {
+                    CheckID = check.ID;
+                    // An inspection maps to the first report whose CHECK_ID points at it. It may
+                    // have no report at all.
+                    submit = GetEntity<T_BS_RISK_SUBMIT>(e => e.CHECK_ID.HasValue && e.CHECK_ID.Value == CheckID);
+                    if (submit != null)
+                    {
+                        SubmitID = submit.ID;
+                    }
+                }
+                else
+                {
+                    submit = GetEntity<T_BS_RISK_SUBMIT>(tmpID);
+                    if (submit != null)
+                    {
+                        SubmitID = submit.ID;
+                        if (submit.CHECK_ID.HasValue)
+                        {
+                            CheckID = submit.CHECK_ID.Value;
+                        }
+                    }
+                    else
+                    {
+                        content = GetEntity<T_BS_RISK_SUBMIT_CONTENT>(tmpID);
+                        if (content != null)
+                        {
+                            SubmitContentID = content.ID;
+                            SubmitID = content.RISK_SUBMIT_ID;
+                            // SubmitID.Value is safe here because it was just set from the item's
+                            // RISK_SUBMIT_ID.
+                            submit = GetEntity<T_BS_RISK_SUBMIT>(SubmitID.Value);
+                            if (submit != null && submit.CHECK_ID.HasValue)
+                            {
+                                CheckID = submit.CHECK_ID.Value;
+                            }
+                        }
+                    }
+                }
+
+                List<List<T_BS_OPERATE_LOG>> rets = new List<List<T_BS_OPERATE_LOG>>();
+                // No matching entity of any kind gives an empty timeline.
+                if (!CheckID.HasValue && !SubmitID.HasValue && !SubmitContentID.HasValue)
+                {
+                    return rets;
+                }
+
+                List<T_BS_OPERATE_LOG> check90Logs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> check190Logs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> submit1xxLogs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> srryLogs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> wrongLogs = new List<T_BS_OPERATE_LOG>();
+                if (CheckID.HasValue)
+                {
+                    var checkLogs = GetEntities<T_BS_OPERATE_LOG>(e => e.DATA_ID == CheckID.Value).OrderBy(e => e.OPERATEPOINT).ToList();
+                    check90Logs = checkLogs.Where(e => e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_BEGIN ||
+                       e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_SCORE_BEGIN ||
+                       e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_SCORE_END ||
+                       e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_END
+                    ).OrderBy(e => e.OPERATEPOINT).ToList();
+
+                    check190Logs = checkLogs.Where(e => e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_APPLY_DELEY_BEGIN ||
+                      e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_APPLY_DELEY_END ||
+                      e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_CHECK_DELEY_BEGIN ||
+                      e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_CHECK_DELEY_END ||
+                      e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_CHANGE_CHECKER
+                    ).OrderBy(e => e.OPERATEPOINT).ToList();
+                }
+                // Both inspection groups are always added, even when empty. This keeps report data
+                // starting at index 2.
+                rets.Add(check90Logs);
+                rets.Add(check190Logs);
+                int nSubmit = 0;
+                if (SubmitID.HasValue)
+                {
+                    Expression<Func<T_BS_OPERATE_LOG, bool>> predict = e => e.DATA_ID == SubmitID.Value;
+                    if (SubmitContentID.HasValue)
+                    {
+                        // When an item was requested, only logs for that item plus the report-wide
+                        // logs (no DATA_ID_SUB) are loaded. Logs of sibling items are left out.
+                        predict = e => e.DATA_ID == SubmitID.Value && (!e.DATA_ID_SUB.HasValue || e.DATA_ID_SUB.Value == SubmitContentID);
+                    }
+                    var listLog = GetEntities<T_BS_OPERATE_LOG>(predict).OrderBy(e => e.DATA_ID_SUB).ThenBy(e => e.OPERATEPOINT).ToList();
+                    // The report-level group takes every log without an item ID except the
+                    // wrong-report entry. It also takes begin, input-end and end logs even when
+                    // they carry an item ID.
+                    submit1xxLogs = listLog.Where(e => (!e.DATA_ID_SUB.HasValue && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_WRONG) || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_BEGIN || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_END).OrderBy(e=>e.OPERATEPOINT).ToList();
+                    rets.Add(submit1xxLogs);
+                    // Each distinct item ID that has item-specific logs becomes its own group.
+                    // nSubmit counts them, so item groups sit at rets[3 .. 3+nSubmit-1].
+                    var lsecs = listLog.Where(e => e.DATA_ID_SUB.HasValue && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END &&  e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END).Select(e => e.DATA_ID_SUB).Distinct().ToList();
+                    if (lsecs != null && lsecs.Count > 0)
+                    {
+                        foreach (var item in lsecs)
+                        {
+                            ++nSubmit;
+                            if (nSubmit == 1)
+                            {
+                                // Item logs are ordered by creation time first, not by operation
+                                // point. This is because the same step can repeat for one item.
+                                srryLogs = listLog.Where(e => e.DATA_ID_SUB == item && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_BEGIN && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END).OrderBy(e=>e.CREATE_TIME).ThenBy(e => e.OPERATEPOINT).ThenBy(e => e.ORDERNO).ToList();
+                                rets.Add(srryLogs);
+                            }
+                            else
+                            { 
+                                rets.Add(listLog.Where(e => e.DATA_ID_SUB == item && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_BEGIN && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END).OrderBy(e=>e.CREATE_TIME).ThenBy(e => e.OPERATEPOINT).ThenBy(e => e.ORDERNO).ToList());
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // With no item logs, an empty group is still added at index 3. The
+                        // placeholder step below fills rets[3] in place.
+                        rets.Add(srryLogs);
+                    }
+                    // Only the first report-wide wrong-report log is kept.
+                    var submit203Log = listLog.FirstOrDefault(e => !e.DATA_ID_SUB.HasValue && e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_WRONG);
+                    if (submit203Log != null)
+                    {
+                        wrongLogs.Add(submit203Log);
+                        rets.Add(wrongLogs);
+                    }
+                }
+
+                List<EnumsResult>  Reasons = DataHelper.GetEnum("OPERATEPOINT_Enums");
+
+                T_BS_OPERATE_LOG tmp2;
+                if (CheckID.HasValue)
+                {
+                    if (check90Logs.Count > 0)
+                    {
+                        // If the inspection has not reached its end step, placeholders from the
+                        // last reached step up to 40 are appended. For example, a last step of 20
+                        // adds the remaining steps in the range (20, 40].
+                        tmp2 = check90Logs[check90Logs.Count - 1];
+                        if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.SAFECHECK_END)
+                        {
+                            check90Logs.AddRange(GetListLog((int)tmp2.OPERATEPOINT, 40, Reasons));
+                            rets[0] = check90Logs;
+                        }
+                    }
+                    else
+                    {
+                        // With no inspection logs, the full main range (10, 40] is shown as
+                        // placeholders.
+                        check90Logs.AddRange(GetListLog(10, 40, Reasons));
+                        rets[0] = check90Logs;
+                    }
+                    if (check190Logs.Count > 0)
+                    {
+                        tmp2 = check190Logs[check190Logs.Count - 1];
+                        if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.SAFECHECK_CHANGE_CHECKER)
+                        {
+                            check190Logs.AddRange(GetListLog((int)tmp2.OPERATEPOINT, 80, Reasons));
+                            rets[1] = check190Logs;
+                        }
+                    }
+                    else
+                    {
+                        // With no delay logs, the full range (48, 80] is shown as placeholders.
+                        check190Logs.AddRange(GetListLog(48, 80, Reasons));
+                        rets[1] = check190Logs;
+                    }
+                }
+
+                bool isRiskSd = false;
+                if (SubmitID.HasValue)
+                {
+                    if (submit1xxLogs != null && submit1xxLogs.Count > 0)
+                    {
+                        // A group whose first entry is the score-end step is left without
+                        // placeholders.
+                        if (submit1xxLogs[0].OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END)
+                        {
+                            tmp2 = submit1xxLogs[submit1xxLogs.Count - 1];
+                            if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END)
+                            {
+                                // Report-level placeholders pass isRiskSD = true. This keeps the
+                                // begin, input and end steps, which GetListLog drops otherwise. It
+                                // also means the score-end step is skipped.
+                                submit1xxLogs.AddRange(GetListLog(100, 110, Reasons, isRiskSd, true));
+                                rets[2] = submit1xxLogs;
+                            }
+                        }
+                    }
+                    else if (submit != null)
+                    {
+                        // SUBMIT_TYPE 20 shows the range (90, 110] as placeholders. SUBMIT_TYPE 10
+                        // shows only a single score-end placeholder.
+                        if (submit.SUBMIT_TYPE == 20)
+                        {
+                            rets[2] = GetListLog(90, 110, Reasons, isRiskSd, true);
+                        }
+                        else if (submit.SUBMIT_TYPE == 10)
+                        {
+                            rets[2] = new List<T_BS_OPERATE_LOG>() { new T_BS_OPERATE_LOG() { OPERATEPOINT = OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END } };
+                        }
+                    }
+                    if (nSubmit == 0)
+                    {
+                        // rets[3] exists here because the empty srryLogs group was added when no
+                        // item logs were found.
+                        var zdList = GetListLog(130, 210, Reasons);
+                        if (zdList != null && zdList.Count > 0)
+                            rets[3].AddRange(zdList);
+                    }
+                    else
+                    {
+                        List<T_BS_OPERATE_LOG> lpK = null;
+                        for (int k = 0; k < nSubmit; k++)
+                        {
+                            lpK = rets[3 + k];
+                            if (lpK.Count > 0)
+                            {
+                                tmp2 = lpK[lpK.Count - 1];
+                                if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_END)
+                                {
+                                    // Once an item has a confirmed cancel log with a real ID,
+                                    // isRiskSd stays true for every later item in this loop,
+                                    // because it is never reset.
+                                    T_BS_OPERATE_LOG log165 = lpK.FirstOrDefault(e => e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_CANCEL_171_CONFIRM);
+                                    if (log165 != null && log165.ID != Guid.Empty)
+                                        isRiskSd = true;
+
+                                    // Item placeholders run from the last reached step up to 210,
+                                    // unless the item already ended.
+                                    rets[3 + k].AddRange(GetListLog((int)tmp2.OPERATEPOINT, 210, Reasons, isRiskSd));
+                                }
+                            }
+                            else
+                            {
+                                // An item group with no entries is replaced by the full
+                                // placeholder range (130, 210].
+                                rets[3 + k] = GetListLog(130, 210, Reasons);
+                            }
+                        }
+                    }
+
+                    // A wrong-report placeholder is appended as the last group only when no real
+                    // wrong-report log was added. This gives report timelines a fixed final group.
+                    if (wrongLogs.Count == 0)
+                    {
+                        //add wrong
+                        wrongLogs.Add(new T_BS_OPERATE_LOG() { OPERATEPOINT = OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_WRONG });
+                        rets.Add(wrongLogs);
+                    }
+                }
+                return rets;
+            });
+        }
+        /// <summary>
+        /// 获取枚举值 添加空节点
+        /// </summary>
+        /// <param name="Start"></param>
+        /// <param name="End"></param>
+        /// <param name="listEnums"></param>
+        /// <param name="isAddApplyDely"></param>
+        /// <param name="isRiskSD"></param>
+        /// <returns></returns>
+        public List<T_BS_OPERATE_LOG> GetListLog(int Start, int End, List<EnumsResult> listEnums, bool isAddApplyDely = false, bool isRiskSD = false)
+        {
+            List<T_BS_OPERATE_LOG> list = new List<T_BS_OPERATE_LOG>();
+            if (Start >= End)
+                return list;
+
+            foreach (EnumsResult re in listEnums)
+            {
+
+                // These two points are never shown as placeholders.
+                if (re.ID == (int)OPERATEPOINT_Enums.RELEASE_RISK_INSPECT_NO || re.ID == (int)OPERATEPOINT_Enums.CHECK_REJECT)
+                {
+                    continue;
+                }
+                if (Start < re.ID && re.ID <= End)
+                {
+                    if (isAddApplyDely == false)
+                    {
+                        // The cancel-confirm, inspect-ok and 175 steps appear only when
+                        // isAddApplyDely is true.
+                        if (re.ID == (int)OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_CANCEL_171_CONFIRM || re.ID == (int)OPERATEPOINT_Enums.RELEASE_RISK_INSPECT_OK || re.ID == 175)
+                        {
+                            continue;
+                        }
+                    }
+
+                    // isRiskSD picks which steps to drop. When it is true, the score-end step is
+                    // dropped. When it is false, the report begin, input-end and end steps are
+                    // dropped.
+                    if (isRiskSD)
+                    {
+                        if (re.ID == (int)OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END)
+                        {
+                            continue;
+                        }
+                    }
+                    else
+                    {
+                        if (re.ID == (int)OPERATEPOINT_Enums.RISKSUBMIT_BEGIN || re.ID == (int)OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END || re.ID == (int)OPERATEPOINT_Enums.RISKSUBMIT_END)
+                        {
+                            continue;
+                        }
+                    }
+                    list.Add(new T_BS_OPERATE_LOG() { OPERATEPOINT = (OPERATEPOINT_Enums)re.ID });
+                }
+            }
+            return list;
+        }
+
+    }
+}
