@@ -1,7 +1,6 @@
 using NORNEZA.BaseData.Domain.ApiModel.PF;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.IServices.BS;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 

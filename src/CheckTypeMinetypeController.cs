@@ -1,6 +1,5 @@
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.IServices.BS;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 

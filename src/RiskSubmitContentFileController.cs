@@ -1,10 +1,5 @@
-using NORNEZA.BaseData.ApplicationService;
-using NORNEZA.BaseData.Domain.IRepositories;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.ApplicationService.Houses;
-using NORNEZA.MS.DataAccess.ApplicationService.Houses;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.MS;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System.ComponentModel.DataAnnotations;

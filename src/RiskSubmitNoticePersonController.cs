@@ -2,7 +2,6 @@ using NORNEZA.BaseData.Domain.ApiModel.PF;
 using NORNEZA.BS.Services;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.Sys;
 using NORNEZA.Utility;
 using Autofac;
 using Microsoft.AspNetCore.Mvc;

@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using NORNEZA.BaseData.Domain.ApiModel.PF;
-using NORNEZA.BaseData.Domain.Dto.PF;
-using NORNEZA.BaseData.Services.Interface.PF;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.PF;
-using NORNEZA.MS.Services.Interface.BS;
 using NORNEZA.Utility;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
-using AutoMapper;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -1,0 +1,6 @@
+namespace NORNEZA.BaseData.Domain.Enums
+{
+    public enum FMTASKTYPE
+    {
+    }
+}

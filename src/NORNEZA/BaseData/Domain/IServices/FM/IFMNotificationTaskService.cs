@@ -1,0 +1,9 @@
+namespace NORNEZA.BaseData.Domain.IServices.FM
+{
+    /// <summary>
+    /// 待办服务
+    /// </summary>
+    public interface IFMNotificationTaskService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace NORNEZA.BaseData.Domain.IServices.FM
+{
+    /// <summary>
+    /// 通知服务
+    /// </summary>
+    public interface IFMNotificatoinService
+    {
+    }
+}

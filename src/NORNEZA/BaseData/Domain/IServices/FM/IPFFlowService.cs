@@ -1,0 +1,9 @@
+namespace NORNEZA.BaseData.Domain.IServices.FM
+{
+    /// <summary>
+    /// 流程服务
+    /// </summary>
+    public interface IPFFlowService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace NORNEZA.BaseData.Domain.IServices
+{
+    /// <summary>
+    /// 审批回调服务
+    /// </summary>
+    public interface IPFApproveCallBackService
+    {
+    }
+}

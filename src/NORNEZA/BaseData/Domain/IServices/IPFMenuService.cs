@@ -1,0 +1,9 @@
+namespace NORNEZA.BaseData.Domain.IServices
+{
+    /// <summary>
+    /// 菜单服务
+    /// </summary>
+    public interface IPFMenuService
+    {
+    }
+}

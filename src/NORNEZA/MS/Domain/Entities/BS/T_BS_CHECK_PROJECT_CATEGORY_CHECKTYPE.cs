@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.BS
+{
+    /// <summary>检查项目分类的检查类型</summary>
+    public class T_BS_CHECK_PROJECT_CATEGORY_CHECKTYPE : EntityBase
+    {
+        public Guid? PROJECT_CATEGORY_ID { get; set; }
+
+        [ForeignKey(nameof(PROJECT_CATEGORY_ID))]
+        public T_BS_CHECK_PROJECT_CATEGORY Nav_ProjectCategory { get; set; }
+
+        public Guid? CHECK_TYPE_ID { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace NORNEZA.MS.Domain.Enums.BS
+{
+    public enum EnumRiskRectifyStatus
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace NORNEZA.MS.Domain.Enums
+{
+    public enum BSStatusPlanEnum
+    {
+    }
+}

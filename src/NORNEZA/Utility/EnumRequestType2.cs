@@ -1,0 +1,6 @@
+namespace NORNEZA.Utility
+{
+    public enum EnumRequestType2
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace NORNEZA.Utility
+{
+    public static class RequestType
+    {
+    }
+}
