@@ -81,6 +81,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// <param name="strObj">字符串</param>
         /// <param name="isClass">是否文本描述</param>
         /// <returns></returns>
+        [NonAction]
         public BSPLANCHECKOBJECTEnum GetBSPLANCHECKOBJECTEnum(string strObj, bool? isClass)
         {
             BSPLANCHECKOBJECTEnum mSPLANCHECKOBJECT = BSPLANCHECKOBJECTEnum.RiskIdentification;

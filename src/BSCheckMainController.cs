@@ -129,6 +129,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// <param name="strObj">检查对象描述</param>
         /// <param name="isClass"></param>
         /// <returns></returns>
+        [NonAction]
         public BSPLANCHECKOBJECTEnum GetBSPLANCHECKOBJECTEnum(string strObj, bool? isClass)
         {
             //默认为公司
@@ -166,12 +167,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// <param name="OrgID"></param>
         /// <param name="Msg"></param>
         /// <returns></returns>
+        [NonAction]
         public bool InsertModel(DataTable dtSource, Guid OrgID, ref string Msg, int rowIndex = 4)
         {
 
 
 
-            if (dtSource == null || dtSource.Rows.Count < 0)
+            if (dtSource == null || dtSource.Rows.Count < 1)
             {
                 Msg = "未获取到导入数据";
                 throw new Exception(Msg);
@@ -283,7 +285,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
             List<T_BS_CHECK_TYPE_LEVEL> listCheckTypeLevel = new();
             
-            var dtNow = default(DateTime);
+            var dtNow = DateTime.Now;
 
             var listDepAll = GetEntities<T_FM_DEPARTMENT>().ToList();
 
@@ -331,8 +333,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     riskAreaModel.MODIFY_TIME = dtNow;
                     riskAreaModel.STATUS = STATUSEnum.Using;
 
-                    riskAreaModel.LEVEL = FMDepartmentType.Team;
-                    riskAreaModel.LEVEL = FMDepartmentType.Team;
+                    riskAreaModel.LEVEL = FMDepartmentTypeEnum.Team;
+                    riskAreaModel.LEVEL = FMDepartmentTypeEnum.Team;
                     listArea.Add(riskAreaModel);
                     listAreaAdd.Add(riskAreaModel);
 
@@ -760,7 +762,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         public PagedActionResult<OutPutInfo> GetOutPutData([FromBody] KeywordPageFilter pageFilter)
         {
 
-            return SafeGetPagedData((result) =>
+            return SafeGetPagedData<OutPutInfo>((result) =>
             {
                 pageFilter.SelectField = null;
                 pageFilter.Include = null;
@@ -900,7 +902,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     expQuestion = expQuestion.And(e => (int)e.QUESTION_LEVEL == (int)QUESTION_LEVEL.Value);
                 if (SERIOUS_RISK.HasValue)
                     expQuestion = expQuestion.And(e => e.SERIOUS_RISK == (int)SERIOUS_RISK.Value);
-                var listQuestion = GetEntities<T_BS_CHECK_QUESTION>(e=>!e.IS_DELETED);
+                var listQuestion = GetEntities<T_BS_CHECK_QUESTION>(expQuestion);
 
                 if (listQuestion == null || !listQuestion.Any()) return;
 
@@ -942,7 +944,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (!ListDepNames.Any()) continue;
 
                     questionModel = listQuestion.FirstOrDefault(e => e.ID == item.CHECK_QUESTION_ID.Value);
-                    if (questionModel == null) continue;
+                    if (questionModel == null || !listContent.Any(e => e.ID == item.CHECK_CONTENTS_ID)) continue;
 
                     typeModel = listType.FirstOrDefault(e => e.ID == item.CHECK_TYPE_ID.Value);
                     if (typeModel == null) continue;

@@ -76,7 +76,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // has none yet; an existing one is left as it is.
                 if(listObj == null)
                 {
-                    var objPC = GetEntity<T_BS_CHECK_PROJECT_CATEGORY_OBJECT>(e => e.CHECKOBJECT == BSMineTypeEnum.通用类 && e.PROJECT_CATEGORY_ID == entity.ID);
+                    var objPC = GetEntity<T_BS_CHECK_PROJECT_CATEGORY_OBJECT>(e => e.CHECKOBJECT == BSMineTypeEnum.General && e.PROJECT_CATEGORY_ID == entity.ID);
                     if(objPC == null)
                     {
                         listObj = new List<T_BS_CHECK_PROJECT_CATEGORY_OBJECT>()
@@ -84,7 +84,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             new T_BS_CHECK_PROJECT_CATEGORY_OBJECT()
                             { 
                                 ORG_ID = entity.ORG_ID,
-                                CHECKOBJECT = BSMineTypeEnum.通用类,
+                                CHECKOBJECT = BSMineTypeEnum.General,
                                 PROJECT_CATEGORY_ID = entity.ID
                             }
                         };

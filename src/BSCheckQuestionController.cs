@@ -1,13 +1,10 @@
 using NORNEZA.BaseData.Domain.Enums;
-using NORNEZA.Data;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Services.IServices.BS;
 using NORNEZA.Utility;
-using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;
 
@@ -274,7 +271,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var listBSCheckQuestion = GetEntities<T_BS_CHECK_QUESTION>(null, pageFilter, null).Select(e => new T_BS_CHECK_QUESTION
                 {
                     ID = e.ID, DEMAND = e.DEMAND, DESCREPTION = ""
-                }).Distinct(e => e.DEMAND).ToList();
+                }).DistinctBy(e => e.DEMAND).ToList();
                 result.TotalCount = listBSCheckQuestion.Count;
                 // PageIndex starts at 1. For example, PageIndex 2 with Limit 10 skips 10 rows and
                 // takes the next 10.
@@ -300,15 +297,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     foreach (var e in result.Data)
                     {
-                        // Only IsWrong counts as heavy risk; every other level, including unset
+                        // Only BigRisk counts as heavy risk; every other level, including unset
                         // ones, counts as little.
-                        if (e.QUESTION_LEVEL == BSQuestionLevelEnum.IsWrong)
+                        if (e.QUESTION_LEVEL == BSQuestionLevelEnum.BigRisk)
                         {
-                            e.SERIOUS_RISK = (int)RiskSerious.Heavy;
+                            e.SERIOUS_RISK = (int)BSSeriousRiskEnum.Yes;
                         }
                         else
                         {
-                            e.SERIOUS_RISK = (int)RiskSerious.Little;
+                            e.SERIOUS_RISK = (int)BSSeriousRiskEnum.No;
                         }
                     }
                 }

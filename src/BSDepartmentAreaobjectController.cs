@@ -1,18 +1,17 @@
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
-using NORNEZA.MS.Services;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using Microsoft.AspNetCore.Mvc;
-using log4net;
 using System.Collections.Generic;
 using System.Linq;
 using NORNEZA.MS.Domain.Enums;
 using System;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
@@ -144,7 +143,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     pageFilter.FilterGroup.Rules = groupRules;
                 }
                 System.Linq.Expressions.Expression<Func<T_HM_RISK_AREA, bool>> where = e => e.ORG_ID == pageFilter.OrgId && e.IS_DELETED== false;
-                if (CHECKOBJECT == null || CHECKOBJECT == BSMineTypeEnum.矿山企业)
+                if (CHECKOBJECT == null || CHECKOBJECT == BSMineTypeEnum.All)
                 {
                     var pagedResult = GetOrderPageEntities(where, pageFilter);
                     result.Data = pagedResult.Data;
@@ -217,7 +216,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    if (CHECKOBJECT == null || CHECKOBJECT == BSMineTypeEnum.矿山企业)
+                    if (CHECKOBJECT == null || CHECKOBJECT == BSMineTypeEnum.All)
                     {
                         var pagedResult = GetOrderPageEntities(where, pageFilter);
                         result.Data = pagedResult.Data;

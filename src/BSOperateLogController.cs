@@ -1,11 +1,9 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.Infrastructure.Api;
-using NORNEZA.Infrastructure.Api.Utilities;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Services.Services.BS;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -35,7 +33,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             // the delay and checker-change steps. Index 2 holds report-level steps, and one list
             // per report item starts at index 3. A final list holds the wrong-report entry. Later
             // steps index into rets by these fixed positions.
-            return SafeExecute(() =>
+            return SafeExecute<IEnumerable<List<T_BS_OPERATE_LOG>>>(() =>
             {
 
                 // An empty keyword gives an empty timeline rather than an error.
@@ -315,6 +313,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// <param name="isAddApplyDely"></param>
         /// <param name="isRiskSD"></param>
         /// <returns></returns>
+        [NonAction]
         public List<T_BS_OPERATE_LOG> GetListLog(int Start, int End, List<EnumsResult> listEnums, bool isAddApplyDely = false, bool isRiskSD = false)
         {
             List<T_BS_OPERATE_LOG> list = new List<T_BS_OPERATE_LOG>();

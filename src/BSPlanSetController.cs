@@ -83,7 +83,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // Every department row is forced to the hidden-danger check object,
                         // whatever the client sent.
-                        setDepObj.CHECKOBJECT = MS.Domain.Enums.BSMineTypeEnum.隐患;
+                        setDepObj.CHECKOBJECT = MS.Domain.Enums.BSMineTypeEnum.HiddenDanger;
 
                         // One missing department aborts the whole save before anything is written,
                         // since validation runs ahead of the commit.

@@ -1,12 +1,7 @@
-using NORNEZA.BaseData.Domain.Enum;
 using NORNEZA.BaseData.Services;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.MS;
-using NORNEZA.MS.Domain.Enum.MS;
-using NORNEZA.MS.Domain.Status;
-using NORNEZA.MS.Services.MS;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System;

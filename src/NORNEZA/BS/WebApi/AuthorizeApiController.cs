@@ -125,6 +125,11 @@ namespace NORNEZA.BS.WebApi
             return Repository.Select(query.ToList(), BaseFilter);
         }
 
+        protected IEnumerable<TEntity> ActionOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, IEnumerable<string> include, KeywordFilter filter) where TEntity : EntityBase
+        {
+            return GetEntities(expression, filter, include?.ToArray() ?? new string[0]);
+        }
+
         protected PagedActionResult<TEntity> GetOrderPageEntities<TEntity>(Expression<Func<TEntity, bool>> expression = null, KeywordPageFilter pageFilter = null, params string[] include) where TEntity : EntityBase
         {
             var query = Repository.Query(expression, pageFilter, include);

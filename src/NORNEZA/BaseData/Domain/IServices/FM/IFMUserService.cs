@@ -5,5 +5,9 @@ namespace NORNEZA.BaseData.Domain.IServices.FM
     /// </summary>
     public interface IFMUserService
     {
+        /// <summary>
+        /// 用户（默认当前用户）所在部门的矿山类型
+        /// </summary>
+        List<int> GetMineType(Guid? userId = null);
     }
 }

@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Enums;
 
 namespace NORNEZA.MS.Domain.Entities.BS
 {
@@ -18,6 +19,6 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public T_FM_DEPARTMENT Nav_Department { get; set; }
 
         /// <summary>责任对象（BSPLANCHECKOBJECTEnum，该枚举尚不存在）</summary>
-        public int RESPONOBJECT { get; set; }
+        public BSPLANCHECKOBJECTEnum RESPONOBJECT { get; set; }
     }
 }

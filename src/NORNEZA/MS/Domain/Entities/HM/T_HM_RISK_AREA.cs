@@ -12,7 +12,7 @@ namespace NORNEZA.MS.Domain.Entities.HM
 
         public STATUSEnum STATUS { get; set; }
 
-        public FMDepartmentType LEVEL { get; set; }
+        public FMDepartmentTypeEnum LEVEL { get; set; }
 
         public Guid? DEPARTMENT_ID { get; set; }
     }

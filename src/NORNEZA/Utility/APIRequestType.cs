@@ -1,6 +1,0 @@
-namespace NORNEZA.Utility
-{
-    public static class APIRequestType
-    {
-    }
-}
