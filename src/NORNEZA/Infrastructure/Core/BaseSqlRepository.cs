@@ -26,7 +26,7 @@ namespace NORNEZA.Infrastructure.Core
         /// </summary>
         public IQueryable<T> Query<T>(Expression<Func<T, bool>> expression, BaseFilter filter, IEnumerable<string> include, bool keyword = false) where T : EntityBase
         {
-            IQueryable<T> query = Context.Set<T>().AsNoTracking();
+            IQueryable<T> query = Context.Set<T>().AsNoTrackingWithIdentityResolution();
             if (expression != null)
                 query = query.Where(expression);
             var paths = new List<string>();
@@ -255,6 +255,8 @@ namespace NORNEZA.Infrastructure.Core
                 entry.State = EntityState.Modified;
                 entry.Property(nameof(EntityBase.CREATE_TIME)).IsModified = false;
                 entry.Property(nameof(EntityBase.CREATER_ID)).IsModified = false;
+                if (copy.ORG_ID == null)
+                    entry.Property(nameof(EntityBase.ORG_ID)).IsModified = false;
             }
             else
             {
