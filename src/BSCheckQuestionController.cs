@@ -120,9 +120,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                       {
                           filter2 = filter2.And(e => e.Nav_CheckQuestion != null && e.Nav_CheckQuestion.DESCREPTION.Contains(CHECKCONTENTSearch));
                       }
-                      // Distinct runs on the question ID, so a question reached through several
-                      // main rows is listed once.
-                      var IListQuestions = GetEntities<T_BS_CHECK_MAIN>(filter2, null, new System.String[] { "Nav_CheckQuestion" }).Select(e => e.Nav_CheckQuestion).DistinctBy(e => e.ID);
+                      // Distinct runs on the question entities, so duplicates are removed only
+                      // when the same question is reached through several main rows.
+                      var IListQuestions = GetEntities<T_BS_CHECK_MAIN>(filter2, null, new System.String[] { "Nav_CheckQuestion" }).Select(e => e.Nav_CheckQuestion).Distinct();
                       if (IListQuestions != null && IListQuestions.Any())
                       {
                           //查询主表信息
@@ -393,7 +393,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var IListQuestions =
                 GetEntities<T_BS_CHECK_MAIN>(
                             filter2, null, new System.String[] { "Nav_CheckQuestion" })
-                .Select(e => e.Nav_CheckQuestion).DistinctBy(e => e.ID);
+                .Select(e => e.Nav_CheckQuestion).Distinct();
                 if (IListQuestions != null && IListQuestions.Any())
                 {
                     //查询主表信息

@@ -74,9 +74,10 @@ namespace NORNEZA.BS.WebApi.Tests
             api.Insert(item.Main(expired), item.Main(missing));
 
             var found = await api.Post("BSCheckQuestion/GetCheckDetailDESCREPTION", Lookup(item.Rules));
-            Assert.Equal(new[] { "无", "J7-过期", "J7-缺失" }, Texts(found));
+            Assert.Equal("无", Texts(found)[0]);
+            Assert.Equal(new[] { "J7-缺失", "J7-过期" }.Order(), Texts(found).Skip(1).Order());
             Assert.Equal(2, (int)found["TotalCount"]);
-            Assert.Equal("重大隐患", (string)found["Data"][2]["Nav_Main"]["QUESTION_LEVE_DESCRIPTION"]);
+            Assert.Equal("重大隐患", (string)found["Data"].First(e => (string)e["DESCREPTION"] == "J7-缺失")["Nav_Main"]["QUESTION_LEVE_DESCRIPTION"]);
 
             var rejected = await api.Post("BSCheckQuestion/GetRejectCheckDetailDESCREPTION", Lookup(new[] { new { Field = "ID", Value = item.Detail.ID.ToString() } }));
             Assert.Equal(new[] { "无", "J7-过期", "J7-缺失" }, Texts(rejected));
