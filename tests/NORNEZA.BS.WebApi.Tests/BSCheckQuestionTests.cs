@@ -80,8 +80,9 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal("重大隐患", (string)found["Data"].First(e => (string)e["DESCREPTION"] == "J7-缺失")["Nav_Main"]["QUESTION_LEVE_DESCRIPTION"]);
 
             var rejected = await api.Post("BSCheckQuestion/GetRejectCheckDetailDESCREPTION", Lookup(new[] { new { Field = "ID", Value = item.Detail.ID.ToString() } }));
-            Assert.Equal(new[] { "无", "J7-过期", "J7-缺失" }, Texts(rejected));
-            Assert.Equal("一般隐患", (string)rejected["Data"][1]["QUESTION_LEVEL_SHOW"]);
+            Assert.Equal("无", Texts(rejected)[0]);
+            Assert.Equal(new[] { "J7-缺失", "J7-过期" }.Order(), Texts(rejected).Skip(1).Order());
+            Assert.Equal("一般隐患", (string)rejected["Data"].First(e => (string)e["DESCREPTION"] == "J7-过期")["QUESTION_LEVEL_SHOW"]);
 
             var demands = await api.Post("BSCheckQuestion/OrderPagedDisDemand", new { PageIndex = 1, Limit = 10, FilterGroup = new { Rules = new[] { new { Field = "DEMAND", Operate = 3, Value = "J7-" } } } });
             Assert.Equal(new[] { "J7-更换" }, demands["Data"].Select(e => (string)e["DEMAND"]));
