@@ -498,6 +498,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     questionModel.IS_DELETED = false;
                     questionModel.ORG_ID = OrgID;
                     questionModel.QUESTION_LEVEL = (BSQuestionLevelEnum)IntQuestionLevel;
+                    questionModel.SERIOUS_RISK = (IntQuestionLevel == (int)(BSQuestionLevelEnum.BigRisk)) ? (int)BSSeriousRiskEnum.Yes : (int)(BSSeriousRiskEnum.No);
                     questionModel.CHECK_CONTENTS_ID = modelContents.ID;
                     questionModel.CREATE_TIME = dtNow;
                     questionModel.MODIFY_TIME = dtNow;
@@ -737,7 +738,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 UnifiedCommit(() =>
                 {
                     if (entity != null)
-                        UpdateEntity(entity);
+                        UpdateEntityNoCommit(entity);
                     if (listMainDep != null && listMainDep.Any())
                         BantchSaveEntityNoCommit(listMainDep);
 
