@@ -36,7 +36,7 @@ namespace NORNEZA.BS.WebApi.Tests
             var items = new[] { Guid.Parse(stem + "1"), Guid.Parse(stem + "2") }.Select(id => new T_BS_RISK_SUBMIT_CONTENT { ID = id, RISK_SUBMIT_ID = submit.ID }).ToArray();
             api.Insert(check, submit, items[0], items[1]);
             api.Insert(Log(check.ID, null, 20, 1), Log(check.ID, null, 25, 2), Log(check.ID, null, 50, 3),
-                Log(submit.ID, null, 100, 4), Log(submit.ID, null, 105, 5),
+                Log(submit.ID, null, 98, 4), Log(submit.ID, null, 100, 5),
                 Log(submit.ID, items[0].ID, 171, 6), Log(submit.ID, items[1].ID, 181, 7), Log(submit.ID, items[1].ID, 210, 8));
             return (check.ID, submit.ID, items[0].ID, items[1].ID);
         }
@@ -45,7 +45,7 @@ namespace NORNEZA.BS.WebApi.Tests
         public async Task ACheckShowsItsReachedStepsFollowedByTheStepsStillAhead()
         {
             var ids = InsertCheckWithLogs();
-            var expected = new[] { "20,25,30-,40-", "50,55-,60-,65-,80-", "100,105,110-", "171,180-,210-", "181,210", "220-" };
+            var expected = new[] { "20,25,30-,40-", "50,55-,60-,65-,80-", "98,100,110-", "171,180-,210-", "181,210", "220-" };
             Assert.Equal(expected, await Timeline(ids.check));
             Assert.Equal(expected, await Timeline(ids.submit));
         }
@@ -54,13 +54,13 @@ namespace NORNEZA.BS.WebApi.Tests
         public async Task AnItemShowsOnlyItsOwnStepsAndReportsWithoutLogsShowTheirRange()
         {
             var ids = InsertCheckWithLogs();
-            Assert.Equal(new[] { "20,25,30-,40-", "50,55-,60-,65-,80-", "100,105,110-", "181,210", "220-" }, await Timeline(ids.item2));
+            Assert.Equal(new[] { "20,25,30-,40-", "50,55-,60-,65-,80-", "98,100,110-", "181,210", "220-" }, await Timeline(ids.item2));
 
             var byHand = new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), SUBMIT_TYPE = 10 };
             var fromCheck = new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), SUBMIT_TYPE = 20 };
             api.Insert(byHand, fromCheck);
             Assert.Equal(new[] { "", "", "95-", "210-", "220-" }, await Timeline(byHand.ID));
-            Assert.Equal(new[] { "", "", "100-,105-,110-", "210-", "220-" }, await Timeline(fromCheck.ID));
+            Assert.Equal(new[] { "", "", "98-,100-,110-", "210-", "220-" }, await Timeline(fromCheck.ID));
         }
 
         [Fact]

@@ -38,10 +38,10 @@ namespace NORNEZA.MS.Domain.Enums
         RISKSUBMIT_CONTENT_SCORE_END = 95,
 
         [Description("隐患上报开始")]
-        RISKSUBMIT_BEGIN = 100,
+        RISKSUBMIT_BEGIN = 98,
 
         [Description("隐患上报录入完成")]
-        RISKSUBMIT_INPUT_END = 105,
+        RISKSUBMIT_INPUT_END = 100,
 
         [Description("隐患上报结束")]
         RISKSUBMIT_END = 110,
