@@ -5,9 +5,7 @@ using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.PM;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.Statics;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -29,6 +27,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// </summary>
         /// <param name="listApproveDetail"></param>
         /// <returns></returns>
+        [NonAction]
         public bool GetAPPROVE_USER_ID(List<T_PF_APPROVE_TEMP_DETAIL> listApproveDetail,Guid? DepartmentID, ref string Msg,bool isSpecial=true)
         {
             // Fills DEFAULT_APPROVE_USER_ID on each step in place, searching the given department
@@ -99,7 +98,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // The current user is skipped, so nobody is picked as approver of their
                         // own submission; if they are the only holder of the role, the search
                         // moves up to the parent department.
-                        user = allUsers.FirstOrDefault(e => e.APPROVE_ROLE_ID == listApproveDetail[i].APPROVE_ROLE_ID&& e.ID != UserInfo.UserID);
+                        user = allUsers.FirstOrDefault(e => e.APPROVE_ROLE_ID == listApproveDetail[i].APPROVE_ROLE_ID&& e.ID != Infrastructure.Api.AppContext.CurrentSession.UserID);
                         if (user != null)
                         {
                             listApproveDetail[i].DEFAULT_APPROVE_USER_ID = user.ID;

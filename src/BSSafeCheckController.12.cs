@@ -5,7 +5,6 @@ using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.IServices;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System;
@@ -199,8 +198,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
             return SafeExecute(() =>
             {
-                BSSafeCheckService service = (BSSafeCheckService)ServiceProvider.GetService(typeof(BSSafeCheckService));
-                return service.BS034View2BS057(filter);
+                return Save(filter);
             });
         }
         /// <summary>

@@ -1,13 +1,10 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.Enum;
-using NORNEZA.BaseData.Services.IService.WF;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.ApiModel.BS;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Services.IService.BS;
 using NORNEZA.Utility;
 using NORNEZA.Utility.Result;
 using Autofac;
@@ -24,8 +21,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     /// Inspection endpoints: swapping an inspector and paged listing with summary counts.
     /// </summary>
-    [Route("api/BS/BSSafeCheck")]
-    public class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
+    public partial class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
     {
         /// <summary>
         /// 更改检查人
@@ -63,7 +59,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // A swap is allowed only while the inspection is in one of these two quick-check
                 // states; any other state blocks it.
-                if (check.STATECHECK != STATECHECK.快检未完成 && check.STATECHECK != STATECHECK.快检完成)
+                if (check.STATECHECK != STATECHECK.Checking && check.STATECHECK != STATECHECK.Checkaudit)
                 {
                     throw new Exception("该检查记录不能修改检查人员！");
                 }
@@ -93,7 +89,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //当前检查记录的原检查人是否做过检查确认
-                var listClosed = listUserOld.Where(e => e.SAFECHECKSTATE == (int)BSSafeCheckState.检查结束);
+                var listClosed = listUserOld.Where(e => e.SAFECHECKSTATE == (int)SafeCheckDetailUserState.检查结束);
                 if (listClosed != null && listClosed.Any())
                 {
                     throw new Exception("操作失败，该检查人员已经做过检查确认！");
@@ -155,7 +151,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     ID = Guid.NewGuid(),
                     ORG_ID = check.ORG_ID,
-                    LOG_TYPE = (int)SpecialLogType.采集站点变更,
+                    LOG_TYPE = (int)SpecialLogType.检查人员变更,
                     USER_ID = userID.Value,
                     LOG_TIME = DateTime.Now,
                     LOG_TITLE = "检查记录人员替换",
@@ -247,7 +243,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     // An EQ filter whose value is a JSON list of more than one
                                     // entry is rewritten to IN, and also yields the empty result;
                                     // a single-entry list keeps EQ and is queried normally.
-                                    var s = JsonHandler.FromJson<List<int>>(item.Value.ToString());
+                                    var s = JsonHelper.FromJson<List<int>>(item.Value.ToString());
                                     if (s != null && s.Count() > 1)
                                     {
                                         item.Operator = BaseFilter.LogicOperator.IN;
@@ -274,7 +270,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                                 if (item.Operator == BaseFilter.LogicOperator.EQ)
                                 {
-                                    var s = JsonHandler.FromJson<List<string>>(item.Value.ToString());
+                                    var s = JsonHelper.FromJson<List<string>>(item.Value.ToString());
                                     if (s != null && s.Count() > 1)
                                     {
                                         item.Operator = BaseFilter.LogicOperator.IN;
@@ -309,9 +305,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     var queryFilters = new LogicFilter(filter);
 
                     // 使用EFContext中的方法获取数据
-                    GetEntitiesWithReference<T_BS_SAFE_CHECK_SUM>(result, pageFilter.PageIndex, pageFilter.PageSize,
+                    GetEntitiesWithReference<T_BS_SAFE_CHECK_SUM>(result, pageFilter.PageIndex, pageFilter.Limit,
                         queryFilters, true,
-                        pageFilter.SortField, pageFilter.SortOrder);
+                        pageFilter.Orders);
 
 
                     var filters = pageFilter.QueryFilter;

@@ -1,15 +1,9 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.Core.Extentions;
-using NORNEZA.MS.Domain.ActionModel;
-using NORNEZA.MS.Domain.ApiModel.AM;
 using NORNEZA.MS.Domain.ApiModel.BS;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Enums.AM;
 using NORNEZA.MS.Domain.Enums.BS;
-using NORNEZA.MS.Domain.Enums.FM;
-using NORNEZA.MS.Domain.Enums.PF;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -179,7 +173,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 listAllUserID.AddRange(listDetailUserID);
                             }
                         }
-                        retSum.Nav_ListSafeCheckDetailRisk = retSum.Nav_ListSafeCheckDetail.Where(e => e.CHECKRESULT == (int)EnumProjectRiskResult.Risk).OrderBy(e => e.ADDRESS).ToList();
+                        retSum.Nav_ListSafeCheckDetailRisk = retSum.Nav_ListSafeCheckDetail.Where(e => e.CHECKRESULT > (int)MS.Domain.Enums.CHECKRESULTEnum.未发现问题).OrderBy(e => e.ADDRESS).ToList();
                     }
                     //4.安全排查记录的清单里有问题的问题详细
                     if (retSum.Nav_ListSafeCheckDetailRisk != null && retSum.Nav_ListSafeCheckDetailRisk.Any())
@@ -276,7 +270,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 safeCheckDetailRisk.RISK_AREA_ID = item.RISK_AREA_ID;
                                 safeCheckDetailRisk.Nav_CheckArea = item.Nav_RiskArea;
                                 safeCheckDetailRisk.CHECKCONTENT = item.CHECKCONTENT;
-                                safeCheckDetailRisk.CHECKRESULT = (int)EnumProjectRiskResult.Risk;//添加排查结果风险状态
+                                safeCheckDetailRisk.CHECKRESULT = (int)MS.Domain.Enums.CHECKRESULTEnum.问题;//添加排查结果风险状态
                                 if (item.Nav_ListRiskQuestionReason != null && item.Nav_ListRiskQuestionReason.Any())
                                 {
                                     List<T_BS_SAFE_CHECK_DETAIL_REASON> ListReason = new List<T_BS_SAFE_CHECK_DETAIL_REASON>();
@@ -450,7 +444,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     {
                                         itemU.Nav_User = itemUser;
                                     }
-                                    if (itemU.SAFECHECKSTATE.HasValue && itemU.SAFECHECKSTATE.Value >= (int)EnumSafeCheckRectifyStatus.Apply && !listApplyUserID.Contains(itemU.USER_ID))
+                                    if (itemU.SAFECHECKSTATE.HasValue && itemU.SAFECHECKSTATE.Value >= (int)SafeCheckDetailUserState.NoStart && !listApplyUserID.Contains(itemU.USER_ID))
                                     {
                                         listApplyUserID.Add(itemU.USER_ID);
                                         if (itemUser != null)

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.IServices.BASE;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.BaseData.Domain.Models;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.HM;
-using NORNEZA.MS.Domain.IServices;
-using NORNEZA.MS.Domain.IServices.BS;
-using NORNEZA.MS.Domain.IServices.HM;
 using NORNEZA.Utility;
 using Autofac;
 using Microsoft.AspNetCore.Http;
@@ -30,7 +25,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("OrderPagedAreaMineType")]
         public PagedActionResult<T_HM_RISK_AREA> OrderPagedAreaMineType([FromBody] KeywordPageFilter pageFilter)
         {
-            return SafeGetPagedData(result =>
+            return SafeGetPagedData<T_HM_RISK_AREA>(result =>
             {
                 // A null filter leaves the area list unnarrowed, which is the result when no mine
                 // type is given or no production unit matches it.

@@ -1,4 +1,3 @@
-using NORNEZA.MS.Services.Facade.BS;
 using Autofac;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -12,7 +11,7 @@ using NORNEZA.MS.Domain.Entities.BS;
 using Newtonsoft.Json;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
-using NORNEZA.BaseData.Services.Facade.FlowChart;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
@@ -124,12 +123,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     item.CHECKCONTENT = entity.CHECKCONTENT;
                     item.ISMAINCHANGE = false;
                     item.CHECKTYPE = (int)BSCheckTypeEnum.Contractor;
-                    item.CHECKRESULT = (int)BSCheckResultEnum.Rectification;
+                    item.CHECKRESULT = (int)CHECKRESULTEnum.问题;
                     item.RISK_AREA_ID = entity.RISK_AREA_ID;
                     item.CHECK_QUESTION_ID = Guid.NewGuid();
                     // QUESTION_LEVEL.Value throws when a detail has no level. Inside SafeExecute
                     // that turns into a failed response, and nothing is saved.
-                    item.SERIOUS_RISK = item.QUESTION_LEVEL.Value == (int)BSQuestionLevelEnum.Serious ? BSSeriousRiskEnum.Yes : BSSeriousRiskEnum.No;
+                    item.SERIOUS_RISK = item.QUESTION_LEVEL.Value == (int)BSQuestionLevelEnum.BigRisk ? BSSeriousRiskEnum.Yes : BSSeriousRiskEnum.No;
                     item.IS_REJECTING = false;
                     item.DEPARTMENT_ID = entity.DEPARTMENT_ID;
                     // Details that share project, category and question level are grouped under
@@ -272,7 +271,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         ID = Guid.NewGuid(),
                         MAIN_ID = item.ID,
                         RESPONOBJECT = BSPLANCHECKOBJECTEnum.Contractor,
-                        DEPARTMENT_ID = AppContext.DepartmentID,
+                        DEPARTMENT_ID = AppContext.CurrentSession.DepartmentID,
                         ORG_ID = entity.ORG_ID,
                         CREATER_ID = userId,
                         CREATE_TIME = now,

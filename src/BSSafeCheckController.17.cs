@@ -20,8 +20,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     /// 安全检查单
     /// </summary>
-    [Route("api/BS/BSSafeCheck")]
-    public class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
+    public partial class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
     {
         /// <summary>
         /// 获取区域

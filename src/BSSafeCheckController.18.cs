@@ -4,6 +4,7 @@ using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
@@ -12,7 +13,6 @@ using System.Linq.Expressions;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
-    [Route("api/BS/BSSafeCheck")]
     public partial class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
     {
         #region 查询列表

@@ -5,11 +5,8 @@ using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.SM;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.IServices;
 using NORNEZA.Utility;
-using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using System;
@@ -493,7 +490,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             taskCheck.NOTICE_STATUS = 2;
                         }
                         listOpLog = OperateLogService.
-                        GetListOperateLog(OPERATEPOINT_Enums.Check, entity.ID, UserID,
+                        GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_SCORE_BEGIN, entity.ID, UserID,
                         null, listUserIDLog, ListNoticeUserNamelog, entity.ORG_ID, null, null, false, taskCheck.TASK_ENDDT);
                     }
                 }
@@ -506,12 +503,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     listOpLog = new List<T_BS_OPERATE_LOG>();
                     if (ismaincheck)
                     {
-                        listOpLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SuperCheckOK, entity.ID, UserID, null, listUserIDLog,
+                        listOpLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_SCORE_END, entity.ID, UserID, null, listUserIDLog,
                         ListNoticeUserNamelog, entity.ORG_ID, null, null, false, task?.TASK_ENDDT));
                     }
                     else
                     {
-                        listOpLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SubCheckOK, entity.ID, UserID, null, listUserIDLog,
+                        listOpLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_SCORE_END, entity.ID, UserID, null, listUserIDLog,
                         ListNoticeUserNamelog, entity.ORG_ID, null, null, false, task?.TASK_ENDDT));
                     }
 
@@ -586,7 +583,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         item.Nav_ListCheckDetailUser = null;
                     }
-                    entity.STATUCHECK = 5;
+                    entity.STATECHECK = STATECHECK.Checking;
 
                     if (tableatype == 2)
                     {
@@ -643,7 +640,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         return true;
                     }
-                    entity.STATUCHECK = 10;
                     entity.STATECHECK = STATECHECK.Checkaudit;
                     string AUDITIT_LOCATION = DateTime.Now.ToString("yyyyMMddHHmmss");
                     entity.APPROVE_CHECKAUDIT_ID = Guid.NewGuid();

@@ -14,8 +14,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     /// BSSafeCheckController
     /// </summary>
-    [Route("api/BS/BSSafeCheck")]
-    public class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
+    public partial class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
     {
         /// <summary>
         /// 获取
@@ -65,7 +64,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // A record counts as new when it is a scheduled (计划任务创建) inspection still 待完成 with
                 // no CHECKTIME. Its saved areas, projects, categories and files are then ignored,
                 // and the lists are rebuilt from the checklist further down.
-                if (safecheck == null || (safecheck.CHECKTIME == null && safecheck.STATUSPLAN == BSStatusPlanEnum.待完成 && safecheck.CREACTTYPE == CREACTTYPEEnum.计划任务创建))
+                if (safecheck == null || (safecheck.CHECKTIME == null && safecheck.STATUSPLAN == (int)BSStatusPlanEnum.待完成 && safecheck.CREACTTYPE == CREACTTYPEEnum.计划任务创建))
                 {
                     isnew = true;
                 }
@@ -152,14 +151,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // Details are built from the checklist only for a scheduled inspection that is
                 // still 待完成 and has no saved details. They are generated fresh on every call with
                 // new Guids and are not stored here.
-                if (safecheck.CREACTTYPE == CREACTTYPEEnum.计划任务创建 && safecheck.STATUSPLAN == BSStatusPlanEnum.待完成 && (safecheck.Nav_ListSafeCheckDetail == null || !safecheck.Nav_ListSafeCheckDetail.Any()))
+                if (safecheck.CREACTTYPE == CREACTTYPEEnum.计划任务创建 && safecheck.STATUSPLAN == (int)BSStatusPlanEnum.待完成 && (safecheck.Nav_ListSafeCheckDetail == null || !safecheck.Nav_ListSafeCheckDetail.Any()))
                 {
 
 
                     // The checklist must match the inspection's check type and level. It must also
                     // be enabled and not deleted, have a question, type, project and category set,
                     // and belong to at least one department.
-                    Expression<Func<T_BS_CHECK_MAIN, bool>> exp = e => !e.IS_DELETED && e.ENABLE_STATUS == BSEnableStatus.启用
+                    Expression<Func<T_BS_CHECK_MAIN, bool>> exp = e => !e.IS_DELETED && e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable
                                          && e.CHECK_QUESTION_ID.HasValue && e.CHECK_TYPE_ID.HasValue && e.CHECK_PROJECT_ID.HasValue && e.CHECK_PROJECT_CATEGORY_ID.HasValue
                                          && e.CHECK_TYPE_ID == safecheck.CHECK_TYPE_ID && e.CHECK_TYPE_LEVEL_ID == safecheck.CHECK_TYPE_LEVEL_ID && e.Nav_ListMainDep.Any();
                     // A CHECKOBJECT of 0 means no restriction on the check object. Any other value

@@ -1,35 +1,13 @@
-using NORNEZA.BaseData.Domain.Commands.FM;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.Entities.PF;
-using NORNEZA.BaseData.Domain.IServices.PF;
-using NORNEZA.BaseData.Domain.Params;
 using NORNEZA.BaseData.Services;
-using NORNEZA.BS.Api.Services.FM;
-using NORNEZA.BS.Api.Services.SheetCommon.OutSend;
-using NORNEZA.BS.Domain.Enums.PF;
-using NORNEZA.BS.Domain.Param.CommandRelay.OutSend;
-using NORNEZA.COMMON.Api.Services;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
-using NORNEZA.MS.API.Services;
-using NORNEZA.MS.Dapper.Repositories;
-using NORNEZA.MS.Dapper.Repositories.PF;
-using NORNEZA.MS.Domain.Dto.Notification;
-using NORNEZA.MS.Domain.Dto.Schedule;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.MEASURE;
-using NORNEZA.MS.Domain.Entities.SYNC;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.Param;
-using NORNEZA.MS.Domain.Services.BS;
-using NORNEZA.MS.Domain.Services.HSSE;
-using NORNEZA.MS.Services.Services.BS;
 using NORNEZA.Utility;
-using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -37,9 +15,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using Microsoft.EntityFrameworkCore.Query.Internal;
-using NORNEZA.MS.Domain.Dto.Message;
-using NORNEZA.MS.Domain.Services.BS.LargeModel;
-using NORNEZA.MS.Domain.Dto.PROD;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {

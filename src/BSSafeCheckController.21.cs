@@ -6,6 +6,7 @@ using NORNEZA.MS.Domain.ApiModel.BS;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -47,7 +48,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // every department; a missing department record keeps scoping on.
                 if (isJC && AppContext.CurrentSession.DepartmentID != null)
                 {
-                    T_FM_DEPARTMENT departh = BaseFilterService.GetEntity<T_FM_DEPARTMENT>(AppContext.CurrentSession.DepartmentID.Value);
+                    T_FM_DEPARTMENT departh = GetEntity<T_FM_DEPARTMENT>(AppContext.CurrentSession.DepartmentID.Value);
                     if (departh != null && departh.DEPARTMENT_STATUS == 2)
                     {
                         isJC = false;
@@ -61,7 +62,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     // either is null while scoping is on, .Value throws and the catch returns an
                     // empty page.
                     departmentIds = new List<Guid> { AppContext.CurrentSession.DepartmentID.Value};
-                    BaseFilterService.DepartmentService.GetDepartmentIds(pageFilter.OrgId.Value, new List<Guid>() { AppContext.CurrentSession.DepartmentID.Value }, ref departmentIds);
+                    DepartmentService.GetDepartmentIds(pageFilter.OrgId.Value, new List<Guid>() { AppContext.CurrentSession.DepartmentID.Value }, ref departmentIds);
                 }
                 string CODE = string.Empty;
                 string CHECK_TYPE_NAME = string.Empty;
@@ -366,13 +367,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
                 
-                var kw = BaseFilterService.GetEntities(pmCheck,null,"Nav_Department", "Nav_CheckType",
+                var kw = GetEntities(pmCheck,null,"Nav_Department", "Nav_CheckType",
                     "Nav_CheckTypeLevel.Nav_Enums");
 
 
                 // Submissions are materialised with ToList, so the join, the union, sorting and
                 // paging below all run in memory over every matching row.
-                var subsn = BaseFilterService.GetEntities(pmSubmit, null,      "Nav_Department",  "Nav_CheckType",  "Nav_CheckTypeLevel.Nav_Enums","Nav_User").ToList();
+                var subsn = GetEntities(pmSubmit, null,      "Nav_Department",  "Nav_CheckType",  "Nav_CheckTypeLevel.Nav_Enums","Nav_User").ToList();
               
                 // Submissions linked to a check are joined to it; unlinked ones become standalone
                 // hand-filed rows.

@@ -1,13 +1,9 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Services;
-using NORNEZA.BaseData.Services.FM;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Enum;
-using NORNEZA.MS.Services.BS;
 using NORNEZA.Utility;
-using log4net;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System;

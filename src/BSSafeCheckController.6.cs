@@ -1,5 +1,4 @@
 using NORNEZA.BaseData.Domain.Entities;
-using NORNEZA.BaseData.Domain.IRepositories;
 using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Api;
@@ -7,15 +6,7 @@ using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Services.BS;
-using NORNEZA.MS.Services.HM;
 using NORNEZA.Utility;
-using NORNEZA.Utility.BSJS;
-using NORNEZA.Utility.Extensions;
-using NORNEZA.Utility.Filter;
-using NORNEZA.Utility.LuceneExtension;
-using NORNEZA.Utility.Validator;
-using NORNEZA.WebApiComponent.ClientProxies;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
@@ -86,7 +77,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var LoginID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.UserID.Value;
                 List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUser = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
                 // Stays true only while every detail's users have reached state 60. In that case
-                // the check itself is also marked with STATUCHECK 10.
+                // the check itself is also marked as Checking.
                 bool isUpdateIsShowPrint = true;
                 foreach (var detail in entity.Nav_ListSafeCheckDetail )
                 {
@@ -141,10 +132,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
                 // Passes the task end time when a task exists. Otherwise it passes null.
-                var listOperateLog = OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SafeCheckPass, entity.ID, LoginID, null, null, null, entity.ORG_ID, null, null, false, task?.TASK_ENDDT);
+                var listOperateLog = OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_BEGIN, entity.ID, LoginID, null, null, null, entity.ORG_ID, null, null, false, task?.TASK_ENDDT);
                 if (isUpdateIsShowPrint)
                 {
-                    entity.STATUCHECK = 10;
+                    entity.STATECHECK = STATECHECK.Checking;
                     // All updates go through one commit, so the check, the user rows, the task and
                     // the logs are saved together or not at all.
                     UnifiedCommit(() =>
@@ -192,7 +183,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var pageExpression = GetExpression(pageFilter, "OrderPagedArea", out projecttaskId);
                 // Loads every matching check row, then removes duplicate areas by ID in memory.
                 // Paging is applied after that, so TotalCount counts distinct areas, not rows.
-                var temp = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_RiskArea" }).Select(e => e.Nav_RiskArea).Distinct(e => e.ID).ToList();
+                var temp = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_RiskArea" }).Select(e => e.Nav_RiskArea).DistinctBy(e => e.ID).ToList();
                 result.TotalCount = temp.Count;
                 // PageIndex is 1-based. For example, PageIndex 3 with Limit 20 skips 40 and takes
                 // 20.
@@ -213,7 +204,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var pageExpression = GetExpression(pageFilter, "OrderPagedProject", out projecttaskId);
                 // Same in-memory distinct-then-page approach as the area list, keyed on project
                 // ID.
-                var temp = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_CheckProject" }).Select(e => e.Nav_CheckProject).Distinct(e => e.ID).ToList();
+                var temp = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_CheckProject" }).Select(e => e.Nav_CheckProject).DistinctBy(e => e.ID).ToList();
                 result.TotalCount = temp.Count;
                 result.Data = temp.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit).Take(pageFilter.Limit).ToList();
             });

@@ -14,8 +14,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     /// BSSafeCheckController
     /// </summary>
-    [Route("api/BS/BSSafeCheck")]
-    public class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
+    public partial class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
     {
         /// <summary>
         /// 分页明细排序
@@ -163,6 +162,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// Splits a delimited ID string into distinct GUIDs and keeps the first-seen order. For
         /// "a,b,a" it returns [a, b].
         /// </summary>
+        [NonAction]
         public List<Guid> GetGuid(string IdS, char chr = ',')
         {
             List<Guid> strGuid = new List<Guid>();
@@ -195,6 +195,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// <param name="funcName"></param>
         /// <param name="SAFE_CHECK_ID"></param>
         /// <returns></returns>
+        [NonAction]
         public Expression<Func<T_BS_CHECK_MAIN, bool>> GetExpression(KeywordPageFilter pageFilter, string funcName, out Guid SAFE_CHECK_ID)
         {
 

@@ -150,7 +150,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         var task = this.GetEntity<T_FM_NOTIFICATION_TASK>(e => e.NOTICE_STATUS == 0 && e.SOURCE_DATA_ID == RecordID && e.USER_ID == LoginUserId && e.SOURCE_FORMCODE == "BS034");
                         if (task != null)
                         {
-                            task.NOTICE_STATUS = (int)NoticeTaskStatusEnum.处理完成;
+                            task.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
                             task.TASK_DT = DateTime.Now;
                             task.SOURCE_FORMCODE = "BS034_VIEW";
                             this.UnifiedCommit(() => {

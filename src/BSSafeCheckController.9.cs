@@ -370,10 +370,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeGetPagedData<T_BS_SAFE_CHECK>(pagedModel =>
             {
-                if (pagedModel.PagedList != null && pagedModel.PagedList.Any())
+                var page = GetOrderPageEntities<T_BS_SAFE_CHECK>(null, pageFilter);
+                pagedModel.Data = page.Data;
+                pagedModel.TotalCount = page.TotalCount;
+                if (pagedModel.Data != null && pagedModel.Data.Any())
                 {
                     //获取主数据
-                    List<Guid> listSafeCheckID = pagedModel.PagedList.Select(e => e.ID).ToList();
+                    List<Guid> listSafeCheckID = pagedModel.Data.Select(e => e.ID).ToList();
                     // Details for the whole page are loaded in one query with assignees, and users
                     // in one more, so each page costs a fixed number of queries.
                     var listDetail = GetEntities<T_BS_SAFE_CHECK_DETAIL>(e => listSafeCheckID.Contains(e.SAFE_CHECK_ID) && !e.IS_DELETED, null, "Nav_ListCheckDetailUser").ToList();
@@ -388,7 +391,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                     }
 
-                    foreach (var item in pagedModel.PagedList)
+                    foreach (var item in pagedModel.Data)
                     {
                         // Each check on the page gets only its own details; a check with none gets
                         // an empty list.

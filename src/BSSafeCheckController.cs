@@ -14,7 +14,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// 安全监督检查
     /// </summary>
     [Route("api/BS/BSSafeCheck")]
-    public class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
+    public partial class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CHECK>
     {
         /// <summary>
         /// 许可审批流程
@@ -114,7 +114,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 enumValues.Add(new ResultDESCREPTION()
                 {
-                    NAME = CHECKRESULTEnum.NotCorrected.GetDescription().ToString(),
+                    NAME = CHECKRESULTEnum.未发现问题.GetDescription().ToString(),
                     CODE = 10
                 });
 
@@ -128,7 +128,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 enumValues.Add(new ResultDESCREPTION()
                 {
-                    NAME = CHECKRESULTEnum.CheckedOk.GetDescription().ToString(),
+                    NAME = CHECKRESULTEnum.其他.GetDescription().ToString(),
                     CODE = 30
                 });
 

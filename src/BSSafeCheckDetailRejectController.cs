@@ -1,12 +1,10 @@
 using NORNEZA.BaseData.Domain.Entities;
-using NORNEZA.BaseData.Domain.Entities.BS;
 using NORNEZA.BaseData.Domain.IServices.BS;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.Utility;
-using log4net;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
@@ -331,7 +329,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 else
                 {
                     // 获取本人以外的检查人
-                    var listMain = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_DETAIL_ID == Reject.SAFE_CHECK_DETAIL_ID && !e.IS_DELETED && e.SAFECHECKSTATE == MS.Domain.Enums.SafeCheckState.Success && e.ISMAINCHECK == false && e.USER_ID != entity.CREATER_ID, null, "Nav_User");
+                    var listMain = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_DETAIL_ID == Reject.SAFE_CHECK_DETAIL_ID && !e.IS_DELETED && e.SAFECHECKSTATE == (int)SafeCheckDetailUserState.检查结束 && e.ISMAINCHECK == false && e.USER_ID != entity.CREATER_ID, null, "Nav_User");
                     if (listMain != null && listMain.Any())
                     {
                         List<Guid> listUserID = new List<Guid>();

@@ -1,6 +1,7 @@
 using System.Linq.Expressions;
 using Microsoft.AspNetCore.Mvc;
 using NORNEZA.Infrastructure.Core;
+using NORNEZA.Migrations;
 using NORNEZA.Utility;
 
 namespace NORNEZA.BS.WebApi
@@ -141,6 +142,39 @@ namespace NORNEZA.BS.WebApi
             return GetOrderPageEntities<T>(expression, pageFilter, include);
         }
 
+        /// <summary>
+        /// 视图的分页查询：按条件、排序与分页填入 result（Data、TotalCount、Total）；withSum 时 Sum 为全部满足条件行的各整数列之和
+        /// </summary>
+        protected void GetEntitiesWithReference<TView>(PagedActionResult<TView> result, int pageIndex, int limit, LogicFilter filter, bool withSum, List<DataOrder> orders) where TView : class, new()
+        {
+            var query = Repository.Context.Set<TView>().Where(filter.Build<TView>());
+            result.TotalCount = query.Count();
+            result.Total = result.TotalCount;
+            if (withSum)
+            {
+                var rows = query.ToList();
+                result.Sum = new TView();
+                foreach (var property in typeof(TView).GetProperties().Where(e => e.PropertyType == typeof(int)))
+                    property.SetValue(result.Sum, rows.Sum(e => (int)property.GetValue(e)));
+            }
+            var ordered = Repository.Order(query, orders);
+            result.Data = (limit > 0 ? ordered.Skip((Math.Max(pageIndex, 1) - 1) * limit).Take(limit) : ordered).ToList();
+            result.IsSuccess = true;
+        }
+
+        protected int GetEntityCount<TView>(LogicFilter filter) where TView : class
+        {
+            return Repository.Context.Set<TView>().Count(filter.Build<TView>());
+        }
+
+        /// <summary>
+        /// 调用数据库函数（MigrationContext 中同名的方法）
+        /// </summary>
+        protected TResult GetCallFunction<TResult>(string name, IEnumerable<QueryFilterItem> filters)
+        {
+            return (TResult)typeof(MigrationContext).GetMethod(name).Invoke(Repository.Context, new object[] { new LogicFilter(filters) });
+        }
+
         protected int GetCount<TEntity>(Expression<Func<TEntity, bool>> expression) where TEntity : EntityBase
         {
             return Repository.Query(expression, null, null).Count();
@@ -188,7 +222,7 @@ namespace NORNEZA.BS.WebApi
 
         protected void UpdateEntityNoCommit<TEntity>(TEntity entity, params Expression<Func<TEntity, object>>[] fields) where TEntity : EntityBase
         {
-            Repository.SaveFields(entity, fields.Select(PropertyPath));
+            Repository.SaveFields(entity, fields.Select(RefectConstHelper.Prop));
         }
 
         protected void UpdateEntity<TEntity>(TEntity entity) where TEntity : EntityBase

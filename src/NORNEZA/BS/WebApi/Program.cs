@@ -26,7 +26,7 @@ namespace NORNEZA.BS.WebApi
 
             var app = builder.Build();
             using (var scope = app.Services.CreateScope())
-                scope.ServiceProvider.GetRequiredService<MigrationContext>().Database.EnsureCreated();
+                scope.ServiceProvider.GetRequiredService<MigrationContext>().EnsureSchema();
             app.UseMiddleware<SignInStandIn>();
             app.MapControllers();
             app.Run();

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace NORNEZA.Infrastructure.Core
 {
     /// <summary>
@@ -24,6 +26,24 @@ namespace NORNEZA.Infrastructure.Core
         public int TotalCount { get; set; }
 
         public string ErrorMessage { get; set; }
+
+        /// <summary>
+        /// 汇总查询：总行数、是否成功、检查数、完成数与汇总行（只在汇总查询中出现）
+        /// </summary>
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public int? Total { get; set; }
+
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public bool? IsSuccess { get; set; }
+
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public int? COUNTCHECK { get; set; }
+
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public int? FINISHCONUT { get; set; }
+
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public T Sum { get; set; }
     }
 
     /// <summary>

@@ -348,7 +348,7 @@ namespace NORNEZA.Infrastructure.Core
             return parts.Aggregate((a, b) => group.IsAnd ? Expression.AndAlso(a, b) : Expression.OrElse(a, b));
         }
 
-        private static Expression Rule(FilterRule rule, ParameterExpression parameter)
+        public static Expression Rule(FilterRule rule, ParameterExpression parameter)
         {
             var text = rule?.Value?.ToString();
             if (string.IsNullOrEmpty(rule?.Field) || string.IsNullOrEmpty(text))

@@ -83,6 +83,27 @@ namespace NORNEZA.Infrastructure.Core
         /// 为真时不按当前用户的组织限定数据
         /// </summary>
         public bool IgnoreDataRule { get; set; }
+
+        /// <summary>
+        /// 查询条件的比较方式
+        /// </summary>
+        public enum LogicOperator
+        {
+            EQ = 0,
+            IN = 1,
+        }
+    }
+
+    /// <summary>
+    /// 按名称的查询条件：EQ 等于，IN 属于（值为列表或逗号分隔）
+    /// </summary>
+    public class QueryFilterItem
+    {
+        public string Name { get; set; }
+
+        public object Value { get; set; }
+
+        public BaseFilter.LogicOperator Operator { get; set; }
     }
 
     /// <summary>
@@ -117,5 +138,10 @@ namespace NORNEZA.Infrastructure.Core
         public int Limit { get; set; }
 
         public string MenuParameter { get; set; }
+
+        /// <summary>
+        /// 按名称的查询条件（汇总视图用）
+        /// </summary>
+        public List<QueryFilterItem> QueryFilter { get; set; } = new List<QueryFilterItem>();
     }
 }

@@ -84,7 +84,7 @@ namespace NORNEZA.BS.WebApi.App_Start
             builder.RegisterType<FMNotificationTaskService>().As<NORNEZA.BaseData.Domain.IServices.FM.IFMNotificationTaskService>().InstancePerLifetimeScope();
             // The safety check service comes from the BS namespace, unlike the FM services around
             // it, so its interface lives under IServices.BS.
-            builder.RegisterType<BSSafeCheckService>().As<NORNEZA.BaseData.Domain.IServices.BS.IBSSafeCheckService>().InstancePerLifetimeScope();
+            builder.RegisterType<BSSafeCheckService>().AsSelf().As<NORNEZA.BaseData.Domain.IServices.BS.IBSSafeCheckService>().InstancePerLifetimeScope();
             // This interface sits directly under IServices rather than a sub-namespace, and the
             // full name must match the one consumers inject.
             builder.RegisterType<BSOperateLogService>().As<NORNEZA.BaseData.Domain.IServices.IBSOperateLogService>().InstancePerLifetimeScope();

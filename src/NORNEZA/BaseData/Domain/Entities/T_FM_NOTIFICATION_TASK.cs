@@ -27,6 +27,15 @@ namespace NORNEZA.BaseData.Domain.Entities
         /// <summary>来源表单编码</summary>
         public string SOURCE_FORMCODE { get; set; }
 
+        /// <summary>任务编码</summary>
+        public string CODE { get; set; }
+
+        /// <summary>主单据：审批待办为审批的业务单据</summary>
+        public Guid? MASTER_ID { get; set; }
+
+        /// <summary>0 待办，2 通知</summary>
+        public int NOTICE_TYPE { get; set; }
+
         public bool ISCANCEL { get; set; }
     }
 }

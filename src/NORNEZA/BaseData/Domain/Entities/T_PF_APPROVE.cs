@@ -15,6 +15,15 @@ namespace NORNEZA.BaseData.Domain.Entities
 
         public Guid? THIRDBILLID { get; set; }
 
+        /// <summary>审批标题</summary>
+        public string NAME { get; set; }
+
+        /// <summary>审批流编码（如 BS032）</summary>
+        public string FLOW_CODE { get; set; }
+
+        /// <summary>审批人待办的表单编码</summary>
+        public string TASK_FORMCODE { get; set; }
+
         [InverseProperty(nameof(T_PF_APPROVE_DETAIL.Nav_Approve))]
         public ICollection<T_PF_APPROVE_DETAIL> Nav_ApproveDetails { get; set; }
     }

@@ -22,5 +22,10 @@ namespace NORNEZA.BaseData.Domain.Entities
 
         [ForeignKey(nameof(APPROVE_USER_ID))]
         public T_FM_USER Nav_ApproveUser { get; set; }
+
+        /// <summary>节点审批状态（EnumApproveNodeStatus）</summary>
+        public int NODE_APPROVE_STATUS { get; set; }
+
+        public DateTime? NODE_APPROVE_TIME { get; set; }
     }
 }

@@ -7,6 +7,9 @@ namespace NORNEZA.BaseData.Domain.Entities
     /// <summary>审批模板明细</summary>
     public class T_PF_APPROVE_TEMP_DETAIL : EntityBase
     {
+        /// <summary>审批流编码（如 BS032），审批服务按它取审批节点</summary>
+        public string CODE { get; set; }
+
         public string NAME { get; set; }
 
         public int NUM { get; set; }

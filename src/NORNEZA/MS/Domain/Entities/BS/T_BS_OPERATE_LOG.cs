@@ -13,5 +13,13 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public OPERATEPOINT_Enums OPERATEPOINT { get; set; }
 
         public int ORDERNO { get; set; }
+
+        /// <summary>接收人</summary>
+        public Guid? USER_ID { get; set; }
+
+        public string USER_NAME { get; set; }
+
+        /// <summary>接收人待办的截止时间</summary>
+        public DateTime? TASK_ENDDT { get; set; }
     }
 }

@@ -40,8 +40,6 @@ namespace NORNEZA.MS.Domain.Entities.BS
 
         public STATECHECK STATECHECK { get; set; }
 
-        public int STATUCHECK { get; set; }
-
         public int RISKSTATE { get; set; }
 
         public int ENABLE_STATUS { get; set; }
