@@ -259,7 +259,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 // The route string passed here must match this action's route so the callback can
                 // be dispatched to it.
-                return  ApproveCallBackService.CallBackNew("BS/BSSafeCheck/CheckAuditEndNew", entity, true);
+                return entity.STATUS == 0 ? BackApproveOverRideQJH(entity) : ApproveCallBackService.CallBackNew("BS/BSSafeCheck/CheckAuditEndNew", entity, true);
 
             });
         }

@@ -41,7 +41,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeExecute(() =>
             {
-                return ApproveCallBackService.CallBackNew( "BS/BSSafeCheck/CheckPlanAuditEndNew",entity,true);
+                return entity.STATUS == 0 ? BackApproveOverRideQJHCJH(entity) : ApproveCallBackService.CallBackNew( "BS/BSSafeCheck/CheckPlanAuditEndNew",entity,true);
             });
         }
 
