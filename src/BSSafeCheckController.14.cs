@@ -525,13 +525,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     {
                                         item.Nav_UserDeal = userDeal;
                                     }
-                                    if (item.ISCHECKSIGN)
+                                }
+                                if (item.ISCHECKSIGN)
+                                {
+                                    var userCheck = ListUser.FirstOrDefault(e => e.ID == item.CHECK_USER_ID.Value);
+                                    if (userCheck != null)
                                     {
-                                        var userCheck = ListUser.FirstOrDefault(e => e.ID == item.CHECK_USER_ID.Value);
-                                        if (userCheck != null)
-                                        {
-                                            item.Nav_UserCheck = userCheck;
-                                        }
+                                        item.Nav_UserCheck = userCheck;
                                     }
                                 }
                             }

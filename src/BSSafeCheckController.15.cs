@@ -27,8 +27,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeGetPagedData<T_HM_RISK_AREA>(result =>
             {
-                // A null filter leaves the area list unnarrowed, which is the result when no mine
-                // type is given or no production unit matches it.
+                // A null filter leaves the area list unnarrowed, which is the result when neither
+                // the filter nor the user's department gives a mine type, or no production unit
+                // matches it.
                 Expression<Func<T_HM_RISK_AREA, bool>> bjg = null;
                 List<int> listMineType = new List<int>();
                 if (pageFilter.FilterGroup.Groups.Count() > 0)
@@ -79,7 +80,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                     }
                 }
-                if (listMineType == null)
+                if (listMineType.Count == 0)
                 {
                     listMineType = UserService.GetMineType(null);
                 }

@@ -406,7 +406,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         || (int)c.check.STATECHECK == 30
                         || (int)c.check.STATECHECK == 40) ? "已归档" : "处理中") : "手动上报"),
                         stateCheck = (c.check != null ? c.check.STATECHECK.GetDescription() : "手动上报"), 
-                        stateSubmit = sub==null? c.check.STATECHECK==STATECHECK.不符合?"无需整改":"": !sub.ISORDEREND ? ((!sub.SUBMIT_STATUS.HasValue ||sub.SUBMIT_STATUS.Value >= 20) ? "处理中" : "草稿") : "已归档",
+                        stateSubmit = sub==null? c.check.STATECHECK==STATECHECK.符合?"无需整改":"": !sub.ISORDEREND ? ((!sub.SUBMIT_STATUS.HasValue ||sub.SUBMIT_STATUS.Value >= 20) ? "处理中" : "草稿") : "已归档",
                         SUBMIT_TYPE = c.check != null ? SUBMIT_TYPE.隐患整改: SUBMIT_TYPE.手动上报,
                         CREATE_TIME=c.check==null? sub==null?null:sub.CREATE_TIME:c.check.CREATE_TIME,
                         Nav_Submit = sub

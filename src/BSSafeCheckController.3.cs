@@ -165,13 +165,13 @@ public partial class BSSafeCheckController : AuthorizeApiController<T_BS_SAFE_CH
             var checkDetailIds = result.Nav_ListSafeCheckDetail.Select(i => i.ID).Distinct();
             //检查明细检查人员中间表
             var tempFilter = new BaseFilter(result.ORG_ID);
-            // ISMAINCHECK is not in this projection, so the main-first ordering below sorts on
-            // unloaded values.
+            // ISMAINCHECK must stay in this projection; the main-first ordering below sorts on it.
             tempFilter.SelectField = new List<string>()
             {
                 "USER_ID",
                 "SAFE_CHECK_DETAIL_ID",
-                "SAFE_CHECK_ID"
+                "SAFE_CHECK_ID",
+                "ISMAINCHECK"
             };
             // Inspector links are loaded per check and then split out to each detail by
             // SAFE_CHECK_DETAIL_ID.

@@ -21,7 +21,7 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public int? BSZY { get; set; }
 
         /// <summary>计划人</summary>
-        public string USERID { get; set; }
+        public Guid? USERID { get; set; }
 
         public STATECHECK? STATECHECK { get; set; }
 
