@@ -43,6 +43,11 @@ namespace NORNEZA.BS.WebApi.Tests
             result = await api.Post("CheckType/Entities", new { Keyword = "RG-C3" });
             Assert.Equal(new[] { 3 }, Nums(result));
 
+            var question = new T_BS_CHECK_QUESTION { ID = Guid.NewGuid(), DESCREPTION = "RG-enum", QUESTION_LEVEL = NORNEZA.MS.Domain.Enums.BSQuestionLevelEnum.S, ORG_ID = ApiFactory.OrgId };
+            api.Insert(question);
+            result = await api.Post("CheckQuestion/Entities", new { FilterGroup = new { Rules = new object[] { new { Field = "DESCREPTION", Operate = 1, Value = "RG-enum" }, new { Field = "QUESTION_LEVEL", Operate = 5, Value = "20" } } } });
+            Assert.Single((JArray)result["Data"]);
+
             var bad = await api.Post("CheckType/Entities", new { FilterGroup = new { Rules = new[] { new { Field = "NO_SUCH_FIELD", Operate = 1, Value = "1" } } } });
             Assert.False((bool)bad["IsSuccessful"]);
         }

@@ -368,6 +368,12 @@ namespace NORNEZA.Infrastructure.Core
                     return Expression.Call(typeof(Enumerable), nameof(Enumerable.Contains), new[] { member.Type }, Parameter(list, values), member);
             }
             var value = Parameter(Convert(text, type), member.Type);
+            if (type.IsEnum && rule.Operate != FilterOperate.Equal && rule.Operate != FilterOperate.NotEqual)
+            {
+                var number = member.Type == type ? typeof(int) : typeof(int?);
+                member = Expression.Convert(member, number);
+                value = Expression.Convert(value, number);
+            }
             if (member.Type == typeof(string) && rule.Operate != FilterOperate.Equal && rule.Operate != FilterOperate.NotEqual)
             {
                 member = Expression.Call(typeof(string).GetMethod(nameof(string.Compare), new[] { typeof(string), typeof(string) }), member, value);
