@@ -70,6 +70,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (isnew)
                 {
+                    safecheck ??= new T_BS_SAFE_CHECK();
                     safecheck.Nav_ListCheckRiskArea = new List<T_BS_SAFE_CHECK_RISK_AREA>();
                     safecheck.Nav_ListCheckProject = new List<T_BS_SAFE_CHECK_PROJECT>();
                     safecheck.Nav_ListCheckProjectCategory = new List<T_BS_SAFE_CHECK_PROJECT_CATEGORY>();

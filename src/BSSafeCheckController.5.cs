@@ -868,6 +868,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         if (listDelProjectID != null) BantchDeleteEntityNoCommit<T_BS_SAFE_CHECK_PROJECT>(listDelProjectID);
                         if (listDelCategoryID != null) BantchDeleteEntityNoCommit<T_BS_SAFE_CHECK_PROJECT_CATEGORY>(listDelCategoryID);
                         if (listDelUserIDs != null) BantchDeleteEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_USER>(listDelUserIDs);
+                        if (task != null) UpdateEntityNoCommit(task);
                     },
                         entity.APPROVE_ID,
                         null,

@@ -96,7 +96,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // stays false and later details are not checked. The check runs after the
                         // current user's row has been set to 60 in this same pass, so the caller's
                         // own rows never hold it back.
-                        myTaskDetailUser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => e.SAFECHECKSTATE < 60);
+                        myTaskDetailUser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => e.SAFECHECKSTATE.GetValueOrDefault() < 60);
                         if (myTaskDetailUser != null)
                         {
                             isUpdateIsShowPrint = false;

@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using System.Net.Http.Headers;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
@@ -49,6 +50,13 @@ namespace NORNEZA.BS.WebApi.Tests
         {
             using var scope = Services.CreateScope();
             return scope.ServiceProvider.GetRequiredService<MigrationContext>().Set<T>().Find(id);
+        }
+
+        /// <summary>Rows of one table that match, read directly.</summary>
+        public List<T> Rows<T>(Expression<Func<T, bool>> where) where T : EntityBase
+        {
+            using var scope = Services.CreateScope();
+            return scope.ServiceProvider.GetRequiredService<MigrationContext>().Set<T>().Where(where).ToList();
         }
 
         public HttpClient Client(Guid? userId = null)

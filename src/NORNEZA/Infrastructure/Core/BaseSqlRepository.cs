@@ -136,7 +136,7 @@ namespace NORNEZA.Infrastructure.Core
         #region 保存与删除
 
         /// <summary>
-        /// 排队保存：库中没有的行插入，已有的行整行更新
+        /// 排队保存：库中没有的行插入（修改时间同创建时间），已有的行整行更新
         /// </summary>
         public void Save<T>(IEnumerable<T> entities) where T : EntityBase
         {
@@ -164,19 +164,19 @@ namespace NORNEZA.Infrastructure.Core
         }
 
         /// <summary>
-        /// 排队删除
+        /// 排队删除；库中的行带着列值删除，使子表行先于其主表行删除
         /// </summary>
         public void Delete<T>(IEnumerable<Guid> ids) where T : EntityBase, new()
         {
             var list = ids?.Distinct().ToList() ?? new List<Guid>();
-            var stored = Stored<T>(list);
+            var stored = Context.Set<T>().AsNoTracking().Where(e => list.Contains(e.ID)).ToDictionary(e => e.ID);
             foreach (var id in list)
             {
                 var entry = Context.Set<T>().Local.FindEntry(id);
                 if (entry != null)
                     entry.State = entry.State == EntityState.Added ? EntityState.Detached : EntityState.Deleted;
-                else if (stored.Contains(id))
-                    Context.Entry(new T { ID = id }).State = EntityState.Deleted;
+                else if (stored.TryGetValue(id, out var row))
+                    Context.Entry(row).State = EntityState.Deleted;
             }
         }
 
@@ -226,6 +226,7 @@ namespace NORNEZA.Infrastructure.Core
             if (!stored && tracked?.State != EntityState.Modified && tracked?.State != EntityState.Unchanged)
             {
                 entity.CREATE_TIME ??= now;
+                entity.MODIFY_TIME ??= entity.CREATE_TIME;
                 entity.CREATER_ID ??= session?.UserID;
                 entity.ORG_ID ??= session?.OrgId;
                 fields = null;
