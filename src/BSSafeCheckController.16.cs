@@ -185,15 +185,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         SAFE_CHECK_QUESTION_ID = item.CHECK_QUESTION_ID,
                     });
                     // Every inspector is linked to every detail. With 3 details and 2 users this
-                    // gives 6 rows. SAFE_CHECK_ID is copied from the user entry, not from the
-                    // request.
+                    // gives 6 rows.
                     foreach (var user in listUser)
                     {
                         listDetailUser.Add(new T_BS_SAFE_CHECK_DETAIL_USER()
                         {
                             ID = Guid.NewGuid(),
                             USER_ID = user.USER_ID,
-                            SAFE_CHECK_ID = user.SAFE_CHECK_ID,
+                            SAFE_CHECK_ID = entity.SAFE_CHECK_ID,
                             SAFE_CHECK_DETAIL_ID = item.ID,
                             SAFECHECKSTATE = user.SAFECHECKSTATE,
                             ISMAINCHECK = user.ISMAINCHECK,

@@ -494,6 +494,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         null, listUserIDLog, ListNoticeUserNamelog, entity.ORG_ID, null, null, false, taskCheck.TASK_ENDDT);
                     }
                 }
+                STATECHECK stateIn = entity.STATECHECK;
                 entity.STATECHECK = STATECHECK.Checking;
                 IEnumerable<T_BS_SAFE_CHECK_DETAIL_USER> useroklist = this.GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>
                (e => e.SAFE_CHECK_ID == entity.ID && e.USER_ID != UserID && e.SAFECHECKSTATE.HasValue && e.SAFECHECKSTATE != 80);
@@ -619,7 +620,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    if (entity.STATECHECK == STATECHECK.Checkaudit && entity.APPROVE_CHECKAUDIT_ID != null)
+                    if (stateIn == STATECHECK.Checkaudit && entity.APPROVE_CHECKAUDIT_ID != null)
                     {
                         if (entity.TaskID != Guid.Empty)
                         {

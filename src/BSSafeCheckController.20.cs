@@ -57,9 +57,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     return 0;
 
                 T_BS_SAFE_CHECK_DETAIL_USER? CheckUser = null!;
-                // If the login user is main checker on any detail that already has questions, the
-                // whole request is refused. Details where the user is not main checker are
-                // skipped, and so are their questions.
+                // If the login user is main checker on any detail that already has questions other
+                // than the fixed "无" (no problem) answer, the whole request is refused. Details where
+                // the user is not main checker are skipped, and so are their questions.
                 foreach (var item in model.Nav_ListSafeCheckDetail)
                 {
                     CheckUser = item.Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISMAINCHECK && e.USER_ID == LoginID);
@@ -68,7 +68,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     else
                     {
                         //如果有问题数据需要整改
-                        if (item.Nav_ListCheckDetailQuestion != null && item.Nav_ListCheckDetailQuestion.Any())
+                        if (item.Nav_ListCheckDetailQuestion != null && item.Nav_ListCheckDetailQuestion.Any(e => e.SAFE_CHECK_QUESTION_ID != new Guid("55555555-5555-5555-5555-555555555555")))
                         {
                             return 0;
                         }

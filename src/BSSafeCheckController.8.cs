@@ -280,6 +280,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         rdetils.Add(detail);
                     }
                 }
+                result.Nav_ListSafeCheckDetail = rdetils;
 
                 return result;
 

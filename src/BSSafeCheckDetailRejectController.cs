@@ -369,7 +369,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     if (entity != null) UpdateEntityNoCommit(entity);
 
-                    UpdateEntityNoCommit(entity);
+                    UpdateEntityNoCommit(Reject);
 
                     if (Reject.RESULT == MS.Domain.Enums.RejectResult.Change) UpdateEntityNoCommit(ResultOld);
 
