@@ -114,6 +114,7 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.All(ToDos(api, approve.ID), e => Assert.Equal(1, e.NOTICE_STATUS));
             var showPrint = ToDos(api, plan).Where(e => e.SOURCE_FORMCODE == "BS032_SHOWPRINT" && e.NOTICE_STATUS == 0);
             Assert.Equal(new[] { Checker1, Checker2, Checker3 }, showPrint.Select(e => e.USER_ID).Order());
+            Assert.Equal(Checker1, ToDos(api, plan).Single(e => e.SOURCE_FORMCODE == "BS057" && e.NOTICE_TITLE.EndsWith("-检查登记")).USER_ID);
         }
 
         [Fact]

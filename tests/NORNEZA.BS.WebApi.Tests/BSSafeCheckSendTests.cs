@@ -24,7 +24,7 @@ namespace NORNEZA.BS.WebApi.Tests
 
         /// <summary>The checker confirms with their BS032_SHOWPRINT to-do.</summary>
         private Task<JObject> Confirm(Guid plan, Guid checker) =>
-            api.Post("BSSafeCheck/sendCheck", new { Keyword = plan.ToString(), Parameter1 = ToDos(api, plan).Single(e => e.USER_ID == checker).ID.ToString() }, checker);
+            api.Post("BSSafeCheck/sendCheck", new { Keyword = plan.ToString(), Parameter1 = ToDos(api, plan).Where(e => e.SOURCE_FORMCODE == "BS032_SHOWPRINT").Single(e => e.USER_ID == checker).ID.ToString() }, checker);
 
         private Task<JObject> Change(Guid plan, Guid old, Guid now, Guid? by = null) => api.Post("BSSafeCheck/UpdateChecker", new { ID = plan, USERID_OLD = old, USERID = now }, by);
 
@@ -47,7 +47,7 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.True((bool)(await Change(plan, Checker3, Checker4))["Data"]);
 
             Assert.Equal(new[] { Checker1, Checker1, Checker2, Checker4 }, api.Rows<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == plan).Select(e => e.USER_ID).Order());
-            Assert.Equal("检查员丁", ToDos(api, plan).Single(e => e.USER_ID == Checker4).USER_NAME);
+            Assert.Equal("检查员丁", ToDos(api, plan).Where(e => e.SOURCE_FORMCODE == "BS032_SHOWPRINT").Single(e => e.USER_ID == Checker4).USER_NAME);
             Assert.Equal("检查员丁,检查员乙,检查员甲", string.Join(",", api.Find<T_BS_SAFE_CHECK>(plan).CheckUsers.Split(',').Order(StringComparer.Ordinal)));
             Assert.Single(api.Rows<T_PF_SYS_LOG>(e => e.LOG_TITLE == "检查记录人员替换" && e.LOG_DATA.Contains(plan.ToString())));
             Assert.Equal(new[] { "检查员丁", "检查员乙", "检查员甲" }, await Changeable(plan));
@@ -63,9 +63,9 @@ namespace NORNEZA.BS.WebApi.Tests
             {
                 Assert.True((bool)(await Confirm(plan, checker))["Data"]);
                 Assert.Equal(STATECHECK.DRAFT, api.Find<T_BS_SAFE_CHECK>(plan).STATECHECK);
-                Assert.Equal(1, ToDos(api, plan).Single(e => e.USER_ID == checker).NOTICE_STATUS);
+                Assert.Equal(1, ToDos(api, plan).Where(e => e.SOURCE_FORMCODE == "BS032_SHOWPRINT").Single(e => e.USER_ID == checker).NOTICE_STATUS);
             }
-            Assert.Equal(0, ToDos(api, plan).Single(e => e.USER_ID == Checker3).NOTICE_STATUS);
+            Assert.Equal(0, ToDos(api, plan).Where(e => e.SOURCE_FORMCODE == "BS032_SHOWPRINT").Single(e => e.USER_ID == Checker3).NOTICE_STATUS);
             Assert.All(api.Rows<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == plan && e.USER_ID != Checker3), e => Assert.Equal(60, e.SAFECHECKSTATE));
 
             await Confirm(plan, Checker3);

@@ -125,7 +125,8 @@ namespace NORNEZA.BaseData.Services.DomainServices
         #region 审批通过后的业务步骤
 
         /// <summary>
-        /// 检查计划审批通过：计划归档，每个检查人收到下发确认的待办（BS032_SHOWPRINT，sendCheck 完成）
+        /// 检查计划审批通过：计划归档，每个检查人收到下发确认的待办（BS032_SHOWPRINT，sendCheck 完成），
+        /// 主检查人另收到检查登记的待办（BS057，登记结果时完成）
         /// </summary>
         private void CheckPlanApproved(T_PF_APPROVE approve)
         {
@@ -138,6 +139,8 @@ namespace NORNEZA.BaseData.Services.DomainServices
             var now = DateTime.Now;
             var endTime = notificationTaskService.GetTaskEndTime(FMTASKTYPE.安全检查表, check.ORG_ID ?? Guid.Empty, now, null, check.LIMITDATETIME);
             repository.Save(users.Select(e => notificationTaskService.InsertUserNoticeTaskModel(check.NAME, check.ID, check.ORG_ID, e.USER_ID, e.Nav_User?.NAME, now, endTime, 0, "BS032_SHOWPRINT")));
+            var register = check.NAME.Replace("任务表", "记录表") + "-检查登记";
+            repository.Save(users.Where(e => e.ISMAINCHECK).Select(e => notificationTaskService.InsertUserNoticeTaskModel(register, check.ID, check.ORG_ID, e.USER_ID, e.Nav_User?.NAME, now, endTime, 0, "BS057")));
         }
 
         /// <summary>
