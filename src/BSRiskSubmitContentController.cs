@@ -9,12 +9,7 @@ using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.Utility.Common;
-using NORNEZA.Utility.FlowCommon;
-using NORNEZA.Utility.Extension;
-using TaskStatus = NORNEZA.BaseData.Domain.Enum.TaskStatus;
 using NORNEZA.Infrastructure.Api;
-using NORNEZA.Utility.Manager;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {

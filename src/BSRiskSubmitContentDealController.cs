@@ -2,22 +2,16 @@ using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.BaseData.Domain.IServices;
-using NORNEZA.BaseData.Domain.Enum;
 
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
 
 using Microsoft.AspNetCore.Mvc;
 using System;
-using NORNEZA.Utility.FlowCommon;
-using NORNEZA.Utility.Common;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Utility;
-using NORNEZA.Utility.Extension;
-using NORNEZA.MS.Domain.SearchParamEntities;
 using Autofac.Core;
-using NORNEZA.MS.Domain.Comparer.MS;
 using Newtonsoft.Json;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api

@@ -5,26 +5,15 @@ using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Autofac.Core;
-using log4net.Repository.Hierarchy;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore.Update.Internal;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
-        /// <summary>
-        /// 待办
-        /// </summary>
-        private NORNEZA.BaseData.Domain.IServices.FM.IFMNotificationTaskService NotificationTaskService { get; set; }
-
-        /// <summary>
-        /// 操作记录
-        /// </summary>
-        private NORNEZA.BaseData.Domain.IServices.IBSOperateLogService OperateLogService { get; set; }
-
         /// <summary>
         /// 操作（整改）
         /// </summary>
@@ -137,11 +126,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         entity.ISDEALSIGN = false;
                         /***待办***/
                         var endTime = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.BS044_UPLOAD, (Guid)entity.ORG_ID!, DateTime.Now, null, content.LastDateUser);
-                        notice = NotificationTaskService.InsertUserNoticeTaskModel("责任人确认整改：" + entity.NAME, entity.ID, entity.ORG_ID, (Guid)entity.DEAL_USER_ID!, userDealNmae, DateTime.Now, endTime, src__METABLE_NAME: "BS044_CHECK");
+                        notice = NotificationTaskService.InsertUserNoticeTaskModel("责任人确认整改：" + entity.NAME, entity.ID, entity.ORG_ID, (Guid)entity.DEAL_USER_ID!, userDealNmae, DateTime.Now, endTime, 0, "BS044_CHECK");
 
                         NORNEZA.BaseData.Domain.Entities.T_FM_NOTIFICATION_TASK? task = null;
 
-                        GetEntityTask(entity.TaskID, ref task, src__METABLE_NAME: "BS044_SHOWPRINT");
+                        GetEntityTask(entity.TaskID, ref task, "BS044_SHOWPRINT");
 
                         DateTime? taskCompDt = null;
                         if (null != task)

@@ -1,20 +1,16 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.Entities.PM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.BaseData.Domain.Request.FM;
-using NORNEZA.BaseData.Domain.Request.IndexEntry;
 using NORNEZA.BaseData.Services.Sys;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
-using NORNEZA.Infrastructure.EF.Validations;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.Qualification.Personnel;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
@@ -26,27 +22,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     /// 隐患整改
     /// </summary>
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
-        /// <summary>
-        /// 审批流程计划服务
-        /// </summary>
-        private IFMFlowPermitService MFlowPermitService { get; set; }
-
-        /// <summary>
-        /// 服务
-        /// </summary>
-        private IPFApproveCallBackService ApproveCallBackService { get; set; }
-        /// <summary>
-        /// 服务
-        /// </summary>
-        private IFMNotificationTaskService NotificationTaskService { get; set; }
-        /// <summary>
-        /// 操作记录服务
-        /// </summary>
-        private IBSOperateLogService OperateLogService { get; set; }
-
         /// <summary>
         /// 验证提交是否合理
         /// </summary>
@@ -253,6 +230,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             });
         }
 
+        [NonAction]
         public T_BS_RISK_SUBMIT_CONTENT_DEAL_USERSIGN GetDign(Guid USER_ID, Guid DEAL_ID, Guid LoginID, Guid ORG_ID, ref T_FM_USER modelUser)
         {
             // Takes the first signature file of the user; a user with no signature file makes the
@@ -310,6 +288,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// </summary>
         /// <param name="TaskID"></param>
         /// <param name="task"></param>
+        [NonAction]
         public void GetEntityTask(Guid TaskID, ref T_FM_NOTIFICATION_TASK task, string SOURCE_FORMCODE = "")
         {
             // An empty id leaves task untouched, so callers must initialise it and check for null.
@@ -324,7 +303,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     task.SOURCE_FORMCODE = SOURCE_FORMCODE;
                 }
                 if (task.TASK_ENDDT >= task.TASK_DT)
-                    task.NOTICE_STATUS = DataHelper.GetInt(FMNoticeStatusEnum.Untreated);
+                    task.NOTICE_STATUS = DataHelper.GetInt(FMNoticeStatusEnum.Normal);
                 else
                     task.NOTICE_STATUS = DataHelper.GetInt(FMNoticeStatusEnum.Overdue);
             }

@@ -5,39 +5,24 @@ using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.BaseData.Services;
 using NORNEZA.BS.Services.Flow;
-using NORNEZA.Data.Migrations;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.TS;
 using NORNEZA.MS.Domain.Enums.BS;
-using NORNEZA.MS.Services;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using BSItem = NORNEZA.MS.Domain.Entities.BS.T_BS_ITEM;
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
     /// <summary>
     /// 手动隐患上报表 控制器类
     /// 主要用作增删改查操作
     /// </summary>
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<MS.Domain.Entities.BS.T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<MS.Domain.Entities.BS.T_BS_RISK_SUBMIT>
     {
-        #region 属性注入
-        /// <summary>
-        /// 审批相关回调
-        /// </summary>
-        private IPFApproveCallBackService ApproveCallBackService { get; set; }
-        /// <summary>
-        /// 待办相关
-        /// </summary>
-        private IFMNotificationTaskService NotificationTaskService { get; set; }
-        #endregion
         #region Action
         /// <summary>
         /// 分页获取数据
@@ -100,7 +85,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         public PagedActionResult<MS.Domain.Entities.BS.T_BS_RISK_SUBMIT_CONTENT> ContentOrderPaged([FromBody] KeywordPageFilter pageFilter)
         {
             //分页参数对象
-            return SafeGetPagedData(result =>
+            return SafeGetPagedData<MS.Domain.Entities.BS.T_BS_RISK_SUBMIT_CONTENT>(result =>
             {
                 var where = PredicateExtensionses.True<T_BS_RISK_SUBMIT_CONTENT>();
                 //执行分页扩展方法
@@ -120,7 +105,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         public PagedActionResult<MS.Domain.Entities.BS.T_BS_RISK_SUBMIT_CONTENT_DEAL> ContentDetailOrderPaged([FromBody] KeywordPageFilter pageFilter)
         {
             //分页参数对象
-            return SafeGetPagedData(result =>
+            return SafeGetPagedData<MS.Domain.Entities.BS.T_BS_RISK_SUBMIT_CONTENT_DEAL>(result =>
             {
                 var where = PredicateExtensionses.True<T_BS_RISK_SUBMIT_CONTENT_DEAL>();
                 //执行分页扩展方法
@@ -253,7 +238,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        if (user.Nav_Department.DEPARTMENT_TYPE == (int)WorkFlowStep.Team)
+                        if (user.Nav_Department.DEPARTMENT_TYPE == (int)MS.Domain.Enums.FMDepartmentTypeEnum.Team)
                         {
                             if (user.Nav_Department.USER_ID != null)
                             {

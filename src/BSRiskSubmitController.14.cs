@@ -16,8 +16,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     ///  安全风险隐患管理模块
     /// </summary>
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
         #region 种类统计 集团公司按企业检索风险隐患及安全整改、安全检查检索详情
 

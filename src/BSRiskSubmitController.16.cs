@@ -9,23 +9,15 @@ using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
-using NORNEZA.Infrastructure.WebApi;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.DM;
-using NORNEZA.MS.Domain.Entities.HL;
-using NORNEZA.MS.Domain.Entities.MM;
 using NORNEZA.MS.Domain.Entities.PF;
-using NORNEZA.MS.Domain.Entities.PM;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
-using NORNEZA.WebApi.Entities.OP;
-using DM.Service.WebApi.Utilitys;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
-using NORNEZA.Utility.FrameWord.Modul;
 using NORNEZA.BaseData.Domain.IServices;
-using NORNEZA.Common.Enums;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
@@ -232,7 +224,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("GetDpartMentMasterInfo")]
         public PagedActionResult<T_FM_DEPARTMENT> GetDpartMentMasterInfo([FromBody] KeywordPageFilter pageFilter)
         {
-            return SafeGetPagedData((result) =>
+            return SafeGetPagedData<T_FM_DEPARTMENT>((result) =>
             {
                 Expression<Func<T_FM_DEPARTMENT, bool>> filter = e => !e.IS_DELETED && e.ENABLE_STATUS == 0 && e.ORG_ID == pageFilter.OrgId;
                 var orderData = GetOrderPageEntities(filter, pageFilter, nameof(T_FM_DEPARTMENT.Nav_User));
@@ -303,7 +295,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("OrderPagedQuestion")]
         public PagedActionResult<T_BS_CHECK_QUESTION> OrderPagedQuestion([FromBody] KeywordPageFilter pageFilter)
         {
-            return SafeGetPagedData((result) =>
+            return SafeGetPagedData<T_BS_CHECK_QUESTION>((result) =>
             {
                 var pageData = GetOrderPageEntities<T_BS_CHECK_QUESTION>(null, pageFilter, null) as PagedActionResult<T_BS_CHECK_QUESTION>;
                 if (pageData.TotalCount > 0)

@@ -11,15 +11,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     /// BSRiskSubmit 控制器
     /// </summary>
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
-        #region 服务注入
-        /// <summary>
-        /// 审批流处理服务
-        /// </summary>
-        private BaseData.Domain.IServices.FM.IFMFlowPermitService MFlowPermitService { get; set; }
-        #endregion
 
         /// <summary>
         /// 更新记录集合
@@ -400,7 +393,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         if (listRiskQuestionReason != null && listRiskQuestionReason.Any())
                             BantchSaveEntityNoCommit(listRiskQuestionReason);
                        
-                    }, notices, guidsApprove, userId, "BS073_SHOWPRINT", null, listTaskDepartmentID, BaseData.Domain.Enums.FMTASKTYPE.YHSB,null,null,110,entity.ID!.Value,types, infos);
+                    }, notices, guidsApprove, userId, "BS073_SHOWPRINT", null, listTaskDepartmentID, BaseData.Domain.Enums.FMTASKTYPE.YHSB,null,null,110,entity.ID,types, infos);
                 }
 
                 return true;

@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
-    [Route("api/BS/BSRiskSubmit")]
     public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
         [HttpPost]

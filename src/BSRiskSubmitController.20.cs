@@ -1,23 +1,9 @@
-using NORNEZA.BaseData.Domain.Dto.PF;
 using NORNEZA.BaseData.Domain.Entities;
-using NORNEZA.BaseData.Domain.Extensions;
-using NORNEZA.BaseData.Domain.Models;
-using NORNEZA.BaseData.Domain.Models.APPROVE;
-using NORNEZA.BaseData.Domain.Types;
-using NORNEZA.BaseData.Services.Contracts;
-using NORNEZA.BS.Services.RiskSubmit.Contracts;
-using NORNEZA.Data.Migrations.Migrations;
 using NORNEZA.Infrastructure.Api;
-using NORNEZA.Infrastructure.Api.Attributes;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.Utility;
-using NORNEZA.MS.Domain.Dto.BS;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums.BS;
-using NORNEZA.MS.Domain.Models.BS.RiskSubmitContent;
-using NORNEZA.MS.Services.WfRiskSubmitIntimal.Contracts;
 using NORNEZA.Utility;
-using NORNEZA.Utility.Dto;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -38,6 +24,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// </summary>
         /// <param name="entity"></param>
         /// <returns></returns>
+        [NonAction]
         public bool RiskDealAppBackModify(T_PF_APPROVE entity)
         {
             T_PF_APPROVE modelApp = null;

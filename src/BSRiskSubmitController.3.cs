@@ -1,24 +1,18 @@
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
 	using NORNEZA.Infrastructure.Core;
-	using NORNEZA.MS.Domain.Entities.System;
     using NORNEZA.Utility;
-    using AutoMapper;
     using Microsoft.AspNetCore.Http;
     using Microsoft.AspNetCore.Mvc;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Linq.Expressions;
-    using NORNEZA.Utility.Filters;
-    using NORNEZA.Utility.Helps;
-    using NORNEZA.Infrastructure.EF.Cache;
     using NORNEZA.MS.Domain.Entities.BS;
 
     /// <summary>
     ///     隐患排查提交
     /// </summary>
-    [Route("api/BS/BSRiskSubmit")]
     public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
         /// <summary>
@@ -104,6 +98,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         /// per row. Rows with no causes get an empty list; if no row has any, the lists are left as
         /// they were.
         /// </summary>
+        [NonAction]
         public void GetListContentRiskQuestionReason(List<T_BS_RISK_SUBMIT_CONTENT> listContent)
         {
             if (listContent != null && listContent.Count > 0)
@@ -163,7 +158,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // Several check items can share a question, so rows are made distinct by question
                 // ID and sorted by description before counting and paging.
                 var checkQuestionList = GetEntities<T_BS_CHECK_MAIN>(filter, pageFilter)
-                    .Select(e => new { Nav_CheckQuestion = e.Nav_CheckQuestion, QUESTION_LEVEL = e.QUESTION_LEVEL }).Where(e => e.Nav_CheckQuestion != null).Distinct(e => e.Nav_CheckQuestion.ID).OrderBy(e=>e.Nav_CheckQuestion.DESCREPTION);
+                    .Select(e => new { Nav_CheckQuestion = e.Nav_CheckQuestion, QUESTION_LEVEL = e.QUESTION_LEVEL }).Where(e => e.Nav_CheckQuestion != null).DistinctBy(e => e.Nav_CheckQuestion.ID).OrderBy(e=>e.Nav_CheckQuestion.DESCREPTION);
                 result.TotalCount = checkQuestionList.Count();
                 var resultList=new List<T_BS_CHECK_QUESTION>();
                 // PageIndex is 1-based: with Limit 20, page 3 skips 40 rows and takes rows 41 to
@@ -187,7 +182,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 Expression<Func<T_BS_CHECK_MAIN, bool>> filter = e => !e.IS_DELETED ;
                 // All distinct questions are loaded into memory, then counted and paged there.
                 var checkQuestionList = GetEntities<T_BS_CHECK_MAIN>(filter, pageFilter, "Nav_CheckQuestion")
-                    .Select(e => e.Nav_CheckQuestion).Distinct(e => e.ID).ToList();
+                    .Select(e => e.Nav_CheckQuestion).DistinctBy(e => e.ID).ToList();
                 result.TotalCount = checkQuestionList.Count;
                 var finalList = checkQuestionList
                     .Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)

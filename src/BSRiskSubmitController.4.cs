@@ -12,7 +12,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Entities.SY;
 using NORNEZA.BaseData.Domain.Enums;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api

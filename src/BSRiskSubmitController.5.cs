@@ -1,28 +1,20 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
-using NORNEZA.BaseData.Domain.Enums.FM;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.BaseData.Domain.Models.FM;
 using NORNEZA.BaseData.Services;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.EF;
-using NORNEZA.MS.Domain.DataExport.BS;
 using NORNEZA.MS.Domain.Entities;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.Models;
-using NORNEZA.MS.Domain.Statics;
-using NORNEZA.MS.Services.Util;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using NORNEZA.MS.Domain.IServices.BS;
-using NORNEZA.MS.Services.BS;
 using System.Linq;
 using Autofac.Core;
 
@@ -31,11 +23,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     /// 重大隐患上报Api接口
     /// </summary>
-    [Route("api/BS/BSRiskSubmit")]//路由
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
-        private IFMFlowPermitService MFlowPermitService { get; set; }
-
         /// <summary>
         /// 重大隐患上报新增编辑CRUD方法
         /// </summary>
@@ -177,7 +166,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             item.Nav_SafeCheckDetail = this.GetEntity<T_BS_SAFE_CHECK_DETAIL>(e => e.ID == item.SAFE_CHECK_DETAIL_ID);
                         }
-                        if (item.Nav_SafeCheckDetail != null && item.Nav_SafeCheckDetail.CHECKRESULT == (int)CheckResultENUM.问题)
+                        if (item.Nav_SafeCheckDetail != null && item.Nav_SafeCheckDetail.CHECKRESULT == (int)CHECKRESULTEnum.问题)
                         {
                             if (item.Nav_CheckMain == null && item.CHECK_MAIN_ID != null)
                             {

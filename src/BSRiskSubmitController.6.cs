@@ -2,10 +2,8 @@ using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.Core.Ef;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.PF;
-using NORNEZA.MS.Domain.Entities.Sample;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -23,14 +21,8 @@ using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
-        /// <summary>
-        /// 回调服务
-        /// </summary>
-        private IPFApproveCallBackService ApproveCallBackService { get; set; }
-
         /// <summary>
         /// 物理删除整个风险管理申请（包括历史审批数据，只打回草稿状态并保留审批人的不清除）
         /// </summary>

@@ -3,9 +3,9 @@ using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain;
 using NORNEZA.MS.Domain.Entities;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Extend;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
@@ -14,9 +14,6 @@ using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.BaseData.Services.FM;
-using NORNEZA.Utility.Charting.Data;
-using NORNEZA.MS.Domain.IServices;
 using System.Collections.Generic;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api

@@ -1,14 +1,13 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Enums;
-using NORNEZA.BaseData.Domain.IRepositories;
 using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.IServices;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Microsoft.AspNetCore.Mvc;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api

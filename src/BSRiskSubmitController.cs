@@ -1,27 +1,13 @@
-using NORNEZA.Infrastructure.Api.Filter;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.API.Controllers.Api;
-using NORNEZA.Infrastructure.Core.Log;
-using NORNEZA.MS.Domain.Redis;
 using NORNEZA.Utility;
-using NORNEZA.MS.Domain.IServices;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;
-using NORNEZA.MS.Domain.Entities.Identity;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Dtos.BS;
 using Microsoft.AspNetCore.Http;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.Entities.NAE;
-using NORNEZA.MS.Domain.IServices.Common;
-using NORNEZA.MS.Domain.Repositories;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.Entities;
-using NORNEZA.MS.Domain.Enums.OA;
-using NORNEZA.MS.Domain.Entities.BS.Station;
-using NORNEZA.MS.Domain.Entities.SM;
-using NORNEZA.MS.Domain.Dtos.Common;
 using NORNEZA.BaseData.Domain.Enums;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api

@@ -58,7 +58,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("OrderPagedSubContent")]
         public PagedActionResult<T_BS_RISK_SUBMIT_CONTENT> OrderPagedArea([FromBody] KeywordPageFilter pageFilter)
         {
-            return SafeGetPagedData((result) =>
+            return SafeGetPagedData<T_BS_RISK_SUBMIT_CONTENT>((result) =>
             {
                 var dtNowDate = DateTime.Now.Date;
                 var LoginID = AppContext.CurrentSession.UserID.Value;
@@ -93,7 +93,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("OrderPagedNoticePerson")]
         public PagedActionResult<T_BS_RISK_SUBMIT_NOTICE_PERSON> OrderPagedNoticePerson([FromBody] KeywordPageFilter pageFilter)
         {
-            return SafeGetPagedData((result) =>
+            return SafeGetPagedData<T_BS_RISK_SUBMIT_NOTICE_PERSON>((result) =>
             {
                 var dtNowDate = DateTime.Now.Date;
                 var LoginID = AppContext.CurrentSession.UserID.Value;
@@ -133,7 +133,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("GetNoticePersonCanDelayContent")]
         public PagedActionResult<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL> GetNoticePersonCanDelayContent([FromBody] KeywordFilter filter)
         {
-            return SafeGetPagedData((result) =>
+            return SafeGetPagedData<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>((result) =>
             {
                 if (!String.IsNullOrEmpty(filter.Keyword))
                 {
@@ -695,7 +695,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 List<T_PF_APPROVE_DETAIL> listAppDetail = null;
                 T_FM_NOTIFICATION_TASK taskFinish = null;
                 var info = string.Empty;
-                var bRes = ApproveCallBackService.GetApproject(entity, out modelApp, out listAppDetail, out taskFinish, out info);
+                var bRes = ApproveCallBackService.GetApproject(entity, ref modelApp, ref listAppDetail, ref taskFinish, ref info);
                 if (!bRes)
                     throw new Exception("驳回失败！");
 

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.BaseData.Domain.ViewModel;using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
@@ -79,9 +80,10 @@ GROUP BY c.ID";
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             var entityTypes = typeof(MigrationContext).Assembly.GetTypes()
-                .Where(t => t.IsClass && !t.IsAbstract && typeof(EntityBase).IsAssignableFrom(t));
+                .Where(t => t.IsClass && !t.IsAbstract && typeof(EntityBase).IsAssignableFrom(t) && !t.IsDefined(typeof(NotMappedAttribute), false));
             foreach (var type in entityTypes)
                 modelBuilder.Entity(type).ToTable(type.Name);
+            modelBuilder.Ignore<T_BS_RISK_SUBMIT_CONTENT_DETAIL>();
             modelBuilder.Entity<T_BS_SAFE_CHECK_SUM>().HasNoKey().ToView(nameof(T_BS_SAFE_CHECK_SUM));
             // 程序按固定ID读取的检查问题：5555…“无”（不应设置检查项）与 7777…“其他”
             modelBuilder.Entity<T_BS_CHECK_QUESTION>().HasData(

@@ -144,4 +144,16 @@ namespace NORNEZA.Infrastructure.Core
         /// </summary>
         public List<QueryFilterItem> QueryFilter { get; set; } = new List<QueryFilterItem>();
     }
+
+    /// <summary>
+    /// 编码规则的取号条件：编码类型、个数、组织
+    /// </summary>
+    public class SystemCodeFilter
+    {
+        public int CodeType { get; set; }
+
+        public int Count { get; set; } = 1;
+
+        public Guid? OrgId { get; set; }
+    }
 }
