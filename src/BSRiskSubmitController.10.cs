@@ -49,7 +49,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         item.Nav_RiskReason = null;
                     }
                 }
-                if (entity.RiskContentState.Value == (int)RiskSubmitContentState_Enums.整改中)
+                if (entity.RiskContentState.Value == (int)RiskContentState.EXAMINE)
                 {
                     UnifiedCommit(() =>
                     {
@@ -57,7 +57,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         if (ListRiskQuestionReason != null && ListRiskQuestionReason.Any()) BantchSaveEntityNoCommit(ListRiskQuestionReason);
                     });
                 }
-                else if (entity.RiskContentState.Value == (int)RiskSubmitContentState_Enums.整改通知)
+                else if (entity.RiskContentState.Value == (int)RiskContentState.YHQR)
                 {
                     T_FM_NOTIFICATION_TASK task = null;
                     GetEntityTask(entity.TaskID, ref task, "BS049_SHOWPRINT");
@@ -98,7 +98,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         var endTime = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.查老板任务, entity.ORG_ID!.Value, DateTime.Now, null, null, null);
                         var notice = NotificationTaskService.InsertUserNoticeTaskModel(entity.NAME!, deal.RISK_SUBMIT_NOTICE_PERSON_ID!.Value, entity.ORG_ID!, entity.ACTUAL_DEAL_USER_ID.Value, entity.Nav_UserActualDeal.NAME,
                             DateTime.Now, endTime, 0, "BS042_ACTUALCHECK");
-                        entity.RiskContentState = (int)RiskSubmitContentState_Enums.整改通知;//修改详情状态
+                        entity.RiskContentState = (int)RiskContentState.YHQR;//修改详情状态
                         UnifiedCommit(() =>
                         {
                             if (listDealF != null && listDealF.Any()) BantchSaveEntityNoCommit(listDealF);
@@ -112,7 +112,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     else
                     {
                         Guid LoginID = AppContext.CurrentSession.UserID!.Value;
-                        entity.RiskContentState = (int)RiskSubmitContentState_Enums.待验收;//修改详情状态
+                        entity.RiskContentState = (int)RiskContentState.EXAMINE;//修改详情状态
                                                                                             //二.给整改验收人发任务
                         var notice = NotificationTaskService.InsertUserNoticeTaskModel("隐患整改单：" + entity.NAME.Replace("隐患整改通知：", ""), deal.ID, entity.ORG_ID!, entity.ACTUAL_DEAL_USER_ID.Value,
                                             entity.Nav_UserActualDeal.NAME,
@@ -148,7 +148,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 Guid TaskID = new Guid(filter.Parameter1);
                 T_FM_NOTIFICATION_TASK task = null;
                 GetEntityTask(TaskID, ref task, "");
-                int riskContentState = (int)RiskSubmitContentState_Enums.整改通知;
+                int riskContentState = (int)RiskContentState.YHQR;
                 var listDeal = GetEntities<T_BS_RISK_SUBMIT_CONTENT_DEAL>(e => e.RISK_SUBMIT_NOTICE_PERSON_ID == DataID && e.Nav_SubmitContent.ACTUAL_DEAL_USER_ID == LoginID
                     && e.Nav_SubmitContent.RiskContentState == riskContentState, null, "Nav_SubmitContent");
                 List<T_FM_NOTIFICATION_TASK> listTask = new List<T_FM_NOTIFICATION_TASK>();
@@ -173,7 +173,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     var entity = itemDeal.Nav_SubmitContent;
                     listContents.Add(entity);
-                    entity.RiskContentState = (int)RiskSubmitContentState_Enums.待验收;
+                    entity.RiskContentState = (int)RiskContentState.EXAMINE;
                     //为整改落实人发待办任务
                     listTask.Add(NotificationTaskService.InsertUserNoticeTaskModel("隐患整改单：" + entity.NAME.Replace("隐患整改通知：", ""), itemDeal.ID, entity.ORG_ID!, entity.ACTUAL_DEAL_USER_ID.Value,
                                     listUsers.FirstOrDefault(e => e.ID == entity.ACTUAL_DEAL_USER_ID.Value)?.NAME,

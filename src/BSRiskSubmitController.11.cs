@@ -35,7 +35,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 entity.Nav_SubmitContent = null;
                 var userId = AppContext.CurrentSession.UserID!.Value;
                 // 整改上报 修改子表数据
-                if (entity.OPERARTETYPE == (int)OperateTypeEnums.Upload || entity.OPERARTETYPE == (int)OperateTypeEnums.Edit)
+                if (entity.OPERARTETYPE == (int)WOPerateTypeEnum.Save || entity.OPERARTETYPE == (int)WOPerateTypeEnum.Submit)
                 {
                     if (null == content.ACTUAL_DEAL_USER_ID)
                     {
@@ -53,7 +53,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     var filesAfter = entity.Nav_FilesAfter;
                     entity.Nav_FilesAfter = null;
 
-                    if ((int)OperateTypeEnums.Upload == entity.OPERARTETYPE)
+                    if ((int)WOPerateTypeEnum.Save == entity.OPERARTETYPE)
                     {
                         if ((int)RiskContentState.WAITWARNINGSIGN < content.RiskContentState)
                         {
@@ -62,7 +62,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         content.RiskContentState = (int)RiskContentState.WAITWARNINGSIGN;
                         entity.Nav_SubmitContent = null;
-                        entity.DEALSITUATION = (int)DealSituationEnums.Dealed;
+                        entity.DEALSITUATION = (int)DealSituation.Dealed;
                         this.UnifiedCommit(() =>
                         {
                             this.UpdateEntityNoCommit(entity);
@@ -75,7 +75,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        entity.DEALSITUATION = (int)DealSituationEnums.Uploaded;
+                        entity.DEALSITUATION = (int)DealSituation.Uploaded;
                         entity.DATETIME_ACTUAL_DEAL = DateTime.Now;
                         if (!entity.ENDDATE.HasValue)
                         {
@@ -102,11 +102,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         // 修改状态
                         NORNEZA.BaseData.Domain.Entities.T_FM_NOTIFICATION_TASK? notice = null;
-                        if ((int)RiskContentState.WAITWARNINGDSIGN == content.RiskContentState)
+                        if ((int)RiskContentState.WaittingVerification == content.RiskContentState)
                         {
                             throw new Exception("该整改单已经在签字阶段，操作失败!");
                         }
-                        content.RiskContentState = (int)RiskContentState.WAITWARNINGDSIGN;
+                        content.RiskContentState = (int)RiskContentState.WaittingVerification;
 
                         if (entity.Nav_UserCheck == null)
                         {

@@ -152,7 +152,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         var SUSER_ID = entity.Nav_Submit.CREATER_ID.Value;
                         // Only a BSWDA-type submit keeps its creator as the approval user; all
                         // other types use the deal user.
-                        if (entity.Nav_Submit.SUBMIT_TYPE != (int)MS.Domain.Enums.RiskSubmitType.BSWDA)
+                        if (entity.Nav_Submit.SUBMIT_TYPE != (int)MS.Domain.Enums.SUBMIT_TYPE.BSWDA)
                             SUSER_ID = entity.DEAL_USER_ID.Value;
                         // Here the save runs inside InsertApprove's callback, so entity and
                         // content are committed with the approval records rather than through
@@ -203,11 +203,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //插入操作记录
                     if (AppContext.CurrentSession.UserID != null && AppContext.CurrentSession.UserID == content.DEAL_USER_ID)
                     {
-                        listLog = OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.BS_RiskSubmit_Continue, entity.RISK_SUBMIT_ID.Value, AppContext.CurrentSession.UserID.Value, null, new List<Guid>() { content.ACTUAL_DEAL_USER_ID.Value }, new List<string>() { content.Nav_UserActualDeal.NAME }, entity.ORG_ID, entity.RISK_SUBMIT_CONTENT_ID, null, false, content.LastDateUser.Value);
+                        listLog = OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.RELEASE_RISK_INSPECT_NO, entity.RISK_SUBMIT_ID.Value, AppContext.CurrentSession.UserID.Value, null, new List<Guid>() { content.ACTUAL_DEAL_USER_ID.Value }, new List<string>() { content.Nav_UserActualDeal.NAME }, entity.ORG_ID, entity.RISK_SUBMIT_CONTENT_ID, null, false, content.LastDateUser.Value);
                     }
                     else
                     {
-                        listLog = OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.BS_RiskSubmit_Other_Continue, entity.RISK_SUBMIT_ID.Value, AppContext.CurrentSession.UserID.Value, null, new List<Guid>() { content.ACTUAL_DEAL_USER_ID.Value }, new List<string>() { content.Nav_UserActualDeal.NAME }, entity.ORG_ID, entity.RISK_SUBMIT_CONTENT_ID, null, false, content.LastDateUser.Value);
+                        listLog = OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.CHECK_REJECT, entity.RISK_SUBMIT_ID.Value, AppContext.CurrentSession.UserID.Value, null, new List<Guid>() { content.ACTUAL_DEAL_USER_ID.Value }, new List<string>() { content.Nav_UserActualDeal.NAME }, entity.ORG_ID, entity.RISK_SUBMIT_CONTENT_ID, null, false, content.LastDateUser.Value);
                     }
                     UnifiedCommit(() =>
                     {

@@ -149,7 +149,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     throw new Exception("手动隐患上报每次只能上报一个隐患！");
                 }
-                if (entity.SUBMIT_STATUS == (int)ProblemTypeEnum.HAND)
+                if (entity.SUBMIT_STATUS == (int)MS.Domain.Enums.BS_RISK_SubmitStatus.完善)
                 {
                     if(entity.CHECK_TYPE_ID == null)
                     {
@@ -210,7 +210,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
                 //其它参数赋值
-                entity.SUBMIT_TYPE = (int)ProblemInitiatorTypeEnum.User;
+                entity.SUBMIT_TYPE = (int)MS.Domain.Enums.SUBMIT_TYPE.手动上报;
                 if (entity.CHECKTIME == null)
                     entity.CHECKTIME = DateTime.Now;
                 entity.USER_ID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.UserID;
@@ -223,7 +223,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 T_FM_NOTIFICATION_TASK taskMaster = null;
                 //待办
-                if (entity.SUBMIT_STATUS == (int)ProblemTypeEnum.HAND)
+                if (entity.SUBMIT_STATUS == (int)MS.Domain.Enums.BS_RISK_SubmitStatus.完善)
                 {
                     //整改责任人加入待办
 
@@ -320,7 +320,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeExecute(() =>
             {
-                return ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/NoticeNew", entity, true);
+                return entity.STATUS == 0 ? (bool)GetSubNoticeRejectedData(entity) : ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/NoticeNew", entity, true);
             });
         }
 
@@ -336,7 +336,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeExecute(() =>
             {
-                return ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/DealEndNew", entity, true);
+                return entity.STATUS == 0 ? RiskDealAppBackModify(entity) : ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/DealEndNew", entity, true);
             });
         }
 

@@ -148,8 +148,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     .ThenBy(e => e.AREANAME)
                     .Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
                     .Take(pageFilter.Limit).ToList();
-                // Request type 2 marks the app client, which needs the level's enum description as
-                // display text.
+                // Request type 2 is the browser (RequestType.Web), which gets the level's enum description
+                // as display text, as in the other routes that test for 2.
                 bool isApp = DataHelper.GetRequestType(Request.Headers) == 2 ? true : false;
                 foreach (var item in data)
                 {

@@ -129,7 +129,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                     }
 
-                    entity.SUBMIT_TYPE = (int)RiskSubmitType.手动上报;
+                    entity.SUBMIT_TYPE = (int)SUBMIT_TYPE.手动上报;
                     if (entity.CHECKTIME == null)
                     {
                         entity.CHECKTIME = DateTime.Now;
@@ -193,7 +193,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     modelCheck = GetEntity<T_BS_SAFE_CHECK>(entity.CHECK_ID.Value, "Nav_ListSafeCheckDetail");
                     if (modelCheck != null)
-                        modelCheck.RISKSTATE = (int)RiskSubmitStatus.已上报;
+                        modelCheck.RISKSTATE = (int)RiskStateENUM.已处理;
                 }
                 #endregion
                 #region 隐患内容
@@ -285,8 +285,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             item.Nav_SafeCheckDetail = GetEntity<T_BS_SAFE_CHECK_DETAIL>(e => e.ID == item.SAFE_CHECK_DETAIL_ID);
                         }
-                        //已验收的不允许修改
-                        if (item.Nav_SafeCheckDetail != null && item.Nav_SafeCheckDetail.CHECKRESULT == (int)SafeCheckDetailResult.已验收)
+                        //检查结果为问题的不允许修改整改建议
+                        if (item.Nav_SafeCheckDetail != null && item.Nav_SafeCheckDetail.CHECKRESULT == (int)CHECKRESULTEnum.问题)
                         {
                             if (item.Nav_CheckMain == null && item.CHECK_MAIN_ID != null)
                             {
@@ -402,7 +402,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     #region 确定审批单根据
                     //定義處理人
                     Guid? check = null;
-                    if (entity.SUBMIT_TYPE == (int)RiskSubmitType.手动上报 && listRiskSubminContentl != null && listRiskSubminContentl.Count > 0)
+                    if (entity.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报 && listRiskSubminContentl != null && listRiskSubminContentl.Count > 0)
                     {
                         var dld = listRiskSubminContentl.Select(e => e.DEAL_USER_ID).Distinct();
                         if (dld != null && dld.Count() == 1)

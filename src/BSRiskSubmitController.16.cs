@@ -80,7 +80,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //隐患状态
                     risk.SUBMIT_STATUS = entity.RiskContentState;
                     risk.NAME = "手动隐患上报";
-                    risk.CHECKOBJECT = BSMineTypeEnum.手动上报隐患;
+                    risk.CHECKOBJECT = BSMineTypeEnum.HiddenDanger;
                     risk.CHECKTIME = risk.CHECKTIME ?? DateTime.Now;
                     if (string.IsNullOrEmpty(entity.CODE))
                     {
@@ -92,7 +92,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         else
                         {
                             entity.CODE = "SDSB" + DateTime.Now.ToString("yyyyMMddHHmm");
-                            risk.SUBMIT_TYPE = 20;
+                            risk.SUBMIT_TYPE = (int)SUBMIT_TYPE.手动上报;
                         }
                     }
                     risk.CODE = entity.CODE;

@@ -57,7 +57,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 entityContent.Nav_ListRiskQuestionReason = null;
 
                 //手动上报验证
-                if (entity.SUBMIT_STATUS != (int)MS.Domain.Enums.BS_FORMQC_FGS_GCZ.PASS)
+                if (entity.SUBMIT_STATUS != (int)MS.Domain.Enums.BS_RISK_SubmitStatus.完善)
                 {
                     if (!entity.CHECKOBJECT.HasValue)
                     {
@@ -181,7 +181,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (null != modelCheck)
                     {
                         //检查结果有隐患
-                        modelCheck.RISKSTATE = (int)MS.Domain.Enums.BS_CHECK_RESULT.RISK;
+                        modelCheck.RISKSTATE = (int)MS.Domain.Enums.RiskStateENUM.已处理;
                     }
                 }
 
@@ -194,7 +194,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 List<T_BS_RISK_SUBMIT_NOTICE> listSubmitNotice = new List<T_BS_RISK_SUBMIT_NOTICE>();
 
-                if (entity.SUBMIT_STATUS != (int)MS.Domain.Enums.BS_FORMQC_FGS_GCZ.PASS && string.IsNullOrEmpty(entityContent.NAME) && entityContent.QUESTION_LEVEL > 0)
+                if (entity.SUBMIT_STATUS != (int)MS.Domain.Enums.BS_RISK_SubmitStatus.完善 && string.IsNullOrEmpty(entityContent.NAME) && entityContent.QUESTION_LEVEL > 0)
                 {
                     try
                     {
@@ -205,7 +205,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
 
-                if (entity.SUBMIT_STATUS != (int)MS.Domain.Enums.BS_FORMQC_FGS_GCZ.PASS)
+                if (entity.SUBMIT_STATUS != (int)MS.Domain.Enums.BS_RISK_SubmitStatus.完善)
                 {
                     var model = listSubmitNotice.FirstOrDefault(e => e.QUESTION_LEVEL == entityContent.QUESTION_LEVEL);
                     if (model == null)
@@ -226,7 +226,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         model.RISK_SUBMIT_ID = entityContent.RISK_SUBMIT_ID!.Value;
                         model.QUESTION_LEVEL = entityContent.QUESTION_LEVEL;
                         model.NOTICETIME = DateTime.Now;
-                        model.RiskContentState = (int)MS.Domain.Enums.BS_FORMDY_ZG_GCZ.NOCHANGE;
+                        model.RiskContentState = (int)MS.Domain.Enums.RiskContentState.已开启;
                         model.APPROVE_ID = Guid.NewGuid();
                         model.ORG_ID = entityContent.ORG_ID;
                         listSubmitNotice.Add(model);
@@ -267,7 +267,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     entityContent.Nav_SafeCheckDetail = GetEntity<T_BS_SAFE_CHECK_DETAIL>(e => e.ID == entityContent.SAFE_CHECK_DETAIL_ID);
                 }
 
-                if (entityContent.Nav_SafeCheckDetail != null && entityContent.Nav_SafeCheckDetail.CHECKRESULT == (int)MS.Domain.Enums.BS_CHECK_RESULT.RISK)
+                if (entityContent.Nav_SafeCheckDetail != null && entityContent.Nav_SafeCheckDetail.CHECKRESULT == (int)MS.Domain.Enums.CHECKRESULTEnum.问题)
                 {
                     if (entityContent.Nav_CheckMain == null && entityContent.CHECK_MAIN_ID.HasValue)
                     {
@@ -310,7 +310,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 entity.CREATE_TIME = DateTime.Now;
 
                 //保存
-                if (entity.SUBMIT_STATUS == (int)MS.Domain.Enums.BS_FORMQC_FGS_GCZ.PASS)
+                if (entity.SUBMIT_STATUS == (int)MS.Domain.Enums.BS_RISK_SubmitStatus.完善)
                 {
                     UnifiedCommit(() =>
                     {

@@ -128,7 +128,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                     // A new deal record always starts as not yet carried out. The actual result is
                     // filled in later.
-                    dealTemp.DEALSITUATION = (int)NORNEZA.MS.Domain.Enums.BS_RISK_DealSituation.整改未落实;
+                    dealTemp.DEALSITUATION = (int)NORNEZA.MS.Domain.Enums.DealSituation.整改未落实;
 
                     dealTemp.DEAL_USER_ID = item.DEAL_USER_ID;
                     dealTemp.ACTUAL_DEAL_USER_ID = item.ACTUAL_DEAL_USER_ID;
@@ -197,8 +197,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     listNoticeDeal[0].TASK_DT = DateTime.Now;
                     // Both the status check and the new review task below act only on the first
                     // content item and listNoticeDeal[0]. The status is Normal if the confirmation
-                    // task's end time has not passed now, otherwise OverTime.
-                    if (listNoticeDeal[0].TASK_ENDDT >= listNoticeDeal[0].TASK_DT) listNoticeDeal[0].NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Normal); else listNoticeDeal[0].NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.OverTime);
+                    // task's end time has not passed now, otherwise Overdue.
+                    if (listNoticeDeal[0].TASK_ENDDT >= listNoticeDeal[0].TASK_DT) listNoticeDeal[0].NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Normal); else listNoticeDeal[0].NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Overdue);
 
                     // 隐患单整改复查待办
                     listRiskSubminContentl[0].RiskContentState = (int)NORNEZA.MS.Domain.Enums.RiskContentState.EXAMINE;

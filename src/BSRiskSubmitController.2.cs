@@ -38,7 +38,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     listRiskContent = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_ID == checkID).ToList();
                     // Takes failed or unfinished items only: rows with no result or with the SS
                     // result are excluded, and soft-deleted rows are skipped.
-                    var listDetail = GetEntities<T_BS_SAFE_CHECK_DETAIL>(e => e.SAFE_CHECK_ID == modelSub.CHECK_ID && !e.IS_DELETED && e.CHECKRESULT != null && e.CHECKRESULT != (int)BSCheckResultEnum.SS, null,
+                    var listDetail = GetEntities<T_BS_SAFE_CHECK_DETAIL>(e => e.SAFE_CHECK_ID == modelSub.CHECK_ID && !e.IS_DELETED && e.CHECKRESULT != null && e.CHECKRESULT != (int)CHECKRESULTEnum.未发现问题, null,
                         "Nav_ListCheckDetailQuestion.Nav_Question", "Nav_CheckArea", "Nav_CheckMain", "Nav_ListCheckDetailReason.Nav_RiskReason", "Nav_Files.Nav_ImgFile.Nav_File");
 
                     var listAreaID = new List<Guid>();
@@ -203,7 +203,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 // result remark and the entry description, and the detail's proof
                                 // is copied across; any other result keeps the inspector's own
                                 // remark and clears the question fields.
-                                if (item.CHECKRESULT == (int)BSCheckResultEnum.NO)
+                                if (item.CHECKRESULT == (int)CHECKRESULTEnum.问题)
                                 {
                                     model.Nav_SafeCheckDetail.REMARK_RESULT = itemQues.Nav_Question.DESCREPTION;
                                     model.Nav_Question = itemQues.Nav_Question;

@@ -41,7 +41,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 //通过检查表加载检查明细
                 Expression<Func<T_BS_SAFE_CHECK_DETAIL, bool>> expression = e => e.SAFE_CHECK_ID == SAFE_CHECK_ID && !e.IS_DELETED
-                     && e.CHECKRESULT.HasValue && e.CHECKRESULT != (int)BSCheckDetailChoiceEnum.Correct;
+                     && e.CHECKRESULT.HasValue && e.CHECKRESULT != (int)CHECKRESULTEnum.未发现问题;
                 // Only details whose result is set and is not Correct are loaded. The navigation
                 // paths supply the questions, photos, causes, check area and check main item that
                 // are copied below.
@@ -207,7 +207,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             // this also overwrites REMARK_RESULT on the loaded detail entity. For
                             // any other result, the detail's own remark is used and the question,
                             // demand and proof fields stay empty.
-                            if (item.CHECKRESULT == (int)BSCheckDetailChoiceEnum.Error)
+                            if (item.CHECKRESULT == (int)CHECKRESULTEnum.问题)
                             {
                                 model.Nav_SafeCheckDetail.REMARK_RESULT = itemQue.Nav_Question.DESCREPTION;
                                 model.Nav_Question = itemQue.Nav_Question;

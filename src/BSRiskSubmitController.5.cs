@@ -65,7 +65,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             if (listRiskSubminContentl[i].DEPARTMENT_ID == null || listRiskSubminContentl[i].DEPARTMENT_ID == Guid.Empty) throw new Exception("行【" + (i + 1) + "】责任单位不能为空！");
                         }
                     }
-                    entity.SUBMIT_TYPE = 20;
+                    entity.SUBMIT_TYPE = (int)SUBMIT_TYPE.手动上报;
 
 
                     if(entity.CHECKTIME == null)

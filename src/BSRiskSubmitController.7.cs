@@ -225,7 +225,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     T_FM_NOTIFICATION_TASK? taskAdd = null;
                     var mainTable = GetEntity<T_BS_RISK_SUBMIT>(entity.RISK_SUBMIT_ID.Value, "Nav_User");
                     //如果是补充信息完善，通知的是集客户
-                    if (mainTable.SUBMIT_TYPE == (int)RiskSubmitType.补充信息)
+                    if (mainTable.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报)
                     {
                         taskAdd = NotificationTaskService.InsertUserNoticeTaskModel("信息完善", entity.RISK_SUBMIT_ID.Value, entity.ORG_ID, mainTable.USER_ID.Value, mainTable.Nav_User.NAME, DateTime.Now, dtNotice,0,"BS061");
                     }

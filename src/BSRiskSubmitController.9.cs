@@ -113,7 +113,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             ContentDeal.CODE = riskContent.CODE + "_" + j.ToString();
                             ContentDeal.NAME = riskContent.NAME.Replace("隐患整改通知：", "");
                             ContentDeal.QUESTION_LEVEL = riskContent.QUESTION_LEVEL;
-                            ContentDeal.DEALSITUATION = (int)EnumBsOpinion.ReChangePassed;
+                            ContentDeal.DEALSITUATION = (int)DealSituation.整改未落实;
                             ContentDeal.DEAL_USER_ID = riskContent.DEAL_USER_ID;
                             ContentDeal.ACTUAL_DEAL_USER_ID = riskContent.ACTUAL_DEAL_USER_ID;
                             ContentDeal.CHECK_USER_ID = riskContent.CHECK_USER_ID;
@@ -183,7 +183,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         riskContent.ISCHECKERCHECK = false;
                         riskContent.DEAL_USER_REFUSED_REASON = filter.Parameter3;
                         riskContent.CHECK_USER_REFUSED_REASON = null;
-                        riskContent.RiskContentState = (int)EnumBsOpinion.ReChangeNotPassed;
+                        riskContent.RiskContentState = (int)RiskContentState.已开启;
                         // The rework task goes to the row's USER_ID, so Nav_User must be loaded
                         // for its name.
                         notice = NotificationTaskService.InsertUserNoticeTaskModel(entity.NAME, riskContent.ID, entity.ORG_ID, (Guid)riskContent.USER_ID, riskContent.Nav_User.NAME, DateTime.Now, taskEndTime, 0, "BS042");

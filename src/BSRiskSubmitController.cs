@@ -110,10 +110,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         modelSub.CHECK_ID = modelCheck.ID;
 
                         modelSub.CHECKTIME = modelCheck.CHECKTIME;
-                        modelSub.SUBMIT_STATUS = (int)BSRiskSubmitEnum.UnSubmit;
+                        modelSub.SUBMIT_STATUS = (int)BS_RISK_SubmitStatus.UnSubmit;
                         modelSub.USER_ID = modelSub.CREATER_ID;
                         modelSub.DEPARTMENT_ID = modelCheck.Nav_User.DEPARTMENT_ID;
-                        modelSub.SUBMIT_TYPE = (int)BSRiskSubmitEnum.SUBMIT;
+                        modelSub.SUBMIT_TYPE = (int)SUBMIT_TYPE.隐患整改;
                         modelSub.ISORDEREND = false;
 
                         modelSub.CHECK_TYPE_ID = modelCheck.CHECK_TYPE_ID;
@@ -164,7 +164,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // Only the first content row's state and LastDateSystem decide whether
                         // every row gets a default handler and deadline, so all rows of a
                         // submission are treated as sharing that state.
-                        if (modelSub.Nav_ListRiskSubmitContent[0].RiskContentState == (int)RiskContentStateEnum.SUBMITED)
+                        if (modelSub.Nav_ListRiskSubmitContent[0].RiskContentState == (int)RiskContentState.SUBMITED)
                         {
                             // 保存时间问题
                             if (modelSub.Nav_ListRiskSubmitContent[0].LastDateSystem == null)

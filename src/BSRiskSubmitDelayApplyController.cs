@@ -67,8 +67,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                  e => e.ACTUAL_DEAL_USER_ID.HasValue
                && e.ACTUAL_DEAL_USER_ID == LoginID
                && !e.IS_DELETED && e.LastDateUser.HasValue && e.LastDateUser.Value >= dtNowDate
-               && ((!e.ISBACK.HasValue || !e.ISBACK.Value) && e.RiskContentState == (int)BSRISKSUBMITSTATE.DEALING
-               || ((e.ISBACK.HasValue && e.ISBACK.Value) && e.RiskContentState == (int)BSRISKSUBMITSTATE.BACK));
+               && ((!e.ISBACK.HasValue || !e.ISBACK.Value) && e.RiskContentState == (int)RiskContentState.EXAMINE
+               || ((e.ISBACK.HasValue && e.ISBACK.Value) && e.RiskContentState == (int)RiskContentState.ReturnToRectify));
 
                 var listContent = GetEntities(funcWhere, null, "Nav_UserActualDeal.Nav_Department", "Nav_Question").ToList();
 
@@ -101,8 +101,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 Expression<Func<T_BS_RISK_SUBMIT_NOTICE_PERSON, bool>> funcWhere =
                 e => e.Nav_ListRiskSubmitContent.FirstOrDefault(w => w.ACTUAL_DEAL_USER_ID.HasValue
                && w.ACTUAL_DEAL_USER_ID.Value == LoginID && !w.IS_DELETED && w.LastDateUser.HasValue && w.LastDateUser.Value >= dtNowDate
-               && (w.RiskContentState == (int)BSRISKSUBMITSTATE.DEALING || w.RiskContentState == (int)BSRISKSUBMITSTATE.Delay
-               || w.RiskContentState == (int)BSRISKSUBMITSTATE.BACK)) != null;
+               && (w.RiskContentState == (int)RiskContentState.EXAMINE || w.RiskContentState == (int)RiskContentState.Delay
+               || w.RiskContentState == (int)RiskContentState.ReturnToRectify)) != null;
                 pageFilter.IgnoreDataRule = true;
                 var listContent = GetEntities(funcWhere, pageFilter, "Nav_ListRiskSubmitContent").Distinct();
 
@@ -144,8 +144,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                  && e.ACTUAL_DEAL_USER_ID.HasValue
                                  && e.ACTUAL_DEAL_USER_ID.Value == LoginID
                                  && !e.IS_DELETED && e.LastDateUser.HasValue && e.LastDateUser.Value >= dtNowDate
-                                 && (e.RiskContentState == (int)BSRISKSUBMITSTATE.DEALING
-                                 || e.RiskContentState == (int)BSRISKSUBMITSTATE.BACK)).ToList();
+                                 && (e.RiskContentState == (int)RiskContentState.EXAMINE
+                                 || e.RiskContentState == (int)RiskContentState.ReturnToRectify)).ToList();
                     var listContID = listContent.Select(e => e.ID);
                     var listDetail = GetEntities<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>(e => listContID.Contains(e.Nav_SubmitContent.ID), null, "Nav_SubmitContent").Select(e => e.Nav_SubmitContent);
                     var listDetailContent = new List<Guid>();
@@ -549,7 +549,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     var listApproveDetailId = new List<Guid>();
                     for (var r = 0; r < applyDetail.Count; r++)
                     {
-                        applyDetail[r].Nav_SubmitContent.RiskContentState = (int)BSRISKSUBMITSTATE.DEALING;
+                        applyDetail[r].Nav_SubmitContent.RiskContentState = (int)RiskContentState.EXAMINE;
                         content.Add(applyDetail[r].Nav_SubmitContent);
                         if (!idsApply.Contains(applyDetail[r].Nav_Apply.ID))
                         {
@@ -609,7 +609,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     var content = new List<T_BS_RISK_SUBMIT_CONTENT>();
                     for (var r = 0; r < applyDetail.Count; r++)
                     {
-                        applyDetail[r].Nav_SubmitContent.RiskContentState = (int)BSRISKSUBMITSTATE.DEALING;
+                        applyDetail[r].Nav_SubmitContent.RiskContentState = (int)RiskContentState.EXAMINE;
                         content.Add(applyDetail[r].Nav_SubmitContent);
                     }
 
@@ -672,6 +672,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("DealEndNew")]
         public JsonActionResult<bool> DealEndNew([FromBody]T_PF_APPROVE entity)
         {
+            if (entity.STATUS == 0) return DealBack(entity);
             return SafeExecute(() =>
             {
                 return ApproveCallBackService.CallBackNew("BS/BSRiskSubmitDelayApply/DealEndNew", entity,true);

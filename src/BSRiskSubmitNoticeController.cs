@@ -225,7 +225,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 IEnumerable<T_BS_RISK_SUBMIT_CONTENT> shcnl;
                 Expression<Func<T_BS_RISK_SUBMIT_CONTENT, bool>> where = e => e.RISK_SUBMIT_NOTICE_PERSON_ID == ID;
 
-                if (RiskContentState == (int)RiskContentStateEnum.Verification)
+                if (RiskContentState == (int)MS.Domain.Enums.RiskContentState.YHQR)
                 {
                     where = where.And(e => (e.RiskContentState == RiskContentState && e.ACTUAL_DEAL_USER_ID == AppContext.CurrentSession.UserID));
                 }
@@ -378,7 +378,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 DateTime dtEnd = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.BS042_SHOWPRINT, (Guid)entity.ORG_ID, DateTime.Now);
                 listRiskSubminContentl.ForEach((T_BS_RISK_SUBMIT_CONTENT item) =>
                 {
-                    item.RiskContentState = (int)RiskContentStateEnum.AwaitingVerification;
+                    item.RiskContentState = (int)MS.Domain.Enums.RiskContentState.AwaitingVerification;
                     item.ISDEALUSERCHECK = true;
                     if (!ListNoticeAll.Contains((Guid)item.CHECK_USER_ID))
                     {

@@ -330,7 +330,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         foreach (var item in listSubmitDeal)
                         {
                             //收集去重的整改责任人员到列表
-                            if (item.DEALSITUATION >= (int)EnumRiskRectifyStatus.Start && item.ACTUAL_DEAL_USER_ID.HasValue
+                            if (item.DEALSITUATION >= (int)MS.Domain.Enums.DealSituation.Dealed && item.ACTUAL_DEAL_USER_ID.HasValue
                                 && !listAllUserID.Contains(item.ACTUAL_DEAL_USER_ID.Value))
                             {
                                 listAllUserID.Add(item.ACTUAL_DEAL_USER_ID.Value);
@@ -508,8 +508,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         foreach (var item in retSum.Nav_ListRiskSubmitContentDeal)
                         {
                             //按各角色状态绑定用户姓名
-                            if ((item.DEALSITUATION >= (int)EnumRiskRectifyStatus.Start &&
-                                item.DEALSITUATION != (int)EnumRiskRectifyStatus.Reject
+                            if ((item.DEALSITUATION >= (int)MS.Domain.Enums.DealSituation.Dealed &&
+                                item.DEALSITUATION != (int)MS.Domain.Enums.DealSituation.Reject
                                 && item.ACTUAL_DEAL_USER_ID.HasValue)
                                 || item.ISDEALSIGN || item.ISCHECKSIGN)
                             {

@@ -45,7 +45,7 @@ namespace NORNEZA.BS.WebApi.Tests
         public async Task ACheckShowsItsReachedStepsFollowedByTheStepsStillAhead()
         {
             var ids = InsertCheckWithLogs();
-            var expected = new[] { "20,25,30-,40-", "50,55-,60-,65-,80-", "98,100,110-", "171,180-,210-", "181,210", "220-" };
+            var expected = new[] { "20,25,30-,40-", "50,55-,60-,65-,80-", "98,100,110-", "171,175-,180-,210-", "181,210", "220-" };
             Assert.Equal(expected, await Timeline(ids.check));
             Assert.Equal(expected, await Timeline(ids.submit));
         }
@@ -59,8 +59,8 @@ namespace NORNEZA.BS.WebApi.Tests
             var byHand = new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), SUBMIT_TYPE = 10 };
             var fromCheck = new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), SUBMIT_TYPE = 20 };
             api.Insert(byHand, fromCheck);
-            Assert.Equal(new[] { "", "", "95-", "210-", "220-" }, await Timeline(byHand.ID));
-            Assert.Equal(new[] { "", "", "98-,100-,110-", "210-", "220-" }, await Timeline(fromCheck.ID));
+            Assert.Equal(new[] { "", "", "95-", "140-,145-,150-,155-,160-,210-", "220-" }, await Timeline(byHand.ID));
+            Assert.Equal(new[] { "", "", "98-,100-,110-", "140-,145-,150-,155-,160-,210-", "220-" }, await Timeline(fromCheck.ID));
         }
 
         [Fact]

@@ -15,5 +15,8 @@ namespace NORNEZA.MS.Domain.Enums
 
         [Description("超期完成")]
         Overdue = 2,
+
+        [Description("已终止")]
+        Terminated = 9,
     }
 }

@@ -46,8 +46,29 @@ namespace NORNEZA.MS.Domain.Enums
         [Description("隐患上报结束")]
         RISKSUBMIT_END = 110,
 
+        [Description("手动上报隐患")]
+        手动上报隐患 = 130,
+
+        [Description("整改责任人确认")]
+        PendingCheck = 140,
+
+        [Description("验收人确认")]
+        风险上报实施_确认 = 145,
+
+        [Description("整改落实人确认")]
+        隐患整改落实_确认提交 = 150,
+
+        [Description("整改记录提交")]
+        BS_RISK_Upload = 155,
+
+        [Description("整改责任人验收")]
+        BS_RiskSubmit_DealComplete = 160,
+
         [Description("隐患销号确认")]
         RISKSUBMIT_CONTENT_CANCEL_171_CONFIRM = 171,
+
+        [Description("隐患延期确认")]
+        BSRISKSUMBITDELAY2 = 175,
 
         [Description("隐患验收通过")]
         RELEASE_RISK_INSPECT_OK = 180,

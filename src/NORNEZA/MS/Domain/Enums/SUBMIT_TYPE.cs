@@ -12,5 +12,8 @@ namespace NORNEZA.MS.Domain.Enums
 
         [Description("隐患整改")]
         隐患整改 = 20,
+
+        [Description("隐患整改上报")]
+        BSWDA = 30,
     }
 }

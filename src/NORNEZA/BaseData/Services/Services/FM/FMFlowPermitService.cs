@@ -42,6 +42,38 @@ namespace NORNEZA.BaseData.Services.Services.FM
             int taskDays = 0, Guid? billId = null, Guid? taskUserId = null, DateTime? taskEndTime = null, List<Guid> copyUserIds = null)
         {
             var approvers = Approvers(flowCode, departmentUserId, approveUsers, approveUserIds);
+            var approval = NewApprove(flowCode, dataId, formCode, taskFormCode, approveId, title, billId, approvers, taskEndTime, taskType);
+            repository.UnifiedCommit(() =>
+            {
+                action?.Invoke();
+                approval();
+            });
+        }
+
+        public void InsertApproveRisk(List<string> codes, string flowCode, List<Guid> dataIds, string formCode, Guid? taskId, bool isNew, Action action,
+            List<string> flowTypes, List<Guid> approveIds, Guid? departmentUserId, string taskFormCode, string remark, List<Guid> departmentIds,
+            FMTASKTYPE taskType = FMTASKTYPE.Default, string taskCode = null, DateTime? businessTime = null, int taskDays = 0,
+            Guid? NoticeID = null, List<int> QuestionLevel = null, Dictionary<int, List<Guid>> NoticeQuestionLeve = null)
+        {
+            var approvers = Approvers(flowCode, departmentUserId, null, null);
+            var approvals = dataIds.Select((dataId, i) => NewApprove(flowCode, dataId, formCode, taskFormCode, i < approveIds?.Count ? approveIds[i] : null,
+                "隐患上报：" + codes?.ElementAtOrDefault(i), NoticeID, approvers, null, taskType)).ToList();
+            var task = repository.Query<T_FM_NOTIFICATION_TASK>(e => e.ID == taskId && e.NOTICE_STATUS == 0, null, null).Any() ? notificationTaskService.GetEntityTask(taskId.Value) : null;
+            repository.UnifiedCommit(() =>
+            {
+                action?.Invoke();
+                approvals.ForEach(approval => approval());
+                if (task != null)
+                    repository.SaveFields(task, new[] { nameof(task.NOTICE_STATUS), nameof(task.TASK_DT), nameof(task.MODIFIER_ID) });
+            });
+        }
+
+        /// <summary>
+        /// 新的审批：审批、各审批节点（按序号，第一个为当前节点）与第一个审批人的待办；返回的操作把它们排队保存（同一审批 ID 的旧节点删除）
+        /// </summary>
+        private Action NewApprove(string flowCode, Guid dataId, string formCode, string taskFormCode, Guid? approveId, string title, Guid? billId,
+            List<T_FM_USER> approvers, DateTime? taskEndTime, FMTASKTYPE taskType)
+        {
             var approve = new T_PF_APPROVE
             {
                 ID = approveId ?? Guid.NewGuid(),
@@ -65,14 +97,13 @@ namespace NORNEZA.BaseData.Services.Services.FM
             var oldDetails = repository.Query<T_PF_APPROVE_DETAIL>(e => e.APPROVE_ID == approve.ID, null, null).Select(e => e.ID).ToList();
             var now = DateTime.Now;
             var task = ApproverTask(notificationTaskService, approve, approvers[0], taskEndTime ?? notificationTaskService.GetTaskEndTime(taskType, AppContext.CurrentSession?.OrgId ?? Guid.Empty, now));
-            repository.UnifiedCommit(() =>
+            return () =>
             {
-                action?.Invoke();
                 repository.Delete<T_PF_APPROVE_DETAIL>(oldDetails);
                 repository.Save(new[] { approve });
                 repository.Save(details);
                 repository.Save(new[] { task });
-            });
+            };
         }
 
         /// <summary>

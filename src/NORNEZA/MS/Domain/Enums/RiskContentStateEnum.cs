@@ -1,6 +1,0 @@
-namespace NORNEZA.MS.Domain.Enums
-{
-    public enum RiskContentStateEnum
-    {
-    }
-}
