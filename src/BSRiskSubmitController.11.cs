@@ -5,26 +5,15 @@ using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
+using AppContext = NORNEZA.Infrastructure.Api.AppContext;
 using Autofac.Core;
-using log4net.Repository.Hierarchy;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore.Update.Internal;
 
 namespace NORNEZA.BS.WebApi.Controllers.Api
 {
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
-        /// <summary>
-        /// 待办
-        /// </summary>
-        private NORNEZA.BaseData.Domain.IServices.FM.IFMNotificationTaskService NotificationTaskService { get; set; }
-
-        /// <summary>
-        /// 操作记录
-        /// </summary>
-        private NORNEZA.BaseData.Domain.IServices.IBSOperateLogService OperateLogService { get; set; }
-
         /// <summary>
         /// 操作（整改）
         /// </summary>
@@ -46,7 +35,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 entity.Nav_SubmitContent = null;
                 var userId = AppContext.CurrentSession.UserID!.Value;
                 // 整改上报 修改子表数据
-                if (entity.OPERARTETYPE == (int)OperateTypeEnums.Upload || entity.OPERARTETYPE == (int)OperateTypeEnums.Edit)
+                if (entity.OPERARTETYPE == (int)WOPerateTypeEnum.Save || entity.OPERARTETYPE == (int)WOPerateTypeEnum.Submit)
                 {
                     if (null == content.ACTUAL_DEAL_USER_ID)
                     {
@@ -64,7 +53,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     var filesAfter = entity.Nav_FilesAfter;
                     entity.Nav_FilesAfter = null;
 
-                    if ((int)OperateTypeEnums.Upload == entity.OPERARTETYPE)
+                    if ((int)WOPerateTypeEnum.Save == entity.OPERARTETYPE)
                     {
                         if ((int)RiskContentState.WAITWARNINGSIGN < content.RiskContentState)
                         {
@@ -73,7 +62,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         content.RiskContentState = (int)RiskContentState.WAITWARNINGSIGN;
                         entity.Nav_SubmitContent = null;
-                        entity.DEALSITUATION = (int)DealSituationEnums.Dealed;
+                        entity.DEALSITUATION = (int)DealSituation.Dealed;
                         this.UnifiedCommit(() =>
                         {
                             this.UpdateEntityNoCommit(entity);
@@ -86,7 +75,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        entity.DEALSITUATION = (int)DealSituationEnums.Uploaded;
+                        entity.DEALSITUATION = (int)DealSituation.Uploaded;
                         entity.DATETIME_ACTUAL_DEAL = DateTime.Now;
                         if (!entity.ENDDATE.HasValue)
                         {
@@ -113,11 +102,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         // 修改状态
                         NORNEZA.BaseData.Domain.Entities.T_FM_NOTIFICATION_TASK? notice = null;
-                        if ((int)RiskContentState.WAITWARNINGDSIGN == content.RiskContentState)
+                        if ((int)RiskContentState.WaittingVerification == content.RiskContentState)
                         {
                             throw new Exception("该整改单已经在签字阶段，操作失败!");
                         }
-                        content.RiskContentState = (int)RiskContentState.WAITWARNINGDSIGN;
+                        content.RiskContentState = (int)RiskContentState.WaittingVerification;
 
                         if (entity.Nav_UserCheck == null)
                         {
@@ -137,11 +126,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         entity.ISDEALSIGN = false;
                         /***待办***/
                         var endTime = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.BS044_UPLOAD, (Guid)entity.ORG_ID!, DateTime.Now, null, content.LastDateUser);
-                        notice = NotificationTaskService.InsertUserNoticeTaskModel("责任人确认整改：" + entity.NAME, entity.ID, entity.ORG_ID, (Guid)entity.DEAL_USER_ID!, userDealNmae, DateTime.Now, endTime, src__METABLE_NAME: "BS044_CHECK");
+                        notice = NotificationTaskService.InsertUserNoticeTaskModel("责任人确认整改：" + entity.NAME, entity.ID, entity.ORG_ID, (Guid)entity.DEAL_USER_ID!, userDealNmae, DateTime.Now, endTime, 0, "BS044_CHECK");
 
                         NORNEZA.BaseData.Domain.Entities.T_FM_NOTIFICATION_TASK? task = null;
 
-                        GetEntityTask(entity.TaskID, ref task, src__METABLE_NAME: "BS044_SHOWPRINT");
+                        GetEntityTask(entity.TaskID, ref task, "BS044_SHOWPRINT");
 
                         DateTime? taskCompDt = null;
                         if (null != task)

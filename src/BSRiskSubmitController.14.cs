@@ -16,8 +16,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
     /// <summary>
     ///  安全风险隐患管理模块
     /// </summary>
-    [Route("api/BS/BSRiskSubmit")]
-    public class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
+    public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_SUBMIT>
     {
         #region 种类统计 集团公司按企业检索风险隐患及安全整改、安全检查检索详情
 
@@ -149,8 +148,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     .ThenBy(e => e.AREANAME)
                     .Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
                     .Take(pageFilter.Limit).ToList();
-                // Request type 2 marks the app client, which needs the level's enum description as
-                // display text.
+                // Request type 2 is the browser (RequestType.Web), which gets the level's enum description
+                // as display text, as in the other routes that test for 2.
                 bool isApp = DataHelper.GetRequestType(Request.Headers) == 2 ? true : false;
                 foreach (var item in data)
                 {
