@@ -162,8 +162,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (!IsAdd)
                     {
                         // An approval is needed only when no check item matches this content and
-                        // question; an existing match lets the hazard be recorded directly.
-                        T_BS_CHECK_MAIN RISK = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECKCONTENT == entity.CHECKCONTENT && e.CHECKCONTENT == entity.CHECKCONTENT && e.CHECK_QUESTION_ID == entity.CHECK_QUESTION_ID);
+                        // question (the matched question when the text was changed); an existing
+                        // match lets the hazard be recorded directly.
+                        Guid? questionId = ques != null ? ques.ID : entity.CHECK_QUESTION_ID;
+                        T_BS_CHECK_MAIN RISK = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECKCONTENT == entity.CHECKCONTENT && e.CHECK_QUESTION_ID == questionId);
                         if (RISK == null)
                         {
                             rnum = true;
@@ -213,12 +215,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             if (ques != null)
                             {
-                                // Only a deleted question is restored and linked; an active match
-                                // leaves CHECK_QUESTION_ID unchanged.
+                                // The matched question is linked; a deleted one is restored.
+                                entity.CHECK_QUESTION_ID = ques.ID;
                                 if (ques.IS_DELETED)
                                 {
                                     ques.IS_DELETED = false;
-                                    entity.CHECK_QUESTION_ID = ques.ID;
                                     UpdateEntityNoCommit(ques);
                                 }
                             }

@@ -73,10 +73,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var listContent = GetEntities(funcWhere, null, "Nav_UserActualDeal.Nav_Department", "Nav_Question").ToList();
 
                 result.TotalCount = listContent.Count;
-                result.Data = (listContent
+                result.Data = listContent.OrderByDescending(e => e.CREATE_TIME)
                                 .Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
-                                .Take(pageFilter.Limit))
-                                .OrderByDescending(e => e.CREATE_TIME).ToList();
+                                .Take(pageFilter.Limit).ToList();
 
 
 
@@ -107,10 +106,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var listContent = GetEntities(funcWhere, pageFilter, "Nav_ListRiskSubmitContent").Distinct();
 
                 result.TotalCount = listContent.Count();
-                result.Data = (listContent
+                result.Data = listContent.OrderByDescending(e => e.CODE)
                                 .Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
-                                .Take(pageFilter.Limit))
-                                .OrderByDescending(e => e.CODE).ToList();
+                                .Take(pageFilter.Limit).ToList();
                 if (result.TotalCount > 0 && DataHelper.GetRequestType(Request.Headers) == 2)
                 {
                     result.Data.ForEach(e => {
@@ -174,6 +172,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                     }
                     result.Data = listDetails;
+                    result.TotalCount = listDetails.Count;
                 }
 
 
@@ -197,8 +196,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     throw new Exception("延期整改明细不能为空!");
                 }
-                var listApplyDetail = lstDetail.ToList().FindAll(x => x.IS_DELETED == false);
-                if (listApplyDetail == null || listApplyDetail.Count < 1)
+                //删除的明细也保留，保存为已删除
+                var listApplyDetail = lstDetail.ToList();
+                if (!listApplyDetail.Any(x => x.IS_DELETED == false))
                 {
                     throw new Exception("延期整改明细不能为空!");
                 }
@@ -219,6 +219,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 foreach (var item in listApplyDetail)
                 {
+                    if (item.IS_DELETED)
+                        continue;
                     if (entity.OPERARTETYPE != (int)WOPerateTypeEnum.Save)
                     {
                         if (item.RISK_SUBMIT_CONTENT_ID == Guid.Empty)
@@ -248,7 +250,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             throw new Exception("行【" + index + "】申请延期整改期限不能小于当前日期!");
                         }
                     }
-                    item.LastDateApply = item.LastDateApply.Value.Date.AddDays(1).AddSeconds(-1);
+                    if (item.LastDateApply.HasValue)
+                        item.LastDateApply = item.LastDateApply.Value.Date.AddDays(1).AddSeconds(-1);
                     item.RISK_SUBMIT_DELAY_APPLY_ID = entity.ID;
                     item.ORG_ID = entity.ORG_ID;
                     item.NAME = entity.NAME + index;
@@ -274,7 +277,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //保存业务操作
                     UnifiedCommit(() =>
                     {
-                        UpdateEntity(entity);
+                        UpdateEntityNoCommit(entity);
                         BantchSaveEntityNoCommit(listApplyDetail);
                     });
                 }
@@ -496,7 +499,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 var LoginID = AppContext.CurrentSession.UserID.Value;
                 var details = GetEntities<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>(
-                    e => listDetailGuid.Contains(e.ID) && e.CHCEKUSERID == LoginID && e.CHCEKTIME == null).ToList();
+                    e => listDetailGuid.Contains(e.ID) && e.CHCEKUSERID == LoginID && e.CHCEKTIME == null, null, "Nav_SubmitContent").ToList();
                 var task = GetEntity<T_FM_NOTIFICATION_TASK>(taskId);
                 task.TASK_DT = DateTime.Now;
                 if (task.TASK_ENDDT >= task.TASK_DT)
@@ -508,7 +511,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     details[i].CHCEKTIME = DateTime.Now;
                     //查询操作日志
-                    listOperateLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.BSRISKSUMBITDELAY2, Guid.Empty, LoginID,
+                    listOperateLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.BSRISKSUMBITDELAY2, details[i].Nav_SubmitContent.RISK_SUBMIT_ID.Value, LoginID,
                         null, null, null, filter.OrgId, details[i].RISK_SUBMIT_CONTENT_ID, null,false, task.TASK_ENDDT));
                 }
                 UnifiedCommit(() =>
@@ -558,6 +561,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             {
                                 throw new Exception("只能删除自己的延期申请！");
                             }
+                            //草稿没有审批
+                            if (applyDetail[r].Nav_Apply.Nav_Approve == null)
+                                continue;
                             listApproveId.Add(applyDetail[r].Nav_Apply.Nav_Approve.ID);
                             var listApp = applyDetail[r].Nav_Apply.Nav_Approve.Nav_ApproveDetails.OrderBy(s => s.NUM).ToList();
                             if (!listApp[0].IS_CURRENT)
@@ -613,22 +619,26 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         content.Add(applyDetail[r].Nav_SubmitContent);
                     }
 
-                    var listApp = applyDetail[0].Nav_Apply.Nav_Approve.Nav_ApproveDetails.OrderBy(e => e.NUM).ToList();
-                    if (!listApp[0].IS_CURRENT)
+                    //草稿没有审批
+                    var listApp = applyDetail[0].Nav_Apply.Nav_Approve?.Nav_ApproveDetails.OrderBy(e => e.NUM).ToList() ?? new List<T_PF_APPROVE_DETAIL>();
+                    if (listApp.Count > 0 && !listApp[0].IS_CURRENT)
                     {
                         throw new Exception("该延期申请已经审批过，操作失败！");
                     }
                     var listDetailID = listApp.Select(e => e.ID).ToList();
 
-                    var task = GetEntity<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID.HasValue && e.SOURCE_DATA_ID == applyDetail[0].Nav_Apply.ID);
+                    //审批人的待办来源为审批
+                    var task = GetEntity<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID.HasValue && e.SOURCE_DATA_ID == applyDetail[0].Nav_Apply.APPROVE_ID);
                     UnifiedCommit(() =>
                     {
                         //删除延期整改明细
                         BantchDeleteEntityNoCommit<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>(ids);
                         DeleteEntityNoCommit(applyDetail[0].Nav_Apply);
-                        DeleteEntityNoCommit(applyDetail[0].Nav_Apply.Nav_Approve);
+                        if (applyDetail[0].Nav_Apply.Nav_Approve != null)
+                            DeleteEntityNoCommit(applyDetail[0].Nav_Apply.Nav_Approve);
                         BantchDeleteEntityNoCommit<T_PF_APPROVE_DETAIL>(listDetailID);
-                        DeleteEntityNoCommit(task);
+                        if (task != null)
+                            DeleteEntityNoCommit(task);
                         //将隐患状态设置为整改中
                         BantchUpdateEntityNoCommit(content);
                     });
@@ -710,6 +720,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     if (modelApp != null)
                         UpdateEntityNoCommit(modelApp);
+                    UpdateEntityNoCommit(modelApply);
                     if (listAppDetail != null && listAppDetail.Count > 0)
                         BantchUpdateEntityNoCommit(listAppDetail);
                     if (taskFinish != null)
