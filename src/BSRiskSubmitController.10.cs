@@ -106,7 +106,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             UpdateEntityNoCommit(entity);
                             if (ListRiskQuestionReason != null && ListRiskQuestionReason.Any()) BantchSaveEntityNoCommit(ListRiskQuestionReason);
                             UpdateEntityNoCommit(notice);
-                            if (task != null) UpdateEntityNoCommit(task, new string[] { "NOTICE_STATUS", "TASK_DT", "MODIFIER_ID" });
+                            if (task != null) UpdateEntityNoCommit(task, new string[] { "NOTICE_STATUS", "TASK_DT", "MODIFIER_ID", "SOURCE_FORMCODE" });
                         });
                     }
                     else
@@ -124,7 +124,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             UpdateEntityNoCommit(entity);
                             if (ListRiskQuestionReason != null && ListRiskQuestionReason.Any()) BantchSaveEntityNoCommit(ListRiskQuestionReason);
                             UpdateEntityNoCommit(notice);
-                            if (task != null) UpdateEntityNoCommit(task, new string[] { "NOTICE_STATUS", "TASK_DT", "MODIFIER_ID" });
+                            if (task != null) UpdateEntityNoCommit(task, new string[] { "NOTICE_STATUS", "TASK_DT", "MODIFIER_ID", "SOURCE_FORMCODE" });
                         });
                     }
                 }

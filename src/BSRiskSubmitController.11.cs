@@ -148,7 +148,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             if (notice != null)
                                 this.UpdateEntityNoCommit(notice);
                             if (task != null)
-                                this.UpdateEntityNoCommit(task, nameof(task.NOTICE_STATUS), nameof(task.TASK_DT), nameof(task.MODIFIER_ID));
+                                this.UpdateEntityNoCommit(task, nameof(task.NOTICE_STATUS), nameof(task.TASK_DT), nameof(task.MODIFIER_ID), nameof(task.SOURCE_FORMCODE));
                             if (files != null && files.Any())
                                 this.BantchSaveEntityNoCommit(files);
                             if (filesAfter != null && filesAfter.Any())

@@ -91,6 +91,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //处理隐患整改单
                 if (entity.DEALSITUATION == (int)MS.Domain.Enums.DealSituation.This_Completed)
                 {
+                    // The accepting user signs the record with their signature image.
+                    T_FM_USER modelUser = null;
+                    var sign = GetDign(LoginUserId.Value, entity.ID, LoginUserId.Value, entity.ORG_ID.Value, ref modelUser);
                     // First-stage completion only hands over to the acceptor; the record is not
                     // closed until the acceptor also reports completion.
                     if (content.RiskContentState == (int)(MS.Domain.Enums.RiskContentState.WaittingVerification))
@@ -109,6 +112,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             UpdateEntityNoCommit(entity);
                             UpdateEntityNoCommit(content);
                             UpdateEntityNoCommit(notice);
+                            UpdateEntityNoCommit(sign);
                             // Only status, handled time and modifier are written for the task,
                             // leaving its other columns untouched.
                             if (task != null)
@@ -162,6 +166,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             if (entity != null)
                                 UpdateEntityNoCommit(entity);
                             UpdateEntityNoCommit(content);
+                            UpdateEntityNoCommit(sign);
                         }, entity.APPROVE_ID, SUSER_ID, null, null, OldCodes[1], "", null, "", FMTASKTYPE.CompleteOffsprintNoticeApprove, null, null, 200, content.RISK_SUBMIT_ID, content.ID, null, null);
                     }
                     else
@@ -298,6 +303,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // The handled time is stamped now and compared with the deadline: finishing by
                 // TASK_ENDDT marks the task as handled on time, later marks it overdue.
                 task.TASK_DT = DateTime.Now;
+                task.MODIFIER_ID = AppContext.CurrentSession.UserID;
                 if (!string.IsNullOrEmpty(SOURCE_FORMCODE))
                 {
                     task.SOURCE_FORMCODE = SOURCE_FORMCODE;

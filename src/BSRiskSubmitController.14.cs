@@ -38,7 +38,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (pageFilter.FilterGroup.Rules.Count > 0)
                 {
                     var flist = pageFilter.FilterGroup.Rules;
-                    var strVal = string.Empty;
                     foreach (var item in flist)
                     {
                         //如果field不为空，value为空 则跳过
@@ -46,11 +45,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             continue;
                         }
-                        // strVal is captured by the lambda below, but the value at each capture is
-                        // what the expression sees because And composes a new expression each
-                        // time; the trim keeps leading or trailing spaces from blocking a Contains
+                        // strVal is declared per rule, so each lambda below captures its own rule's
+                        // value; the trim keeps leading or trailing spaces from blocking a Contains
                         // match.
-                        strVal = item.Value.ToString().Trim();
+                        var strVal = item.Value.ToString().Trim();
                         //风险范畴名称
                         if (item.Field == "AREANAME")
                         {
@@ -212,7 +210,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 // Parts come back in the order OrderPagedRISKINFO joins them:
                                 // question ID, area ID, check content, description, level.
                                 string[] idArray = temp.Split('_');
-                                if (idArray.Length < 4)
+                                if (idArray.Length < 5)
                                     throw new Exception("获取参数有误！");
                                 QUESTION_ID = new Guid(idArray[0]);
                                 AREAID = new Guid(idArray[1]);
@@ -236,6 +234,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 Expression<Func<T_BS_RISK_SUBMIT_CONTENT, bool>> whereLambda = e => !e.IS_DELETED && e.RISK_AREA_ID.HasValue;
+                whereLambda = whereLambda.And(e => e.CHECK_QUESTION_ID == QUESTION_ID);
 
                 if (QUESTION_LEVEL.HasValue)
                     whereLambda = whereLambda.And(e => QUESTION_LEVEL.Value == e.QUESTION_LEVEL);

@@ -170,6 +170,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (rule.Field == "RISK_SUBMIT_ID")
                     {
                         submintId = new Guid(rule.Value.ToString());
+                        pageFilter.FilterGroup.Rules.Remove(rule);
                     }
                 }
                 Guid? loginid = AppContext.CurrentSession.UserID;

@@ -178,7 +178,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         item.ISCHECKERCHECK = false;
                         item.CHECK_USER_REFUSED_REASON = filter.Parameter3;
-                        item.CHECK_USER_REFUSED_REASON = null;
                         item.RiskContentState = 15;
                         // The rejection notice goes to the item's creator when one is recorded,
                         // otherwise to the assigned handler.
@@ -256,7 +255,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // Every content of the notice person is moved to state 17 on acceptance.
                         item.RiskContentState = 17;
-                        if (string.IsNullOrEmpty(filter.Parameter3))
+                        if (!string.IsNullOrEmpty(filter.Parameter3))
                         {
                             item.CHECK_USER_REFUSED_REASON = filter.Parameter3;
                         }

@@ -10,7 +10,7 @@ namespace NORNEZA.BaseData.Domain.IServices.FM
     {
         /// <summary>
         /// 发起审批：建审批与各审批节点（审批人由 approveUsers/approveUserIds 给出，否则按审批流编码的审批模板取），
-        /// 给第一个审批人发待办，并与 action 排队的改动一起提交
+        /// 给第一个审批人发待办，并与 action 排队的改动、发起人待办 taskId（未处理时）的完成一起提交
         /// </summary>
         void InsertApprove(string code, string flowCode, string flowType, Guid dataId, string formCode, Guid? taskId, bool isNew, Action action,
             Guid? approveId, Guid? applyUserId, Dictionary<int, T_FM_USER> approveUsers, Dictionary<int, Guid> approveUserIds, string remark, string taskFormCode,

@@ -43,10 +43,13 @@ namespace NORNEZA.BaseData.Services.Services.FM
         {
             var approvers = Approvers(flowCode, departmentUserId, approveUsers, approveUserIds);
             var approval = NewApprove(flowCode, dataId, formCode, taskFormCode, approveId, title, billId, approvers, taskEndTime, taskType);
+            var task = repository.Query<T_FM_NOTIFICATION_TASK>(e => e.ID == taskId && e.NOTICE_STATUS == 0, null, null).Any() ? notificationTaskService.GetEntityTask(taskId.Value) : null;
             repository.UnifiedCommit(() =>
             {
                 action?.Invoke();
                 approval();
+                if (task != null)
+                    repository.SaveFields(task, new[] { nameof(task.NOTICE_STATUS), nameof(task.TASK_DT), nameof(task.MODIFIER_ID) });
             });
         }
 
