@@ -298,6 +298,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // The handled time is stamped now and compared with the deadline: finishing by
                 // TASK_ENDDT marks the task as handled on time, later marks it overdue.
                 task.TASK_DT = DateTime.Now;
+                task.MODIFIER_ID = AppContext.CurrentSession.UserID;
                 if (!string.IsNullOrEmpty(SOURCE_FORMCODE))
                 {
                     task.SOURCE_FORMCODE = SOURCE_FORMCODE;

@@ -320,7 +320,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeExecute(() =>
             {
-                return entity.STATUS == 0 ? (bool)GetSubNoticeRejectedData(entity) : ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/NoticeNew", entity, true);
+                return entity.STATUS == 0 ? SubNoticeRejected(entity) : ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/NoticeNew", entity, true);
             });
         }
 

@@ -24,7 +24,15 @@ public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_S
     /// <param name="entity"></param>
     /// <returns></returns>
     [HttpPost("GetSubNoticeRejectedData")]
-    public object GetSubNoticeRejectedData(T_PF_APPROVE entity)
+    public JsonActionResult<bool> GetSubNoticeRejectedData([FromBody] T_PF_APPROVE entity)
+    {
+        return SafeExecute(() => SubNoticeRejected(entity));
+    }
+
+    /// <summary>
+    ///     驳回的处理（NoticeNew 驳回时也走这里）
+    /// </summary>
+    private bool SubNoticeRejected(T_PF_APPROVE entity)
     {
         T_PF_APPROVE? modelApp = null;
         List<T_PF_APPROVE_DETAIL>? listAppDetail = null;

@@ -93,6 +93,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 if (model == null)
                                 {
                                     model = new T_BS_RISK_SUBMIT_CONTENT();
+                                    model.ID = Guid.NewGuid();
                                     listRiskContent.Add(model);
                                 }
 
@@ -108,8 +109,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 if (item.Nav_Files != null && item.Nav_Files.Any())
                                 {
                                     // Files are rebuilt on every call and replace the previous
-                                    // list; they point at the entry through model.ID, which is
-                                    // empty for a newly created entry.
+                                    // list; they point at the entry through model.ID.
                                     var listContentFile = new List<T_BS_RISK_SUBMIT_CONTENT_FILE>();
                                     foreach (var navFile in item.Nav_Files)
                                     {

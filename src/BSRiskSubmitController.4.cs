@@ -109,9 +109,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 // report.
                                 continue;
                             }
-                            // ID is not assigned in this method. The file and cause rows below
-                            // take model.ID as it stands at this point.
+                            // The file and cause rows below take model.ID, so it is set here.
                             T_BS_RISK_SUBMIT_CONTENT model = new T_BS_RISK_SUBMIT_CONTENT();
+                            model.ID = Guid.NewGuid();
                             model.NAME = string.Empty;
                             model.CODE = string.Empty;
                             model.RISK_SUBMIT_ID = riskSubmitId;
@@ -310,6 +310,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 // The reports are returned as drafts. Nothing is saved in this method.
                 result.Data = uploadList;
+                result.TotalCount = uploadList.Count;
             });
         }
 

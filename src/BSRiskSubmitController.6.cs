@@ -52,9 +52,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     foreach (var item in entity.Nav_ListRiskSubmitContent)
                     {
-                        if (item.Nav_ListRiskQuestionReason != null && item.Nav_ListRiskQuestionReason.Count > 0)
+                        if (item.RISK_SUBMIT_NOTICE_PERSON_ID != null)
                         {
-                            listNoticePersonID.AddRange(item.Nav_ListRiskQuestionReason.Select(e => e.ID));
+                            listNoticePersonID.Add(item.RISK_SUBMIT_NOTICE_PERSON_ID.Value);
                         }
                     }
                 }
@@ -88,6 +88,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     listNoticeID.AddRange(submitNotice.Select(e => e.ID));
                 }
+                // 隐患明细的附件（不删时明细删不掉）
+                var listContentFileID = GetEntities<T_BS_RISK_SUBMIT_CONTENT_FILE>(t => t.RISK_SUBMIT_CONTENT_ID != null && listSubmitContentID.Contains(t.RISK_SUBMIT_CONTENT_ID.Value)).Select(e => e.ID).ToList();
 
                 UnifiedCommit(() =>
                 {
@@ -95,6 +97,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (listApproveDetailId.Count > 0) BantchDeleteEntityNoCommit<T_PF_APPROVE_DETAIL>(listApproveDetailId);
                     if (listApproveId.Count > 0) BantchDeleteEntityNoCommit<T_PF_APPROVE>(listApproveId);
                     if (listSubmitContentResionID.Count > 0) BantchDeleteEntityNoCommit<T_BS_RISK_SUBMIT_CONTENT_REASON>(listSubmitContentResionID);
+                    if (listContentFileID.Count > 0) BantchDeleteEntityNoCommit<T_BS_RISK_SUBMIT_CONTENT_FILE>(listContentFileID);
                     if (listSubmitContentID.Count > 0) BantchDeleteEntityNoCommit<T_BS_RISK_SUBMIT_CONTENT>(listSubmitContentID);
                     if (listNoticePersonID.Count > 0) BantchDeleteEntityNoCommit<T_BS_RISK_SUBMIT_NOTICE_PERSON>(listNoticePersonID);
                     if (listNoticeID.Count > 0) BantchDeleteEntityNoCommit<T_BS_RISK_SUBMIT_NOTICE>(listNoticeID);

@@ -178,7 +178,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         item.ISCHECKERCHECK = false;
                         item.CHECK_USER_REFUSED_REASON = filter.Parameter3;
-                        item.CHECK_USER_REFUSED_REASON = null;
                         item.RiskContentState = 15;
                         // The rejection notice goes to the item's creator when one is recorded,
                         // otherwise to the assigned handler.

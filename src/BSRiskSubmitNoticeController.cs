@@ -385,9 +385,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         //添加接收用户ID
                         ListNoticeAll.Add((Guid)item.CHECK_USER_ID);
                         ListNoticeAllNAME.Add(GetEntity<T_FM_USER>((Guid)item.CHECK_USER_ID).NAME);
-                        listNoticeDeal.AddRange(NotificationTaskService.InsertUserNoticeTaskModels("验收人确认：" + entity.NAME.Replace("隐患整改通知：", ""), entity.ID, entity.ORG_ID, ListNoticeAll, ListNoticeAllNAME, DateTime.Now, (item.LastDateUser.HasValue && item.LastDateUser.Value < dtEnd) ? item.LastDateUser.Value : dtEnd, 0,"BS042_SHOWPRINT" /*隐患落实验收页面*/));
+                        listNoticeDeal.AddRange(NotificationTaskService.InsertUserNoticeTaskModels("验收人确认：" + entity.NAME.Replace("隐患整改通知：", ""), entity.ID, entity.ORG_ID, new List<Guid> { ListNoticeAll.Last() }, new List<string> { ListNoticeAllNAME.Last() }, DateTime.Now, (item.LastDateUser.HasValue && item.LastDateUser.Value < dtEnd) ? item.LastDateUser.Value : dtEnd, 0,"BS042_SHOWPRINT" /*隐患落实验收页面*/));
                         //整改落实日志
-                        listOperateLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.PendingCheck, (Guid)entity.RISK_SUBMIT_ID, AppContext.CurrentSession.UserID.Value, null, ListNoticeAll, ListNoticeAllNAME, entity.ORG_ID, item.ID, null, false, TASK_ENDDT));
+                        listOperateLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.PendingCheck, (Guid)entity.RISK_SUBMIT_ID, AppContext.CurrentSession.UserID.Value, null, new List<Guid> { ListNoticeAll.Last() }, new List<string> { ListNoticeAllNAME.Last() }, entity.ORG_ID, item.ID, null, false, TASK_ENDDT));
                     }
                 });
                 UnifiedCommit(() =>
