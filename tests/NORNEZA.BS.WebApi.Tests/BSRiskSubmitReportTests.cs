@@ -92,7 +92,7 @@ namespace NORNEZA.BS.WebApi.Tests
 
         private static T_FM_USER User(Guid id, string name, Guid? department, Guid? role = null) => new() { ID = id, NAME = name, DEPARTMENT_ID = department, APPROVE_ROLE_ID = role, ORG_ID = ApiFactory.OrgId };
 
-        private void Update(params EntityBase[] rows)
+        public void Update(params EntityBase[] rows)
         {
             using var scope = api.Services.CreateScope();
             var db = scope.ServiceProvider.GetRequiredService<MigrationContext>();
@@ -210,6 +210,20 @@ namespace NORNEZA.BS.WebApi.Tests
             report["SUBMIT_STATUS"] = 10;
             report["Nav_ListRiskSubmitContent"][0]["CHECK_USER_ID"] = report["Nav_ListRiskSubmitContent"][0]["DEAL_USER_ID"];
             Assert.Equal("行【1】整改责任人和验收人不能同一个人！", (string)(await api.Post("BSRiskSubmit/FullUpdate", report, scene.Reporter.ID))["ErrorMessage"]);
+
+            // Saved without a check project and without one row, the report is rebuilt from the check (GetBS006): the missing row comes back
+            // with its own ID and cause, and the rebuilt report saves.
+            scene.Update(scene.Rows.Select(e => { e.CHECK_PROJECT_ID = null; e.CHECK_PROJECT_CATEGORY_ID = null; return e; }).ToArray());
+            report = await scene.Draft();
+            ((JArray)report["Nav_ListRiskSubmitContent"]).RemoveAt(1);
+            report["SUBMIT_STATUS"] = 15;
+            Assert.True((bool)(await api.Post("BSRiskSubmit/FullUpdate", report, scene.Reporter.ID))["Data"]);
+            var rebuilt = (JObject)(await api.Post("BSRiskSubmit/GetBS006", RiskReportScene.Filter((Guid)report["ID"]), scene.Reporter.ID))["Data"];
+            Assert.Equal(2, rebuilt["Nav_ListRiskSubmitContent"].Select(e => (Guid)e["ID"]).Where(e => e != Guid.Empty).Distinct().Count());
+            Assert.All(rebuilt["Nav_ListRiskSubmitContent"], e => Assert.Equal((Guid)e["ID"], (Guid)e["Nav_ListRiskQuestionReason"].Single()["RISK_SUBMIT_CONTENT_ID"]));
+            rebuilt["SUBMIT_STATUS"] = 15;
+            Assert.True((bool)(await api.Post("BSRiskSubmit/FullUpdate", rebuilt, scene.Reporter.ID))["Data"]);
+            Assert.Equal(2, scene.Contents((Guid)report["ID"]).Count);
         }
 
         private object HandRow(RiskReportScene scene, Guid id, int state, string describe) => new
