@@ -189,23 +189,25 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //验收与实施一致
-                if (listRiskSubminContentl[0].ACTUAL_DEAL_USER_ID != null && listRiskSubminContentl[0].DEAL_USER_ID != null && listRiskSubminContentl[0].ACTUAL_DEAL_USER_ID == listRiskSubminContentl[0].DEAL_USER_ID)
+                for (int k = 0; k < listRiskSubminContentl.Count; k++)
+                if (listRiskSubminContentl[k].ACTUAL_DEAL_USER_ID != null && listRiskSubminContentl[k].DEAL_USER_ID != null && listRiskSubminContentl[k].ACTUAL_DEAL_USER_ID == listRiskSubminContentl[k].DEAL_USER_ID)
                 {
                     #region 通知
 
                     //修改通知状态
-                    listNoticeDeal[0].TASK_DT = DateTime.Now;
-                    // Both the status check and the new review task below act only on the first
-                    // content item and listNoticeDeal[0]. The status is Normal if the confirmation
-                    // task's end time has not passed now, otherwise Overdue.
-                    if (listNoticeDeal[0].TASK_ENDDT >= listNoticeDeal[0].TASK_DT) listNoticeDeal[0].NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Normal); else listNoticeDeal[0].NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Overdue);
+                    var noticeDealSelf = listNoticeDeal.First(e => e.USER_ID == listRiskSubminContentl[k].ACTUAL_DEAL_USER_ID && e.SOURCE_FORMCODE == "BS042_ACTUALCHECK");
+                    noticeDealSelf.TASK_DT = DateTime.Now;
+                    // Each such item closes its own confirmation task and gets its own review task.
+                    // The status is Normal if the confirmation task's end time has not passed now,
+                    // otherwise Overdue.
+                    if (noticeDealSelf.TASK_ENDDT >= noticeDealSelf.TASK_DT) noticeDealSelf.NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Normal); else noticeDealSelf.NOTICE_STATUS = DataHelper.GetInt(NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Overdue);
 
                     // 隐患单整改复查待办
-                    listRiskSubminContentl[0].RiskContentState = (int)NORNEZA.MS.Domain.Enums.RiskContentState.EXAMINE;
-                    // The review task is linked to the first deal record and is due at the item's
-                    // LastDateUser, which must not be null because of the cast.
-                    listNoticeDeal.Add(NotificationTaskService.InsertUserNoticeTaskModel("隐患整改单：" + listRiskSubminContentl[0].NAME.Replace("隐患整改通知：", ""), listContentDeal[0].ID, listRiskSubminContentl[0].ORG_ID, listRiskSubminContentl[0].ACTUAL_DEAL_USER_ID.Value
-                                              , listRiskSubminContentl[0].Nav_UserActualDeal.NAME, DateTime.Now, (DateTime)listRiskSubminContentl[0].LastDateUser, 0, "BS044"));
+                    listRiskSubminContentl[k].RiskContentState = (int)NORNEZA.MS.Domain.Enums.RiskContentState.EXAMINE;
+                    // The review task is linked to the item's own deal record and is due at the
+                    // item's LastDateUser, which must not be null because of the cast.
+                    listNoticeDeal.Add(NotificationTaskService.InsertUserNoticeTaskModel("隐患整改单：" + listRiskSubminContentl[k].NAME.Replace("隐患整改通知：", ""), listContentDeal[k].ID, listRiskSubminContentl[k].ORG_ID, listRiskSubminContentl[k].ACTUAL_DEAL_USER_ID.Value
+                                              , listRiskSubminContentl[k].Nav_UserActualDeal.NAME, DateTime.Now, (DateTime)listRiskSubminContentl[k].LastDateUser, 0, "BS044"));
 
                     #endregion
                 }

@@ -137,10 +137,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 }
                                 else
                                 {
-                                    // Both sides compare the same value, so this branch is taken
-                                    // whenever a check main is set and the officer lookup in the
-                                    // else block is never reached here.
-                                    if (tFmDepartment.USER_ID == tFmDepartment.USER_ID)
+                                    if (tFmDepartment.USER_ID != null)
                                     {
                                         model.USER_ID = tFmDepartment.USER_ID;
                                         model.Nav_User = tFmDepartment.Nav_User;

@@ -156,7 +156,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             }
                             else
                             {
-                                if (depLc.USER_ID == depLc.USER_ID)
+                                if (depLc.USER_ID != null)
                                 {
                                     model.USER_ID = depLc.USER_ID;
                                     model.Nav_User = depLc.Nav_User;

@@ -265,9 +265,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         }
 
-                        // The rows are matched by RISK_SUBMIT_ID, so this loads every content row
-                        // of the submission, not only those for this person.
-                        var listContentData = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_ID == modelPersonNotice.RISK_SUBMIT_ID, null, ListString.ToArray());
+                        var listContentData = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_NOTICE_PERSON_ID == modelPersonNotice.ID, null, ListString.ToArray());
 
                         if (listContentData != null && listContentData.Any())
                         {

@@ -501,7 +501,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 if (useroklist != null && useroklist.Count() > 0)//检查内容未全部检查
                 {
-                    listOpLog = new List<T_BS_OPERATE_LOG>();
+                    if (listOpLog == null) listOpLog = new List<T_BS_OPERATE_LOG>();
                     if (ismaincheck)
                     {
                         listOpLog.AddRange(OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_SCORE_END, entity.ID, UserID, null, listUserIDLog,

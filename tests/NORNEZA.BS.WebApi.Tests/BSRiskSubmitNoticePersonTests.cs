@@ -63,6 +63,7 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(("重大隐患", 15), ((string)read["Nav_ListRiskSubmitContent"].Single()["QUESTION_LEVEL_SHOW"], (int)read["RiskContentState"]));
             var detail = (await api.Post("BSRiskSubmitNoticePerson/GetDetailCheck", RiskReportScene.Filter(person.ID), scene.Heads[0].ID))["Data"];
             Assert.Equal(("重大隐患", Rows(person.ID).Single().ID), ((string)detail["QUESTION_LEVEL_SHOW"], (Guid)detail["Nav_ListRiskSubmitContent"].Single()["ID"]));
+            Assert.Equal(Rows(person.ID).Single().ID, (Guid)(await api.Post("BSRiskSubmit/GetNoticePerson", RiskReportScene.Filter(person.ID), person.USER_ID))["Data"]["Nav_ListRiskSubmitContent"].Single()["ID"]);
             Assert.Equal("隐患整改通知：" + api.Find<T_BS_RISK_SUBMIT_NOTICE>(notice).NAME, (string)(await api.Post("BSRiskSubmitNoticePerson/GetNoticePeson", RiskReportScene.Filter(person.ID), scene.Heads[0].ID))["Data"]["NAME"]);
             var page = await api.Post("BSRiskSubmitNoticePerson/OrderPaged", new { PageIndex = 1, Limit = 10, OrgId = ApiFactory.OrgId, FilterGroup = new { Rules = new[] { new { Field = "RISK_SUBMIT_ID", Operate = 1, Value = report } } } }, scene.Heads[0].ID);
             Assert.Equal(new[] { "暂存", "暂存" }, page["Data"].Select(e => (string)e["OPERATETYPE_SHOW"]));

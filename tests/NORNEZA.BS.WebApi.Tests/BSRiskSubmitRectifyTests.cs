@@ -1,8 +1,10 @@
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
+using NORNEZA.Migrations;
 
 namespace NORNEZA.BS.WebApi.Tests
 {
@@ -313,6 +315,17 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.All(named.Deals(), e => Assert.Equal(((int)DealSituation.整改未落实, named.Actual.ID), (e.DEALSITUATION, e.ACTUAL_DEAL_USER_ID.Value)));
             Assert.Equal("整改落实人确认：电线裸露", api.Find<T_FM_NOTIFICATION_TASK>(named.Task(named.Person.ID, "BS042_ACTUALCHECK", named.Actual.ID)).NOTICE_TITLE);
             Assert.Equal(1, api.Find<T_FM_NOTIFICATION_TASK>(named.CheckerTask.ID).NOTICE_STATUS);
+
+            // A responsible person who is himself the implementer of both hazards starts each rectification at once.
+            var self = new RectifyScene(api, "消防栓损坏");
+            using (var scope = api.Services.CreateScope())
+            {
+                var db = scope.ServiceProvider.GetRequiredService<MigrationContext>();
+                db.UpdateRange(self.Items.Select(e => { e.ACTUAL_DEAL_USER_ID = self.Deal.ID; return e; }));
+                db.SaveChanges();
+            }
+            Assert.True(Ok(await api.Post("BSRiskSubmit/CheckerCheckToActual", new { Keyword = self.Person.ID, Parameter1 = self.CheckerTask.ID }, self.Checker.ID)));
+            Assert.Equal(new[] { "30:BS044", "30:BS044" }, self.Deals().Select((deal, i) => self.Item(i).RiskContentState + ":" + api.Rows<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID == deal.ID && e.NOTICE_STATUS == 0).Single().SOURCE_FORMCODE));
         }
     }
 }

@@ -224,6 +224,15 @@ namespace NORNEZA.BS.WebApi.Tests
             rebuilt["SUBMIT_STATUS"] = 15;
             Assert.True((bool)(await api.Post("BSRiskSubmit/FullUpdate", rebuilt, scene.Reporter.ID))["Data"]);
             Assert.Equal(2, scene.Contents((Guid)report["ID"]).Count);
+
+            // A workshop without a head hands its rows to its own 安全员, in the draft and in the rebuilt report.
+            var workshopOfficer = new T_FM_USER { ID = Guid.NewGuid(), NAME = "周八", DEPARTMENT_ID = scene.Workshops[1].ID, APPROVE_ROLE_ID = scene.Officer.APPROVE_ROLE_ID, ORG_ID = ApiFactory.OrgId };
+            api.Insert(workshopOfficer);
+            scene.Workshops[1].USER_ID = null;
+            scene.Update(scene.Workshops[1]);
+            page = await api.Post("BSRiskSubmit/GetSubmitContent", new { Keyword = Guid.NewGuid(), Parameter1 = scene.Check.ID, PageIndex = 1, Limit = 10 }, scene.Reporter.ID);
+            rebuilt = (JObject)(await api.Post("BSRiskSubmit/GetBS006", RiskReportScene.Filter((Guid)report["ID"]), scene.Reporter.ID))["Data"];
+            Assert.Equal(new[] { workshopOfficer.ID, workshopOfficer.ID }, new[] { page["Data"], rebuilt["Nav_ListRiskSubmitContent"] }.Select(list => (Guid)list.Single(e => (int)e["QUESTION_LEVEL"] == 20)["DEAL_USER_ID"]));
         }
 
         private object HandRow(RiskReportScene scene, Guid id, int state, string describe) => new

@@ -147,6 +147,7 @@ namespace NORNEZA.BS.WebApi.Tests
         public async Task BothCheckersEnterSignAndSubmitAndTheCheckGoesToAudit()
         {
             var scene = new SafeCheckScene(api);
+            api.Insert(new T_FM_NOTIFICATION_TASK { ID = Guid.NewGuid(), USER_ID = scene.Main.ID, SOURCE_DATA_ID = scene.Check.ID, SOURCE_FORMCODE = "BS032_SHOWPRINT", TASK_ENDDT = DateTime.Today.AddDays(3), ORG_ID = ApiFactory.OrgId });
             Assert.True((bool)(await api.Post("BSSafeCheck/UpdateUserSafeCheckState", SafeCheckScene.Filter(scene.Check.ID), scene.Main.ID))["Data"]);
             Assert.All(scene.Stored<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.USER_ID == scene.Main.ID && e.SAFE_CHECK_ID == scene.Check.ID), e => Assert.Equal(70, e.SAFECHECKSTATE));
 
@@ -156,6 +157,7 @@ namespace NORNEZA.BS.WebApi.Tests
 
             Assert.Equal("true", await scene.Answer(80, SafeCheckScene.NoProblem, scene.Problem.ID));
             Assert.Equal(new int?[] { 10, 20 }, scene.Stored<T_BS_SAFE_CHECK_DETAIL>(e => e.SAFE_CHECK_ID == scene.Check.ID).OrderBy(e => e.ROW_NO).Select(e => e.CHECKRESULT));
+            Assert.Equal("25,30,40-", string.Join(",", (await api.Post("BSOperateLog/OrderEntities", new { Keyword = scene.Check.ID.ToString() }))["Data"][0].Select(e => (int)e["OPERATEPOINT"] + ((Guid)e["ID"] == Guid.Empty ? "-" : ""))));
             Assert.Equal("BS034_VIEW", api.Find<T_FM_NOTIFICATION_TASK>(scene.MainTask.ID).SOURCE_FORMCODE);
             var (record, task) = scene.ConfirmerRecord();
             Assert.Equal("公司级综合检查记录表-检查确认", api.Find<T_FM_NOTIFICATION_TASK>(task).NOTICE_TITLE);
