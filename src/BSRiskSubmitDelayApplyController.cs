@@ -269,6 +269,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
                 Guid userID = AppContext.CurrentSession.UserID.Value;
+                //草稿与提交都只能是自己的延期申请与隐患
+                var modelStored = GetEntity<T_BS_RISK_SUBMIT_DELAY_APPLY>(entity.ID);
+                if (modelStored != null && modelStored.USER_ID != userID || listContent.Any(e => e.ACTUAL_DEAL_USER_ID != userID))
+                {
+                    throw new Exception("操作失败，不允许操作他人的延期申请!");
+                }
                 entity.Nav_ListApplyDetail = null;
                 entity.APPLY_DEPARTMENT_ID = GetEntity<T_FM_USER>(userID).DEPARTMENT_ID.Value;
                 entity.USER_ID = userID;

@@ -177,6 +177,14 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.True((bool)(await scene.Save(edited))["Data"]);
             Assert.True(api.Find<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>(DelayScene.Detail(id, scene.Items[1])).IS_DELETED);
 
+            // Another user's draft takes neither this application nor the applicant's hazards.
+            var own = new T_BS_RISK_SUBMIT_CONTENT { ID = Guid.NewGuid(), RISK_SUBMIT_ID = scene.Submit.ID, RISK_SUBMIT_NOTICE_PERSON_ID = scene.Persons[0].ID, CHECK_QUESTION_ID = scene.Items[0].CHECK_QUESTION_ID,
+                QUESTION_LEVEL = 30, ACTUAL_DEAL_USER_ID = scene.Dealer.ID, LastDateUser = DelayScene.Deadline, RiskContentState = (int)RiskContentState.EXAMINE, ORG_ID = ApiFactory.OrgId };
+            api.Insert(own);
+            foreach (var other in new[] { scene.Apply(id, 0, null, "改理由", own), scene.Apply(Guid.NewGuid(), 0, null, "改理由", scene.Items[0]) })
+                Assert.Equal("操作失败，不允许操作他人的延期申请!", Message(await api.Post("BSRiskSubmitDelayApply/FullUpdate", other, scene.Dealer.ID)));
+            Assert.Equal((scene.Applicant.ID, "材料未到"), (Application(id).USER_ID, api.Find<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>(DelayScene.Detail(id, scene.Items[0])).REASON));
+
             // A draft whose rows cannot be saved leaves no application behind.
             var broken = Guid.NewGuid();
             var row = new T_BS_RISK_SUBMIT_CONTENT { ID = Guid.NewGuid(), RISK_SUBMIT_NOTICE_PERSON_ID = Guid.NewGuid(), CHECK_QUESTION_ID = Guid.NewGuid() };
