@@ -68,7 +68,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             throw new Exception("请选择检查层级！");
                         }
-                        if (files == null)
+                        if (files == null || !files.Any())
                         {
                             throw new Exception("请上传附件，手动上报必须上传附件！");
                         }
@@ -388,7 +388,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     string code = "YHSB" + (parch);
                     if (code.Length > 20)
                     {
-                        code = code.Substring(0, 15);
+                        code = code.Substring(0, 20);
                     }
                     codeApproves.Add(code);
                     if (levelCode.Count > 1)

@@ -357,7 +357,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                     if (code.Length > 20)
                     {
-                        code = code.Substring(0, 15);
+                        code = code.Substring(0, 20);
                     }
 
                     codes.Add(code);

@@ -49,8 +49,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //获取上报通用信息
                 var entity = GetEntity<T_BS_RISK_SUBMIT_NOTICE_PERSON>(id, "Nav_ListRiskSubmitContent.Nav_UserActualDeal", "Nav_ListRiskSubmitContent.Nav_Files");
                 var listRiskSubminContentl = entity.Nav_ListRiskSubmitContent;
-                // With one item or none, the else branch reads index 0 directly, so an empty
-                // content list throws there instead of giving the checker message.
                 if (listRiskSubminContentl != null && listRiskSubminContentl.Count() > 1)
                 {
                     //如果同一个人填报多条只查询验收人为本人的
@@ -63,7 +61,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 else
                 {
                     //查询验收人是否是本人
-                    if (listRiskSubminContentl[0].CHECK_USER_ID != LoginID)
+                    if (listRiskSubminContentl == null || !listRiskSubminContentl.Any() || listRiskSubminContentl[0].CHECK_USER_ID != LoginID)
                     {
                         throw new Exception("只有验收人才能验收！");
                     }
@@ -274,12 +272,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 task.MODIFY_TIME = DateTime.Now;
                 task.MODIFIER_ID = AppContext.CurrentSession.UserID;
 
-                // The description is replaced only when it is shorter than 480 characters. A
-                // longer description is left as it is. DESCRIBE must not be null, or Length
+                // The note is appended only when the description is shorter than 480 characters.
+                // A longer description is left as it is. DESCRIBE must not be null, or Length
                 // throws.
                 if (entityContent.DESCRIBE.Length < 480)
                 {
-                    entityContent.DESCRIBE = task.USER_NAME + ":终止上报信息完善";
+                    entityContent.DESCRIBE += task.USER_NAME + ":终止上报信息完善";
 
                 }
                 entityContent.RiskContentState = (int)NORNEZA.MS.Domain.Enums.RiskContentState.DELETE;

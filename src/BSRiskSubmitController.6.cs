@@ -35,6 +35,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 var submitID = new Guid(id);
                 T_BS_RISK_SUBMIT entity = this.GetEntity<T_BS_RISK_SUBMIT>(t => t.ID == submitID, false, "Nav_ListRiskSubmitContent", "Nav_ListRiskSubmitContent.Nav_ListRiskQuestionReason", "Nav_ListRiskSubmitContent.Nav_ApproveCheckAudit", "Nav_ListRiskSubmitContent.Nav_SubmitNoticePerson", "Nav_Files");
+                if (entity == null)
+                {
+                    throw new Exception("获取操作信息失败！");
+                }
                 var entityCheck = GetEntity<T_BS_SAFE_CHECK>(t => t.ID == entity.CHECK_ID);
                 if (entityCheck != null)
                 {

@@ -150,7 +150,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 Guid taskId = new Guid(filter.Parameter1);
 
                 T_BS_RISK_SUBMIT_NOTICE_PERSON entity = GetEntity<T_BS_RISK_SUBMIT_NOTICE_PERSON>(RiskSubmitNoticePersonId, "Nav_ListRiskSubmitContent.Nav_UserCheck");
-                if(entity.Nav_ListRiskSubmitContent[0].DEAL_USER_ID != LoginID)
+                if(!entity.Nav_ListRiskSubmitContent.Any() || entity.Nav_ListRiskSubmitContent[0].DEAL_USER_ID != LoginID)
                 {
                     throw new Exception("只有整改责任人才能确认！");
                 }
@@ -188,7 +188,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             ListNoticeAll.Add(item.CHECK_USER_ID.Value);
                             ListNoticeAllNAME.Add(item.Nav_UserCheck.NAME);
 
-                            listNoticeDeal = NotificationTaskService.InsertUserNoticeTaskModels("验收人确认：" + entity.NAME.Replace("隐患整改通知：", ""), entity.ID, entity.ORG_ID, ListNoticeAll, ListNoticeAllNAME, DateTime.Now, item.LastDateUser.HasValue && item.LastDateUser.Value < dtEnd ? item.LastDateUser.Value : dtEnd, 0, "BS042_SHOWPRINT");
+                            listNoticeDeal.Add(NotificationTaskService.InsertUserNoticeTaskModel("验收人确认：" + entity.NAME.Replace("隐患整改通知：", ""), entity.ID, entity.ORG_ID, item.CHECK_USER_ID.Value, item.Nav_UserCheck.NAME, DateTime.Now, item.LastDateUser.HasValue && item.LastDateUser.Value < dtEnd ? item.LastDateUser.Value : dtEnd, 0, "BS042_SHOWPRINT"));
                         }
                     });
 

@@ -52,7 +52,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // With a single content, only that item's checker is compared with the current
                     // user.
-                    if (listRiskSubminContentl[0].CHECK_USER_ID != LoginID)
+                    if (listRiskSubminContentl == null || !listRiskSubminContentl.Any() || listRiskSubminContentl[0].CHECK_USER_ID != LoginID)
                     {
                         throw new Exception("只有验收人才能验收！");
                     }
@@ -231,7 +231,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // Only the first content's checker is compared here. The loop below also throws
                 // for any item with a different checker, which happens before anything is
                 // committed.
-                if (entity.Nav_ListRiskSubmitContent[0].CHECK_USER_ID != LoginID)
+                if (!entity.Nav_ListRiskSubmitContent.Any() || entity.Nav_ListRiskSubmitContent[0].CHECK_USER_ID != LoginID)
                 {
                     throw new Exception("只有验收人才能验收！");
                 }
@@ -273,24 +273,22 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             throw new Exception("只有验收人才能验收！");
                         }
 
-                        // Each distinct handler is added once. The task list is rebuilt from all
-                        // handlers collected so far whenever a new one appears, so the final list
-                        // covers every distinct handler. Its due date comes from the item that
-                        // added the last handler.
+                        // Each distinct handler is added once, with a task due by the item that
+                        // added him.
                         if (!ListNoticeAll.Contains(item.DEAL_USER_ID.Value))
                         {
                             ListNoticeAll.Add(item.DEAL_USER_ID.Value);
                             ListNoticeAllNAME.Add(item.Nav_UserDeal.NAME);
 
 
-                            listNoticeDeal = NotificationTaskService.InsertUserNoticeTaskModels(
+                            listNoticeDeal.Add(NotificationTaskService.InsertUserNoticeTaskModel(
                                  "整改责任人确认：" + entity.NAME.Replace("隐患整改通知：", ""),
                             entity.ID,
                             entity.ORG_ID,
-                            ListNoticeAll,
-                            ListNoticeAllNAME,
+                            item.DEAL_USER_ID.Value,
+                            item.Nav_UserDeal.NAME,
                                dtNow,
-                            (item.LastDateUser.HasValue && item.LastDateUser.Value < dtEnd) ? item.LastDateUser.Value : dtEnd, 0, "BS042_SHOWPRINT", null);
+                            (item.LastDateUser.HasValue && item.LastDateUser.Value < dtEnd) ? item.LastDateUser.Value : dtEnd, 0, "BS042_SHOWPRINT"));
                         }
                     });
 

@@ -38,8 +38,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var listRiskSubminContentl = entity.Nav_ListRiskSubmitContent;
 
                 // With more than one content row, acceptance is limited to the rows the caller is
-                // responsible for. With one row, the caller must be that row's DEAL_USER_ID. An
-                // empty list also goes to the else branch and fails at index 0.
+                // responsible for. With one row, the caller must be that row's DEAL_USER_ID.
                 if (listRiskSubminContentl != null && listRiskSubminContentl.Count() > 1)
                 {
                     listRiskSubminContentl = listRiskSubminContentl.FindAll(e => e.DEAL_USER_ID == LoginID);
@@ -50,7 +49,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    if (listRiskSubminContentl[0].DEAL_USER_ID != LoginID)
+                    if (listRiskSubminContentl == null || !listRiskSubminContentl.Any() || listRiskSubminContentl[0].DEAL_USER_ID != LoginID)
                     {
                         throw new Exception("只有整改责任人才能验收！");
                     }

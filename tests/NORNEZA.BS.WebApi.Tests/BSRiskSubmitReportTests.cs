@@ -280,7 +280,7 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal("您不是该单的信息完善人员，操作失败！", (string)(await api.Get("BSRiskSubmit/RiskDel?ID=" + withdrawn, scene.Reporter.ID))["ErrorMessage"]);
             Assert.True((bool)(await api.Get("BSRiskSubmit/RiskDel?ID=" + withdrawn, scene.Heads[0].ID))["Data"]);
             var ended = api.Find<T_BS_RISK_SUBMIT_CONTENT>(withdrawn);
-            Assert.Equal((110, "李四:终止上报信息完善", 40), (ended.RiskContentState.Value, ended.DESCRIBE, api.Find<T_BS_RISK_SUBMIT>(ended.RISK_SUBMIT_ID.Value).SUBMIT_STATUS.Value));
+            Assert.Equal((110, "楼梯扶手松动李四:终止上报信息完善", 40), (ended.RiskContentState.Value, ended.DESCRIBE, api.Find<T_BS_RISK_SUBMIT>(ended.RISK_SUBMIT_ID.Value).SUBMIT_STATUS.Value));
             Assert.Equal(9, scene.ToDos(withdrawn).Single().NOTICE_STATUS);
             Assert.Equal("该单已删除，点击右上角[X]按钮关闭该页面！", (string)(await api.Get("BSRiskSubmit/RiskDel?ID=" + withdrawn, scene.Heads[0].ID))["ErrorMessage"]);
         }
