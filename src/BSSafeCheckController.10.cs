@@ -28,7 +28,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 var id = string.Empty;
                 var list = filter.FilterGroup.Rules;
-                if (list != null)
+                if (list != null && list.Any())
                 {
                     id = list.ToList()[0].Value.ToString();
                 }
@@ -138,6 +138,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     "Nav_Files"};
 
                 var entity = GetEntity<T_BS_SAFE_CHECK>(t => t.ID == checkID, false, includePaths);
+                if (entity == null)
+                {
+                    return true;
+                }
 
                 List<Guid> areaIds = new List<Guid>();
                 List<Guid> signIds = new List<Guid>();

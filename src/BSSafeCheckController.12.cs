@@ -64,9 +64,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     Include.Add(inc);
                 }
                 filter.Include = Include;
-                // The result is used without a null check, so an ID that matches neither a record
-                // nor a check fails on the next line.
+                // An ID that matches neither a record nor a check is reported as not found.
                 T_BS_SAFE_CHECK entity = GetEntity<T_BS_SAFE_CHECK>(null, filter);
+                if (entity == null)
+                {
+                    throw new Exception("获取检查信息失败！");
+                }
                 entity.Nav_ListSafeCheckDetail = CombinNav(entity.ID);
                 // CHECKOBJECT is cast straight to BSMineTypeEnum; a value outside that enum goes
                 // to GetDescription as is.

@@ -159,12 +159,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     $"UserOld:[{UserNameOld} {entity.USERID_OLD.ToString()}], User:[{UserName} {entity.USERID.ToString()}]"
                 };
 
-                // Plain substring replace on the display name string: if the old name is contained
-                // in another inspector's name, that name is altered too, and if the names are the
-                // same the text does not change.
+                // Only whole names in the comma-separated display list are replaced, so a name
+                // that merely contains the old one stays as it is.
                 if (check.CheckUsers.Contains(UserNameOld))
                 {
-                    check.CheckUsers = check.CheckUsers.Replace(UserNameOld, UserName);
+                    check.CheckUsers = string.Join(",", check.CheckUsers.Split(',').Select(e => e == UserNameOld ? UserName : e));
                 }
 
                 var listSign = GetEntities<T_BS_SAFE_CHECK_USERSIGN>(e => e.SAFE_CHECK_ID == check.ID && e.SUSER_ID == entity.USERID_OLD);

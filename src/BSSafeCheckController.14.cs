@@ -211,9 +211,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 if (submitContent != null)
                                 {
                                     item.ADDRESS = submitContent.ADDRESS;
-                                    // Issues are attached only when the submission carries at
-                                    // least one cause. A submitted row with no causes keeps its
-                                    // original causes and no issues.
+                                    // Causes are taken from the submission only when it carries
+                                    // at least one; a submitted row with no causes keeps its
+                                    // original causes. Issues are attached either way.
                                     if (submitContent.Nav_ListRiskQuestionReason != null && submitContent.Nav_ListRiskQuestionReason.Count > 0)
                                     {
                                         var detailReasons = new List<T_BS_SAFE_CHECK_DETAIL_REASON>();
@@ -227,10 +227,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                             });
                                         }
                                         item.Nav_ListCheckDetailReason = detailReasons;
-                                        if (listDetailRiskQuestion != null && listDetailRiskQuestion.Any())
-                                        {
-                                            item.Nav_ListCheckDetailQuestion = listDetailRiskQuestion.Where(e => e.SAFE_CHECK_DETAIL_ID == item.ID).ToList();
-                                        }
+                                    }
+                                    if (listDetailRiskQuestion != null && listDetailRiskQuestion.Any())
+                                    {
+                                        item.Nav_ListCheckDetailQuestion = listDetailRiskQuestion.Where(e => e.SAFE_CHECK_DETAIL_ID == item.ID).ToList();
                                     }
                                 }
                             }

@@ -303,9 +303,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (listDetailUser != null && listDetailUser.Any()) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_USER>(listDetailUser);
                     if (listDetailReason != null && listDetailReason.Any()) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_REASON>(listDetailReason);
                     if (listDetailFiles != null && listDetailFiles.Any()) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_FILE>(listDetailFiles);
-                    // The area row uses UpdateEntity, while every other row uses a NoCommit
-                    // variant.
-                    if (cheakAreaAdd != null) UpdateEntity(cheakAreaAdd);
+                    if (cheakAreaAdd != null) UpdateEntityNoCommit(cheakAreaAdd);
                     if (listCheakProjectAdd != null && listCheakProjectAdd.Any()) BantchSaveEntityNoCommit(listCheakProjectAdd);
                     if (listCheakCategoryAdd != null && listCheakCategoryAdd.Any()) BantchSaveEntityNoCommit(listCheakCategoryAdd);
                 });

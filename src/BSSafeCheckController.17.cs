@@ -49,14 +49,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 List<Guid> listID = new List<Guid>();
                                 foreach (string item in IDS)
                                 {
-                                    // One malformed ID throws and the catch discards the whole
-                                    // rule, so the query falls back to every non-deleted area
-                                    // instead of a partial list.
-                                    listID.Add(new Guid(item));
+                                    // A malformed ID is skipped, so the rest of the list still
+                                    // filters the areas.
+                                    if (Guid.TryParse(item, out Guid id)) listID.Add(id);
                                 }
                                 exp = exp.And(e => listID.Contains(e.ID));
-                                // Only the first ID rule that parses is applied. Later ID rules
-                                // are ignored.
+                                // Only the first ID rule is applied. Later ID rules are ignored.
                                 break;
                             }
                             catch { }
@@ -88,13 +86,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             try
                             {
-                                // Same ID-list parsing as in GetRecordArea. A malformed ID drops
-                                // the filter and returns all non-deleted projects.
+                                // Same ID-list parsing as in GetRecordArea. A malformed ID is
+                                // skipped.
                                 string[] IDS = f.Value.ToString().Split(',', StringSplitOptions.RemoveEmptyEntries);
                                 List<Guid> listID = new List<Guid>();
                                 foreach (string item in IDS)
                                 {
-                                    listID.Add(new Guid(item));
+                                    if (Guid.TryParse(item, out Guid id)) listID.Add(id);
                                 }
                                 exp = exp.And(e => listID.Contains(e.ID));
                                 break;
@@ -127,13 +125,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             try
                             {
-                                // Same ID-list parsing as in GetRecordArea. A malformed ID drops
-                                // the filter and returns all non-deleted categories.
+                                // Same ID-list parsing as in GetRecordArea. A malformed ID is
+                                // skipped.
                                 string[] IDS = f.Value.ToString().Split(',', StringSplitOptions.RemoveEmptyEntries);
                                 List<Guid> listID = new List<Guid>();
                                 foreach (string item in IDS)
                                 {
-                                    listID.Add(new Guid(item));
+                                    if (Guid.TryParse(item, out Guid id)) listID.Add(id);
                                 }
                                 exp = exp.And(e => listID.Contains(e.ID));
                                 break;

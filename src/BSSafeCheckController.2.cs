@@ -52,13 +52,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var safecheck = new T_BS_SAFE_CHECK();
                 try
                 {
-                    // If loading fails, an empty inspection object is returned instead of an
-                    // error.
+                    // If loading fails, the error is passed on to the caller.
                     safecheck = GetEntity<T_BS_SAFE_CHECK>(null, filter);
                 }
                 catch
                 {
-                    return safecheck;
+                    throw;
                 }
                 var isnew = false;
                 // A record counts as new when it is a scheduled (计划任务创建) inspection still 待完成 with

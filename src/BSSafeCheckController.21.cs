@@ -31,8 +31,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [HttpGet, Route("GetSumPagedList")]
         public PagedActionResult<T_BS_SAFE_CHECK_SUM> GetSumPagedList([FromBody]JsonBody<BSSafeCheckFilter> pageFilter)
         {
-            // The result starts empty, so any exception below is only logged and the caller gets
-            // an empty page with TotalCount 0 rather than an error.
+            // The result starts empty, so on any exception below the caller gets an empty page
+            // with TotalCount 0, marked as failed with the error message.
             PagedActionResult<T_BS_SAFE_CHECK_SUM> result = new PagedActionResult<T_BS_SAFE_CHECK_SUM>();
             try
             {
@@ -59,8 +59,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // The user's own department is seeded first and GetDepartmentIds adds the ones
                     // under it. This needs both a session DepartmentID and pageFilter.OrgId; if
-                    // either is null while scoping is on, .Value throws and the catch returns an
-                    // empty page.
+                    // either is null while scoping is on, .Value throws and the catch returns a
+                    // failed empty page.
                     departmentIds = new List<Guid> { AppContext.CurrentSession.DepartmentID.Value};
                     DepartmentService.GetDepartmentIds(pageFilter.OrgId.Value, new List<Guid>() { AppContext.CurrentSession.DepartmentID.Value }, ref departmentIds);
                 }
@@ -482,6 +482,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             catch (Exception ex)
             {
                 Logger.Error("安监", "获取分页数据出现异常：" + ex.Message);
+                result.IsSuccessful = false;
+                result.ErrorMessage = ex.Message;
             }
             return result;
         }

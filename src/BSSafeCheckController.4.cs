@@ -33,10 +33,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             return SafeExecute(() =>
             {
                 Guid? ID = Guid.Empty;
-                // Returns null only when the first rule is the ID field with an empty value. In
-                // every other case the first rule's value is parsed as the Guid, whatever its
-                // field name is.
-                if (filter.FilterGroup.Rules.Count > 0 && filter.FilterGroup.Rules.ToList()[0].Field == "ID" && filter.FilterGroup.Rules.ToList()[0].Value.ToString() == "")
+                // Returns null when there is no rule, or when the first rule is the ID field with
+                // an empty value. In every other case the first rule's value is parsed as the Guid,
+                // whatever its field name is.
+                if (filter.FilterGroup.Rules.Count == 0 || (filter.FilterGroup.Rules.ToList()[0].Field == "ID" && filter.FilterGroup.Rules.ToList()[0].Value.ToString() == ""))
                 {
                     return null;
                 }

@@ -299,7 +299,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 else
                                 {
                                     listUserTemp[j].ISMAINCHECK = false;
-                                    listUserTemp[j].ISMAINCHECK = false;
+                                    listUserTemp[j].ISSAMEMAINCHECKOK = false;
                                 }
 
                                 listUser.Add(listUserTemp[j]);

@@ -187,6 +187,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // 获取检查结果对象
                 aaa = GetEntity<T_BS_SAFE_CHECK_DETAIL>(null, filiter);
+                if (aaa == null)
+                {
+                    throw new Exception("获取检查结果信息失败！");
+                }
 
                 // 重新排序登记人员
                 if (aaa != null && aaa.Nav_ListCheckDetailUser != null)

@@ -144,7 +144,7 @@ namespace NORNEZA.BS.WebApi.Tests
         }
 
         [Fact]
-        public async Task RecordLookupsTakeAnIdListAndFallBackToAllRowsOnAMalformedId()
+        public async Task RecordLookupsTakeAnIdListAndSkipAMalformedId()
         {
             var areas = Enumerable.Range(1, 3).Select(i => new T_HM_RISK_AREA { ID = Guid.NewGuid(), NAME = "查区" + i }).ToArray();
             var gone = new T_BS_CHECK_PROJECT { ID = Guid.NewGuid(), NAME = "已删项目", IS_DELETED = true };
@@ -156,7 +156,7 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(new[] { "查区1", "查区3" }, await Names("GetRecordArea", Ids($"{areas[0].ID},,{areas[2].ID}")));
             Assert.Equal(new[] { "查项目" }, await Names("GetRecordProject", Ids($"{project.ID},{gone.ID}")));
             Assert.Equal(new[] { "查类别" }, await Names("GetRecordCategoty", Ids(category.ID.ToString())));
-            Assert.Superset(areas.Select(e => e.NAME).ToHashSet(), (await Names("GetRecordArea", Ids($"{areas[0].ID},x"))).ToHashSet());
+            Assert.Equal(new[] { "查区1" }, await Names("GetRecordArea", Ids($"{areas[0].ID},x")));
         }
     }
 }

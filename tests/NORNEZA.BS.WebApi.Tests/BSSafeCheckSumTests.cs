@@ -148,7 +148,7 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(new[] { "J16-H1" }, Rows(await List(ApiFactory.OrgId, new { Field = "stateCheck", Value = "50" })).Select(e => e[..6]));
 
             var noOrg = await List(null);
-            Assert.True((bool)noOrg["IsSuccessful"]);
+            Assert.False((bool)noOrg["IsSuccessful"]);
             Assert.Equal(0, (int)noOrg["TotalCount"]);
         }
 
