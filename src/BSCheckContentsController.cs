@@ -184,11 +184,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     ((int)BSMineTypeEnum.General).ToString()
                     };
                     // The list holds a single entry, so x stays 0 and the branch that assigns a
-                    // new ID never runs; each pass commits on its own, and any failure inside the
-                    // try is swallowed while the method still returns true.
+                    // new ID never runs; each pass commits on its own.
                     for (var x = 0; x < listMineTypes.Count; x++)
                     {
-                        try
                         {
                             entity.CHECKOBJECT = (BSMineTypeEnum)int.Parse(listMineTypes[x]);
                             if (x > 0)
@@ -213,7 +211,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     BantchSaveEntityNoCommit(listQuestions);
                             });
                         }
-                        catch { }
                     }
                 }
                 else

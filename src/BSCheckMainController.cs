@@ -31,6 +31,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 filter.IgnoreDataRule = true;
                 var entity = ActionOrderEntities<T_BS_CHECK_MAIN>(null, null, filter).FirstOrDefault();
+                if (entity == null) return null;
                 entity.CHECKOBJECT_DESCRIPTION = ((BSMineTypeEnum)entity.CHECKOBJECT).GetDescription();
                 entity.QUESTION_LEVE_DESCRIPTION = ((BSQuestionLevelEnum)entity.QUESTION_LEVEL).GetDescription();
                 entity.SERIOUS_RISK_DESCRIPTION = ((BSSeriousRiskEnum)entity.SERIOUS_RISK).GetDescription();
@@ -955,7 +956,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                     model.AREA_NAME = listArea.FirstOrDefault(e => e.ID == item.RISK_AREA_ID.Value)?.NAME;
                     model.CHECK_TYPE_NAME = typeModel.NAME;
-                    model.CHECK_PROJECT_CATEGORY_NAME = listCate.FirstOrDefault(e => e.ID == item.CHECK_PROJECT_CATEGORY_ID.Value)?.NAME;
+                    model.CHECK_PROJECT_CATEGORY_NAME = listCate.FirstOrDefault(e => e.ID == item.CHECK_PROJECT_CATEGORY_ID)?.NAME;
                     model.CHECK_TYPE_LEVEL_NAME = typeModel.Nav_ListCheckTypeLevel.FirstOrDefault(e => e.ID ==item.CHECK_TYPE_LEVEL_ID)?.Nav_Enums?.NAME;
                     model.List_DEPARTMENT_NAME = string.Join(strConnect, ListDepNames);
                     model.JCZQ = "";

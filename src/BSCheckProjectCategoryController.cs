@@ -180,7 +180,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // Distinct removes repeats when a category is linked to the same check
                         // type more than once; the result is not paged, so TotalCount equals the
                         // list length.
-                        var datas = GetEntities<T_BS_CHECK_PROJECT_CATEGORY_CHECKTYPE>(e => e.CHECK_TYPE_ID == CHECK_TYPE_ID, null, "Nav_ProjectCategory").Select(e => e.Nav_ProjectCategory).Distinct();
+                        var datas = GetEntities<T_BS_CHECK_PROJECT_CATEGORY_CHECKTYPE>(e => e.CHECK_TYPE_ID == CHECK_TYPE_ID && !e.Nav_ProjectCategory.IS_DELETED, null, "Nav_ProjectCategory").Select(e => e.Nav_ProjectCategory).Distinct();
                         if (datas != null && datas.Any())
                         {
                             data.Data = datas.ToList();

@@ -55,10 +55,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                       String CHECKCONTENTSearch = string.Empty;
                       BSMineTypeEnum? CHECKOBJECT = null;
 
-                      // If a value cannot be parsed, the loop stops at that rule and the remaining
-                      // rules are skipped without an error. Their fields keep Guid.Empty, or null
-                      // for CHECKOBJECT.
-                      try
+                      // A value that cannot be parsed throws here and ends the request.
                       {
                           foreach (var filter in filters)
                           {
@@ -92,7 +89,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                               }
                           }
                       }
-                      catch{ }
                       // 检查查询使用专业和条款类型为空,根据SAFE_CHECK_ID获取使用专业和条款类型
                       if (CHECK_TYPE_LEVEL_ID == Guid.Empty && SAFE_CHECK_ID != Guid.Empty)
                       {
@@ -194,7 +190,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                       // Here the default entry is added after the library
                                       // questions, and the count includes it. This differs from
                                       // the branch above.
-                                      IListQuestion2.AddRange(IListQuestion);
+                                      IListQuestion2.AddRange(string.IsNullOrEmpty(CHECKCONTENTSearch) ? IListQuestion : IListQuestion.Where(e => e.DESCREPTION.Contains(CHECKCONTENTSearch)));
                                       result.TotalCount = IListQuestion2.Count;
                                       result.Data = IListQuestion2;
                                   }

@@ -59,7 +59,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     departmentIds.Remove(entity.DEPARTMENTID);
                     if (departmentIds.Count > 0)
                     {
-                        IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> daoList = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => departmentIds.Contains(e.DEPARTMENTID));
+                        IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> daoList = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => departmentIds.Contains(e.DEPARTMENTID) && !e.IS_DELETED);
                         foreach (T_BS_DEPARTMENT_AREAOBJECT dao in daoList)
                         {
                             departmentIds.Remove(dao.DEPARTMENTID);
@@ -151,7 +151,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listTem = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value);
+                    IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listTem = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value && !e.IS_DELETED);
                     if (listTem != null && listTem.Any())
                     {
                         List<Guid> listDepID = listTem.Select(e => e.DEPARTMENTID).Distinct().ToList();
@@ -224,7 +224,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listTem = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value);
+                        IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listTem = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value && !e.IS_DELETED);
                         if (listTem != null && listTem.Any())
                         {
                             List<Guid> listDepID = listTem.Select(e => e.DEPARTMENTID).Distinct().ToList();

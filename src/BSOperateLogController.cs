@@ -234,7 +234,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 // Report-level placeholders pass isRiskSD = true. This keeps the
                                 // begin, input and end steps, which GetListLog drops otherwise. It
                                 // also means the score-end step is skipped.
-                                submit1xxLogs.AddRange(GetListLog(100, 110, Reasons, isRiskSd, true));
+                                submit1xxLogs.AddRange(GetListLog((int)tmp2.OPERATEPOINT, 110, Reasons, isRiskSd, true));
                                 rets[2] = submit1xxLogs;
                             }
                         }

@@ -47,12 +47,14 @@ namespace NORNEZA.BS.WebApi.Tests
         }
 
         [Fact]
-        public async Task ContentWithoutAQuestionIsRefusedAndNotStored()
+        public async Task ContentWithoutAQuestionOrThatFailsToSaveIsRefusedAndNotStored()
         {
             var id = Guid.NewGuid();
             var result = await api.Post("BSCheckContents/FullUpdateS", new { ID = id, CHECKCONTENT = "J3-empty", Nav_ListCheckQuestion = new object[0] });
             Assert.False((bool)result["IsSuccessful"]);
             Assert.Equal("检查问题不能为空！", (string)result["ErrorMessage"]);
+            var orphan = new { ID = Guid.NewGuid(), DESCREPTION = "无主问题", CHECK_CONTENTS_ID = Guid.NewGuid() };
+            Assert.False((bool)(await api.Post("BSCheckContents/FullUpdateS", new { ID = id, CHECKCONTENT = "J3-failed", StrCheckObject = "煤矿", Nav_ListCheckQuestion = new[] { orphan } }))["IsSuccessful"]);
             Assert.Null(api.Find<T_BS_CHECK_CONTENTS>(id));
         }
 

@@ -118,6 +118,12 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal("J4C检查制动", (string)Assert.Single(serious)["CHECKCONTENT"]);
             var general = Exported(await api.Post("BSCheckMain/GetOutPutData", ContentRule("J4C", new { Field = "QUESTION_LEVEL", Operate = 1, Value = "20" })));
             Assert.Equal("J4C检查风量", (string)Assert.Single(general)["CHECKCONTENT"]);
+
+            var main = api.Rows<T_BS_CHECK_MAIN>(e => e.CHECKCONTENT == "J4C检查风量").Single();
+            main.CHECK_PROJECT_CATEGORY_ID = null;
+            Assert.True((bool)(await api.Post("BSCheckMain/FullUpdate", main))["Data"]);
+            var uncategorized = Exported(await api.Post("BSCheckMain/GetOutPutData", ContentRule("J4C", new { Field = "QUESTION_LEVEL", Operate = 1, Value = "20" })));
+            Assert.Null((string)Assert.Single(uncategorized)["CHECK_PROJECT_CATEGORY_NAME"]);
         }
 
         [Fact]

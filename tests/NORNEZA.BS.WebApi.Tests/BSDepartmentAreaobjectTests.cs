@@ -63,8 +63,10 @@ namespace NORNEZA.BS.WebApi.Tests
         public async Task ADepartmentsObjectIsPassedDownAndGivesItsRiskAreas()
         {
             var (departments, _) = InsertTree("J8-");
+            api.Insert(new T_BS_DEPARTMENT_AREAOBJECT { ID = Guid.NewGuid(), DEPARTMENTID = departments[2].ID, CHECKOBJECT = BSMineTypeEnum.煤矿, IS_DELETED = true, ORG_ID = ApiFactory.OrgId });
             Assert.True((bool)(await api.Post("BSDepartmentAreaobject/FullUpdate", Save(Guid.NewGuid(), departments[0], BSMineTypeEnum.煤矿, true)))["Data"]);
             Assert.All(Stored(departments[0], departments[1], departments[2]), e => Assert.Equal(BSMineTypeEnum.煤矿, e.CHECKOBJECT));
+            Assert.Equal(3, Stored(departments[0], departments[1], departments[2]).Count(e => !e.IS_DELETED));
             Assert.Empty(Stored(departments[3]));
 
             Assert.Equal(new[] { "J8-0", "J8-1", "J8-2" }, Names(await api.Post("BSDepartmentAreaobject/OrderPagedObject", Page("J8-", BSMineTypeEnum.煤矿))));

@@ -58,9 +58,12 @@ namespace NORNEZA.BS.WebApi.Tests
 
             var byHand = new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), SUBMIT_TYPE = 10 };
             var fromCheck = new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), SUBMIT_TYPE = 20 };
-            api.Insert(byHand, fromCheck);
+            var begun = new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), SUBMIT_TYPE = 20 };
+            api.Insert(byHand, fromCheck, begun);
+            api.Insert(Log(begun.ID, null, 98, 1));
             Assert.Equal(new[] { "", "", "95-", "140-,145-,150-,155-,160-,210-", "220-" }, await Timeline(byHand.ID));
             Assert.Equal(new[] { "", "", "98-,100-,110-", "140-,145-,150-,155-,160-,210-", "220-" }, await Timeline(fromCheck.ID));
+            Assert.Equal(new[] { "", "", "98,100-,110-", "140-,145-,150-,155-,160-,210-", "220-" }, await Timeline(begun.ID));
         }
 
         [Fact]
