@@ -187,6 +187,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     // new ID never runs; each pass commits on its own.
                     for (var x = 0; x < listMineTypes.Count; x++)
                     {
+                        try
                         {
                             entity.CHECKOBJECT = (BSMineTypeEnum)int.Parse(listMineTypes[x]);
                             if (x > 0)
@@ -211,6 +212,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     BantchSaveEntityNoCommit(listQuestions);
                             });
                         }
+                        catch { throw; }
                     }
                 }
                 else

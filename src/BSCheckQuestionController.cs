@@ -56,6 +56,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                       BSMineTypeEnum? CHECKOBJECT = null;
 
                       // A value that cannot be parsed throws here and ends the request.
+                      try
                       {
                           foreach (var filter in filters)
                           {
@@ -89,6 +90,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                               }
                           }
                       }
+                      catch{ throw; }
                       // 检查查询使用专业和条款类型为空,根据SAFE_CHECK_ID获取使用专业和条款类型
                       if (CHECK_TYPE_LEVEL_ID == Guid.Empty && SAFE_CHECK_ID != Guid.Empty)
                       {
