@@ -36,6 +36,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     throw new Exception("只有整改责任人才可以指定整改落实人！");
                 }
+                // The stored hazard decides the step and is what gets saved; the request names the
+                // implementer, with the to-do, files and reasons.
+                storedContent.ACTUAL_DEAL_USER_ID = entity.ACTUAL_DEAL_USER_ID;
+                storedContent.TaskID = entity.TaskID;
+                storedContent.Nav_UserActualDeal = entity.Nav_UserActualDeal;
+                storedContent.Nav_Files = entity.Nav_Files;
+                storedContent.Nav_ListRiskQuestionReason = entity.Nav_ListRiskQuestionReason;
+                entity = storedContent;
                 if (entity.ACTUAL_DEAL_USER_ID == entity.CHECK_USER_ID)
                 {
                     ThrowError("010001", "整改落实人和验收人不能是同一个人！");

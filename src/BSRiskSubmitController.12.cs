@@ -51,7 +51,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     throw new Exception("请填写【" + ((MS.Domain.Enums.DealSituation)DEALSITUATION).GetDescription() + "】验收意见!");
                 Guid RecordID = new Guid(filter.Keyword);
                 Guid TaskId = new Guid(filter.Parameter1);
-                var entity = GetEntity<T_BS_RISK_SUBMIT_CONTENT_DEAL>(RecordID, "Nav_SubmitContent.Nav_UserActualDeal", "Nav_SubmitContent.Nav_UserCheck", nameof(T_BS_RISK_SUBMIT_CONTENT_DEAL.Nav_Submit));
+                var entity = GetEntity<T_BS_RISK_SUBMIT_CONTENT_DEAL>(RecordID, "Nav_SubmitContent.Nav_UserActualDeal", "Nav_SubmitContent.Nav_UserCheck", "Nav_UserCheck", nameof(T_BS_RISK_SUBMIT_CONTENT_DEAL.Nav_Submit));
                 entity.DEALSITUATION = DEALSITUATION;
                 if (string.IsNullOrEmpty(entity.DEALOPINION))
                 {

@@ -208,19 +208,21 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             if (temp.IndexOf('_') > -1)
                             {
                                 // Parts come back in the order OrderPagedRISKINFO joins them:
-                                // question ID, area ID, check content, description, level.
+                                // question ID, area ID, check content, description, level. Content
+                                // and description may hold '_' themselves, so the parts between
+                                // the area ID and the level are matched as one text below.
                                 string[] idArray = temp.Split('_');
                                 if (idArray.Length < 5)
                                     throw new Exception("获取参数有误！");
                                 QUESTION_ID = new Guid(idArray[0]);
                                 AREAID = new Guid(idArray[1]);
                                 CHECKCONTENT = idArray[2];
-                                DESCREPTION = idArray[3];
-                                // An empty fifth part means the list row had no level, and the
+                                DESCREPTION = string.Join("_", idArray, 3, idArray.Length - 4);
+                                // An empty last part means the list row had no level, and the
                                 // level filter is then left off.
-                                if (!string.IsNullOrEmpty(idArray[4]))
+                                if (!string.IsNullOrEmpty(idArray[idArray.Length - 1]))
                                 {
-                                    QUESTION_LEVEL = int.Parse(idArray[4]);
+                                    QUESTION_LEVEL = int.Parse(idArray[idArray.Length - 1]);
                                 }
                             }
                         }
@@ -241,10 +243,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //风险范畴作为一次
                 if (AREAID != Guid.Empty)
                     whereLambda = whereLambda.And(e => e.RISK_AREA_ID.Value == AREAID);
-                //检查内容二次
-                whereLambda = whereLambda.And(e => CHECKCONTENT == e.CHECKCONTENT);
-                //问题描述最后
-                whereLambda = whereLambda.And(e => DESCREPTION == e.DESCREPTION);
+                //检查内容二次，问题描述最后
+                whereLambda = whereLambda.And(e => CHECKCONTENT + "_" + DESCREPTION == e.CHECKCONTENT + "_" + e.DESCREPTION);
                 var filter = new BaseFilter(pageFilter.OrgId);
                 filter.IgnoreDataRule = true;
                 var listContent = GetEntities(whereLambda, filter, "Nav_Department", "Nav_UserActualDeal");

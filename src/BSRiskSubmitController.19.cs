@@ -162,10 +162,11 @@ public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_S
                   e.ACTUAL_DEAL_USER_ID == loginID ||
                   e.CHECK_USER_ID == loginID || e.Nav_SubmitContent.DEPARTMENT_ID.HasValue);
         // The department restriction is only added when the service reports that the user does not
-        // see all departments.
+        // see all departments; the records the user deals with, carries out or checks stay.
         if (!isAllDepartment)
         {
-            expression = expression.And(e => departmentIds.Contains(e.Nav_SubmitContent.DEPARTMENT_ID.Value));
+            expression = expression.And(e => e.DEAL_USER_ID == loginID || e.ACTUAL_DEAL_USER_ID == loginID ||
+                e.CHECK_USER_ID == loginID || departmentIds.Contains(e.Nav_SubmitContent.DEPARTMENT_ID.Value));
         }
 
         var res = GetOrderPageEntities<T_BS_RISK_SUBMIT_CONTENT_DEAL>(expression, pageFilter, null);

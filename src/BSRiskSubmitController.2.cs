@@ -44,9 +44,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     var listAreaID = new List<Guid>();
                     foreach (var item in listDetail)
                     {
-                        // Every loaded detail must have RISK_AREA_ID set, since Value throws on
-                        // null.
-                        if (!listAreaID.Contains(item.RISK_AREA_ID.Value))
+                        // A detail without a risk area adds none.
+                        if (item.RISK_AREA_ID.HasValue && !listAreaID.Contains(item.RISK_AREA_ID.Value))
                         {
                             listAreaID.Add(item.RISK_AREA_ID.Value);
                         }
@@ -70,7 +69,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             if (tFmDepartment == null)
                             {
                                 tFmDepartment = GetEntity<T_FM_DEPARTMENT>((Guid)item.DEPARTMENT_ID, "Nav_User");
-                                listDepartments.Add(tFmDepartment);
+                                if (tFmDepartment != null) listDepartments.Add(tFmDepartment);
                             }
 
                             // A department ID that no longer resolves skips the whole detail
@@ -187,10 +186,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 model.SERIOUS_RISK = item.SERIOUS_RISK;
                                 model.CHECKCONTENT = item.CHECKCONTENT;
                                 model.SAFE_CHECK_DETAIL_ID = model.Nav_SafeCheckDetail.ID;
-                                // Falls back to the check main's level, so an item with neither a
-                                // level nor a loaded check main throws.
+                                // Falls back to the check main's level, and to 0 for an item with
+                                // neither a level nor a check main.
                                 model.QUESTION_LEVEL = item.QUESTION_LEVEL == null
-                                    ? item.Nav_CheckMain.QUESTION_LEVEL
+                                    ? item.Nav_CheckMain?.QUESTION_LEVEL ?? 0
                                     : item.QUESTION_LEVEL.Value;
                                 // Level 0 or below gets an empty label instead of an enum
                                 // description.

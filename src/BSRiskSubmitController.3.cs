@@ -179,7 +179,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeGetPagedData<T_BS_CHECK_QUESTION>(result =>
             {
-                Expression<Func<T_BS_CHECK_MAIN, bool>> filter = e => !e.IS_DELETED ;
+                Expression<Func<T_BS_CHECK_MAIN, bool>> filter = e => !e.IS_DELETED && e.Nav_CheckQuestion != null;
                 // All distinct questions are loaded into memory, then counted and paged there.
                 var checkQuestionList = GetEntities<T_BS_CHECK_MAIN>(filter, pageFilter, "Nav_CheckQuestion")
                     .Select(e => e.Nav_CheckQuestion).DistinctBy(e => e.ID).ToList();

@@ -51,9 +51,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //拼接所有区域ID
                 foreach (var item in listDetail)
                 {
-                    // This reads RISK_AREA_ID.Value, so it throws if any failed detail has no risk
-                    // area.
-                    if (!listAreaID.Contains(item.RISK_AREA_ID.Value))
+                    // A failed detail without a risk area adds none.
+                    if (item.RISK_AREA_ID.HasValue && !listAreaID.Contains(item.RISK_AREA_ID.Value))
                     {
                         listAreaID.Add(item.RISK_AREA_ID.Value);
                     }
@@ -88,7 +87,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         if (depLc == null)
                         {
                             depLc = GetEntity<T_FM_DEPARTMENT>(item.DEPARTMENT_ID.Value, "Nav_User");
-                            dep.Add(depLc);
+                            if (depLc != null) dep.Add(depLc);
                         }
 
                         // A department ID that does not resolve to an entity produces no report
@@ -197,8 +196,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             model.CHECKCONTENT = item.CHECKCONTENT;
                             model.SAFE_CHECK_DETAIL_ID = model.Nav_SafeCheckDetail.ID;
                             // The detail's own question level is used first. When it is null, the
-                            // level of the check main item is used instead.
-                            model.QUESTION_LEVEL = item.QUESTION_LEVEL ?? item.Nav_CheckMain.QUESTION_LEVEL;
+                            // level of the check main item is used instead, and 0 without one.
+                            model.QUESTION_LEVEL = item.QUESTION_LEVEL ?? item.Nav_CheckMain?.QUESTION_LEVEL ?? 0;
                             // A level of 0 or below gets an empty display text instead of an enum
                             // description.
                             model.QUESTION_LEVEL_SHOW = model.QUESTION_LEVEL > 0 ? ((BSQuestionLevelEnum)model.QUESTION_LEVEL).GetDescription() : "";

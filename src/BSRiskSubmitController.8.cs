@@ -88,13 +88,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             item.RiskContentState = 22;
                         }
                     });
-                    // Only the first item's state decides whether deal records and follow-up tasks
-                    // are created for the whole list.
-                    if (listRiskSubminContentl[0].RiskContentState == 22)
+                    // Deal records and follow-up tasks are created for the items that reached 22.
+                    if (listRiskSubminContentl.Any(e => e.RiskContentState == 22))
                     {
                         var dtEnd = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.TypeAPIBSRISK_SUBMIT_10, entity.ORG_ID.Value, DateTime.Now, null, null, null);
 
-                        foreach (var item in listRiskSubminContentl)
+                        foreach (var item in listRiskSubminContentl.Where(e => e.RiskContentState == 22))
                         {
                             iCount++;
                             addDeal = new T_BS_RISK_SUBMIT_CONTENT_DEAL();

@@ -89,15 +89,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         
                        
                     } );
-                    // Only the first row's state is tested. The follow-up loop runs for every row
-                    // in the list, whether or not the other rows also reached 22.
-                    if (listRiskSubminContentl[0].RiskContentState ==22)
+                    // Deal records and follow-up tasks are made for the rows that reached 22.
+                    if (listRiskSubminContentl.Any(e => e.RiskContentState == 22))
                     {
                         // One deadline is worked out per call from the org's BSRiskReChange
                         // settings and is shared by every task created below.
                         DateTime taskEndTime = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.BSRiskReChange, (Guid)entity.ORG_ID, DateTime.Now, null, null, null);
 
-                        foreach (var riskContent in listRiskSubminContentl)
+                        foreach (var riskContent in listRiskSubminContentl.Where(e => e.RiskContentState == 22))
                         {
                             j++;
                             ContentDeal = new T_BS_RISK_SUBMIT_CONTENT_DEAL();

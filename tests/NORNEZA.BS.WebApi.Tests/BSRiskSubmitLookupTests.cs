@@ -43,6 +43,12 @@ namespace NORNEZA.BS.WebApi.Tests
             // The checker's own lists: the hazards, and the records with their handling state shown to the browser.
             Assert.Equal(2, (int)(await api.Post("BSRiskSubmit/GetChecklistPageListData", Page(bySubmit), scene.Checker.ID))["TotalCount"]);
             Assert.Equal(new[] { "整改未落实", "整改未落实" }, Column(await api.Post("BSRiskSubmit/GetBSRiskPageListData", Page(bySubmit), scene.Checker.ID), "DEALSITUATION_SHOW"));
+            // An implementer from a crew below sees the record he carries out.
+            var crew = new T_FM_DEPARTMENT { ID = Guid.NewGuid(), NAME = "检修班", PARENT_ID = scene.Department.ID, ORG_ID = ApiFactory.OrgId };
+            var fitter = new T_FM_USER { ID = Guid.NewGuid(), NAME = "检修工", DEPARTMENT_ID = crew.ID, ORG_ID = ApiFactory.OrgId };
+            api.Insert(crew, fitter);
+            Assert.True(RectifyScene.Ok(await scene.Assign(0, fitter)));
+            Assert.Equal(1, (int)(await api.Post("BSRiskSubmit/GetBSRiskPageListData", Page(bySubmit), fitter.ID))["TotalCount"]);
         }
 
         [Fact]
@@ -55,7 +61,7 @@ namespace NORNEZA.BS.WebApi.Tests
             T_BS_RISK_SUBMIT_CONTENT Row(Guid? questionId, string description) => new()
                 { ID = Guid.NewGuid(), RISK_SUBMIT_ID = submit.ID, RISK_AREA_ID = area.ID, CHECK_QUESTION_ID = questionId, CHECKCONTENT = "配电设施" + tag, DESCREPTION = description, QUESTION_LEVEL = 20, ORG_ID = ApiFactory.OrgId };
             api.Insert(area, question, submit);
-            api.Insert(Row(question.ID, "配电柜未接地"), Row(question.ID, "配电柜未接地"), Row(null, "配电柜未接地"), Row(question.ID, "柜门未关"));
+            api.Insert(Row(question.ID, "配电柜未接地"), Row(question.ID, "配电柜未接地"), Row(null, "配电柜未接地"), Row(question.ID, "柜门_未关"));
 
             var groups = await api.Post("BSRiskSubmit/OrderPagedRISKINFO", Page(("CHECKCONTENT", 3, "配电设施" + tag), ("DESCREPTION", 3, "未接地")));
             var group = (JObject)groups["Data"].Single();
@@ -67,6 +73,9 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(2, (int)rows["TotalCount"]);
             var fourParts = string.Join("_", ((string)group["ID"]).Split('_').Take(4));
             Assert.Equal("获取参数有误！", RectifyScene.Error(await api.Post("BSRiskSubmit/GetListRiskDetail", Page(("ID", 1, fourParts)))));
+            // A description with '_' opens its group as well.
+            var gate = (JObject)(await api.Post("BSRiskSubmit/OrderPagedRISKINFO", Page(("CHECKCONTENT", 3, "配电设施" + tag), ("DESCREPTION", 3, "柜门"))))["Data"].Single();
+            Assert.Equal(1, (int)(await api.Post("BSRiskSubmit/GetListRiskDetail", Page(("ID", 1, (string)gate["ID"]))))["TotalCount"]);
         }
 
         [Fact]
@@ -112,7 +121,7 @@ namespace NORNEZA.BS.WebApi.Tests
             var general = new T_BS_CHECK_QUESTION { ID = Guid.NewGuid(), DESCREPTION = "配电柜未接地" + tag, QUESTION_LEVEL = BSQuestionLevelEnum.General, ORG_ID = ApiFactory.OrgId };
             var serious = new T_BS_CHECK_QUESTION { ID = Guid.NewGuid(), DESCREPTION = "灭火器过期" + tag, QUESTION_LEVEL = BSQuestionLevelEnum.S, ORG_ID = ApiFactory.OrgId };
             api.Insert(general, serious, new T_BS_RISK_LEVEL_DELAY_DAYS { ID = Guid.NewGuid(), QUESTION_LEVEL = (int)BSQuestionLevelEnum.General, MAX_DELAY_DAYS = 5 });
-            api.Insert(new[] { general, general, serious }.Select((q, i) => new T_BS_CHECK_MAIN { ID = Guid.NewGuid(), CHECK_QUESTION_ID = q.ID, CHECKCONTENT = "检查内容" + i, ORG_ID = ApiFactory.OrgId }).ToArray());
+            api.Insert(new[] { general, general, serious, null }.Select((q, i) => new T_BS_CHECK_MAIN { ID = Guid.NewGuid(), CHECK_QUESTION_ID = q?.ID, CHECKCONTENT = "检查内容" + i, ORG_ID = ApiFactory.OrgId }).ToArray());
 
             var questions = (await api.Post("BSRiskSubmit/OrderPagedQuestion", Page(("DESCREPTION", 3, tag))))["Data"].ToDictionary(e => (string)e["DESCREPTION"]);
             // A configured level keeps its days; S falls back to 2 days; the deadline is the end of the last day.

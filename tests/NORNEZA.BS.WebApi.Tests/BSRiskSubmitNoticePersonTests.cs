@@ -140,18 +140,19 @@ namespace NORNEZA.BS.WebApi.Tests
         [Fact]
         public async Task WhenTheCheckerConfirmsFirstThePersonInChargeConfirmsThroughTheOldForm()
         {
-            var scene = new RiskReportScene(api);
-            var person = People(await scene.Approved())[1];
-            await Send(scene, person, scene.Heads[1].ID, scene.Officer.ID);
+            var scene = new RiskReportScene(api, (20, 1), (20, 1));
+            var person = People(await scene.Approved()).Single();
+            await Send(scene, person, scene.Heads[1].ID, scene.Officer.ID, scene.Worker.ID);
             Assert.True((bool)(await Confirm("CheckerCheck", person.ID, scene.Officer.ID, Open(scene, person.ID, scene.Officer.ID).ID, "10"))["Data"]);
-            Assert.Equal((15, false, true), Rows(person.ID).Select(e => (e.RiskContentState.Value, e.ISDEALUSERCHECK, e.ISCHECKERCHECK)).Single());
+            Assert.Equal(new[] { (15, false, true), (15, false, false) }, Rows(person.ID).Select(e => (e.RiskContentState.Value, e.ISDEALUSERCHECK, e.ISCHECKERCHECK)));
 
             Assert.Equal("请填写驳回意见！", (string)(await Confirm("UserCheckAndSendOld", person.ID, scene.Heads[1].ID, NoTask, "0"))["ErrorMessage"]);
             Assert.True((bool)(await Confirm("UserCheckAndSendOld", person.ID, scene.Heads[1].ID, NoTask, "1"))["Data"]);
-            var row = Rows(person.ID).Single();
-            Assert.Equal((22, scene.Heads[1].ID), (row.RiskContentState.Value, row.ACTUAL_DEAL_USER_ID.Value));
-            Assert.Single(api.Rows<T_BS_RISK_SUBMIT_CONTENT_DEAL>(e => e.RISK_SUBMIT_CONTENT_ID == row.ID));
-            Assert.Equal("BS049", Open(scene, row.ID, scene.Heads[1].ID).SOURCE_FORMCODE);
+            // Only the row its checker has confirmed as well starts its rectification.
+            var rows = Rows(person.ID);
+            Assert.Equal(new[] { (22, 1), (15, 0) }, rows.Select(row => (row.RiskContentState.Value, api.Rows<T_BS_RISK_SUBMIT_CONTENT_DEAL>(e => e.RISK_SUBMIT_CONTENT_ID == row.ID).Count)));
+            Assert.Equal(scene.Heads[1].ID, rows[0].ACTUAL_DEAL_USER_ID.Value);
+            Assert.Equal("BS049", Open(scene, rows[0].ID, scene.Heads[1].ID).SOURCE_FORMCODE);
         }
     }
 }

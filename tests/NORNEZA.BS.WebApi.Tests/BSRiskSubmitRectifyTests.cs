@@ -88,13 +88,14 @@ namespace NORNEZA.BS.WebApi.Tests
         public Task<JObject> Accept() => api.Post("BSRiskSubmit/CheckerCheck", new { Keyword = Person.ID, Parameter1 = CheckerTask.ID, Parameter2 = "10" }, Checker.ID);
 
         /// <summary>The responsible person names the implementer of a hazard (UpdateActualDeal) from its "指定整改落实人" to-do, with one hazard reason.</summary>
-        public async Task<JObject> Assign(int i, T_FM_USER implementer, Guid? by = null, bool withReason = true)
+        public async Task<JObject> Assign(int i, T_FM_USER implementer, Guid? by = null, bool withReason = true, Action<JObject> edit = null)
         {
             var item = (JObject)(await api.Post("RiskSubmitContent/Get", new { FilterGroup = new { Rules = new[] { new { Field = "ID", Value = Items[i].ID } } } }))["Data"];
             item["TaskID"] = Task(Items[i].ID, "BS049", Deal.ID);
             item["ACTUAL_DEAL_USER_ID"] = implementer.ID;
             item["Nav_UserActualDeal"] = JObject.FromObject(new { implementer.ID, implementer.NAME });
             item["Nav_ListRiskQuestionReason"] = withReason ? JArray.FromObject(new[] { new { RISK_SUBMIT_CONTENT_ID = Items[i].ID, RISK_REASON_ID = Reason.ID } }) : null;
+            edit?.Invoke(item);
             return await api.Post("BSRiskSubmit/UpdateActualDeal", item, by ?? Deal.ID);
         }
 
@@ -270,7 +271,9 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal("只有整改责任人才可以指定整改落实人！", Error(await scene.Assign(0, scene.Actual, scene.Actual.ID)));
             Assert.Equal("请选择隐患原因！", Error(await scene.Assign(0, scene.Actual, withReason: false)));
             var named = scene.Task(scene.Items[0].ID, "BS049", scene.Deal.ID);
-            Assert.True(Ok(await scene.Assign(0, scene.Actual)));
+            // The stored state decides the step; other fields of the body are not saved.
+            Assert.True(Ok(await scene.Assign(0, scene.Actual, edit: e => { e["RiskContentState"] = (int)RiskContentState.EXAMINE; e["DESCREPTION"] = "已改"; })));
+            Assert.Equal((RiskContentState.YHQR, scene.Items[0].DESCREPTION), ((RiskContentState)scene.Item(0).RiskContentState, scene.Item(0).DESCREPTION));
             var task = api.Find<T_FM_NOTIFICATION_TASK>(named);
             Assert.Equal((1, "BS049_SHOWPRINT", (Guid?)scene.Deal.ID), (task.NOTICE_STATUS, task.SOURCE_FORMCODE, task.MODIFIER_ID));
             Assert.Single(api.Rows<T_BS_RISK_SUBMIT_CONTENT_REASON>(e => e.RISK_SUBMIT_CONTENT_ID == scene.Items[0].ID));

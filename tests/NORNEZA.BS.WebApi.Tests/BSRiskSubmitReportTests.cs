@@ -233,6 +233,18 @@ namespace NORNEZA.BS.WebApi.Tests
             page = await api.Post("BSRiskSubmit/GetSubmitContent", new { Keyword = Guid.NewGuid(), Parameter1 = scene.Check.ID, PageIndex = 1, Limit = 10 }, scene.Reporter.ID);
             rebuilt = (JObject)(await api.Post("BSRiskSubmit/GetBS006", RiskReportScene.Filter((Guid)report["ID"]), scene.Reporter.ID))["Data"];
             Assert.Equal(new[] { workshopOfficer.ID, workshopOfficer.ID }, new[] { page["Data"], rebuilt["Nav_ListRiskSubmitContent"] }.Select(list => (Guid)list.Single(e => (int)e["QUESTION_LEVEL"] == 20)["DEAL_USER_ID"]));
+
+            // The row read first names a department that no longer exists and is left out; the other, without risk area, check item
+            // and level, comes with level 0 under the reporter.
+            var pair = scene.Rows.Take(2).OrderBy(e => e.ID.ToString().ToUpperInvariant(), StringComparer.Ordinal).ToArray();
+            var (gone, loose) = (pair[0], pair[1]);
+            gone.DEPARTMENT_ID = Guid.NewGuid();
+            (loose.RISK_AREA_ID, loose.CHECK_MAIN_ID, loose.QUESTION_LEVEL) = (null, null, null);
+            scene.Update(gone, loose);
+            page = await api.Post("BSRiskSubmit/GetSubmitContent", new { Keyword = Guid.NewGuid(), Parameter1 = scene.Check.ID, PageIndex = 1, Limit = 10 }, scene.Reporter.ID);
+            rebuilt = (JObject)(await api.Post("BSRiskSubmit/GetBS006", RiskReportScene.Filter((Guid)report["ID"]), scene.Reporter.ID))["Data"];
+            foreach (var row in new[] { page["Data"].Single(), rebuilt["Nav_ListRiskSubmitContent"].Single(e => (Guid)e["SAFE_CHECK_DETAIL_ID"] == loose.ID) })
+                Assert.Equal((0, scene.Reporter.ID), ((int)row["QUESTION_LEVEL"], (Guid)row["USER_ID"]));
         }
 
         private object HandRow(RiskReportScene scene, Guid id, int state, string describe) => new
