@@ -115,7 +115,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //如果没有找到用户，则继续去上级部门找 部门上一级不存在就不再找（省级公司的都没有了）弹出提示
                 if (DepEntity.PARENT_ID != null)
                 {
-                    GetAPPROVE_USER_ID(listApproveDetail, DepEntity.PARENT_ID,ref Msg,isSpecial);
+                    return GetAPPROVE_USER_ID(listApproveDetail, DepEntity.PARENT_ID,ref Msg,isSpecial);
                 }
                 else
                 {
@@ -157,6 +157,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     model.Nav_ListSafeCheckDetail = model.Nav_ListSafeCheckDetail.OrderBy(e => e.ROW_NO).ToList();
                 }
             
+                if (model.Nav_ListSafeCheckDetail != null)
                 foreach (var sItem in model.Nav_ListSafeCheckDetail)
                 {
                     // Descriptions are set only for items with a result above 0; a null or 0 issue

@@ -520,7 +520,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 }
                                 if (item.ISDEALSIGN)
                                 {
-                                    var userDeal = ListUser.FirstOrDefault(e => e.ID == item.DEAL_USER_ID.Value);
+                                    var userDeal = ListUser.FirstOrDefault(e => e.ID == item.DEAL_USER_ID);
                                     if (userDeal != null)
                                     {
                                         item.Nav_UserDeal = userDeal;
@@ -528,7 +528,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 }
                                 if (item.ISCHECKSIGN)
                                 {
-                                    var userCheck = ListUser.FirstOrDefault(e => e.ID == item.CHECK_USER_ID.Value);
+                                    var userCheck = ListUser.FirstOrDefault(e => e.ID == item.CHECK_USER_ID);
                                     if (userCheck != null)
                                     {
                                         item.Nav_UserCheck = userCheck;

@@ -30,7 +30,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 Expression<Func<T_BS_SAFE_CHECK, bool>> expression = e => !e.IS_DELETED && e.ENABLE_STATUS == 0;
                 var flag = true;
                 //平台过来的账号理论上是不用做校验的，有些取不到账号也会报错
-                if (AppContext.CurrentSession.UserName.StartsWith("admin"))
+                if (AppContext.CurrentSession.UserName == "admin")
                 {
                     flag = false;
                 }
@@ -46,13 +46,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
 
-                // flag stays true for a non-admin user with no DepartmentID, so the cast on the
-                // next line throws for such a session.
-                if (flag)
+                // A session with no DepartmentID has no department to scope by, so it is not
+                // filtered, like the platform accounts above.
+                if (flag && AppContext.CurrentSession.DepartmentID != null)
                 {
                     var departmentIds = new List<Guid>() { (Guid)AppContext.CurrentSession.DepartmentID };
-                    // Assumes both OrgId and the session DepartmentID are set when the filter
-                    // applies; a null in either throws on the cast.
+                    // Assumes OrgId is set when the filter applies; a null throws on the cast.
                     DepartmentService.GetDepartmentIds((Guid)pageFilter.OrgId,
                         new List<Guid>{ (Guid)AppContext.CurrentSession.DepartmentID },
                         ref departmentIds);

@@ -671,6 +671,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             if (files != null && files.Any()) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_FILE>(files);
                             if (listLoginSign.Any()) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_USERSIGN>(listLoginSign);
                             if (listDetailQuestion.Count > 0) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_QUESTION>(listDetailQuestion);
+                            if (listDetailReason != null && listDetailReason.Count > 0) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_REASON>(listDetailReason);
+                            if (listIDDel != null && listIDDel.Count > 0) BantchDeleteEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_QUESTION>(listIDDel);
                             if (listDetailFile != null && listDetailFile.Any()) BantchSaveEntityNoCommit<T_BS_SAFE_CHECK_DETAIL_FILE>(listDetailFile);
                             if (task != null) UpdateEntityNoCommit<T_FM_NOTIFICATION_TASK>(task);
                             if (taskCheck != null) UpdateEntityNoCommit<T_FM_NOTIFICATION_TASK>(taskCheck);

@@ -38,9 +38,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 // 安监组牨览自己的计划，组长查看部门下所有,admin查看所有
                 bool isJC = true;
-                // Any user name that merely begins with "admin" skips department scoping, not only
-                // an exact "admin" account.
-                if (AppContext.CurrentSession.UserName.StartsWith("admin"))
+                // Only the account named exactly "admin" skips department scoping.
+                if (AppContext.CurrentSession.UserName == "admin")
                 {
                     isJC = false;
                 }
@@ -55,12 +54,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
                 List<Guid> departmentIds = null;
-                if (isJC)
+                // A session with no DepartmentID has no department to scope by and is not scoped.
+                if (isJC && AppContext.CurrentSession.DepartmentID != null)
                 {
                     // The user's own department is seeded first and GetDepartmentIds adds the ones
-                    // under it. This needs both a session DepartmentID and pageFilter.OrgId; if
-                    // either is null while scoping is on, .Value throws and the catch returns an
-                    // empty page.
+                    // under it. This needs pageFilter.OrgId; if it is null while scoping is on,
+                    // .Value throws and the catch returns an empty page.
                     departmentIds = new List<Guid> { AppContext.CurrentSession.DepartmentID.Value};
                     DepartmentService.GetDepartmentIds(pageFilter.OrgId.Value, new List<Guid>() { AppContext.CurrentSession.DepartmentID.Value }, ref departmentIds);
                 }
@@ -431,7 +430,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     CHECKID  = null,
                     SUBMITID = subn.ID,
                     CHECKOBJECT =null,
-                    DEPARTMENT_NAME = subn.Nav_Department.NAME,
+                    DEPARTMENT_NAME = subn.Nav_Department?.NAME,
                     CHECK_TYPE_NAME = subn.Nav_CheckType?.NAME,
                     CHECK_TYPE_LEVEL_NAME = subn.Nav_CheckTypeLevel?.Nav_Enums?.NAME,
                     CHECKTIME = subn.CREATE_TIME,

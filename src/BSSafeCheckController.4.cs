@@ -33,7 +33,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             return SafeExecute(() =>
             {
                 Guid? ID = Guid.Empty;
-                // Returns null only when the first rule is the ID field with an empty value. In
+                // Returns null when the first rule is the ID field with an empty value or names no check. In
                 // every other case the first rule's value is parsed as the Guid, whatever its
                 // field name is.
                 if (filter.FilterGroup.Rules.Count > 0 && filter.FilterGroup.Rules.ToList()[0].Field == "ID" && filter.FilterGroup.Rules.ToList()[0].Value.ToString() == "")
@@ -49,6 +49,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 var entity = GetEntity<T_BS_SAFE_CHECK>(e => e.ID == ID, BaseFilter: filter);
+                if (entity == null)
+                    return null;
                 if (entity.Nav_ListSafeCheckDetail == null)
                 {
                     entity.Nav_ListSafeCheckDetail = new List<T_BS_SAFE_CHECK_DETAIL>();

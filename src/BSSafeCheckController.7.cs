@@ -73,10 +73,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     )
                     .OrderBy(e => e.RISK_AREA_ID).ThenBy(e => e.ROW_NO);
 
-                // The saved rows replace the navigation list only when some exist. Without a
-                // Keyword, GetEntity gets Guid.Empty and entity may be null, and this assignment
-                // then throws.
-                if (temp != null && temp.Any())
+                // The saved rows replace the navigation list only when some exist and the sheet
+                // was found; without a Keyword, GetEntity gets Guid.Empty and entity may be null.
+                if (entity != null && temp != null && temp.Any())
                 {
                     entity.Nav_ListSafeCheckDetail = temp.ToList();
                 }

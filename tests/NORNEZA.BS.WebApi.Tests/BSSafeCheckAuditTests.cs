@@ -65,6 +65,24 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(("(驳回)公司级综合检查记录表二-检查登记", scene.Main.ID, "BS057"), (redo.NOTICE_TITLE, redo.USER_ID, redo.SOURCE_FORMCODE));
             Assert.Equal("驳回失败！", (string)(await api.Post("BSSafeCheck/CheckAuditEndNew", Decision(approve, 0), SafeCheckScene.Approver1))["ErrorMessage"]);
 
+            // The main checker resubmits row 1 as a problem with its cause: the 无 answer taken back and the cause are saved with the new audit.
+            var cause = new T_BS_RISK_REASON { ID = Guid.NewGuid() };
+            api.Insert(cause);
+            var form = (JObject)(await api.Post("BSSafeCheck/GetUserCheckInfoBS057", SafeCheckScene.Filter(scene.Check.ID, "Nav_ListSafeCheckDetail", "Nav_ListSafeCheckDetail.Nav_ListCheckDetailQuestion"), scene.Main.ID))["Data"];
+            form["TaskID"] = redo.ID;
+            var row1 = form["Nav_ListSafeCheckDetail"].Single(e => (int)e["ROW_NO"] == 1);
+            foreach (var answer in row1["Nav_ListCheckDetailQuestion"])
+                answer["IS_DELETED"] = true;
+            ((JArray)row1["Nav_ListCheckDetailQuestion"]).Add(JObject.FromObject(new { SAFE_CHECK_ID = scene.Check.ID, SAFE_CHECK_DETAIL_ID = (Guid)row1["ID"], SAFE_CHECK_QUESTION_ID = scene.Problem.ID }));
+            row1["Nav_ListCheckDetailReason"] = JArray.FromObject(new[] { new { CHECK_DETAIL_ID = (Guid)row1["ID"], RISK_REASON_ID = cause.ID } });
+            row1["ADDRESS"] = "一号车间";
+            foreach (var row in form["Nav_ListSafeCheckDetail"])
+                row["Nav_ListCheckDetailUser"][0]["SAFECHECKSTATE"] = 80;
+            Assert.Equal("true", await scene.Save(form, scene.Main.ID));
+            Assert.Equal(STATECHECK.Checkaudit, scene.Stored().STATECHECK);
+            Assert.Equal(scene.Problem.ID, scene.Stored<T_BS_SAFE_CHECK_DETAIL_QUESTION>(e => e.SAFE_CHECK_DETAIL_ID == scene.Rows[0].ID).Single().SAFE_CHECK_QUESTION_ID);
+            Assert.Single(scene.Stored<T_BS_SAFE_CHECK_DETAIL_REASON>(e => e.CHECK_DETAIL_ID == scene.Rows[0].ID && e.RISK_REASON_ID == cause.ID));
+
             // The approval engine's own return arrives at CheckAuditBack: only STATUS 0 puts the check back.
             var other = new SafeCheckScene(api);
             await other.ToAudit(SafeCheckScene.NoProblem, SafeCheckScene.NoProblem);

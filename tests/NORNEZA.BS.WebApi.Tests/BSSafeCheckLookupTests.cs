@@ -56,9 +56,12 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(new[] { 1, 2, 3 }, view["Nav_ListSafeCheckDetail"].Select(e => (int)e["ROW_NO"]));
             Assert.Equal(new[] { "未发现问题", "问题", "问题" }, view["Nav_ListSafeCheckDetail"].Select(e => (string)e["CHECKRESULT_DESCRIPTION"]));
 
-            var none = await api.Post("BSSafeCheck/GetCheckInfo", ById(""));
-            Assert.True((bool)none["IsSuccessful"]);
-            Assert.Equal(JTokenType.Null, none["Data"].Type);
+            foreach (var none in new[] { await api.Post("BSSafeCheck/GetCheckInfo", ById("")), await api.Post("BSSafeCheck/GetCheckInfoBS034", ById(Guid.NewGuid())) })
+            {
+                Assert.True((bool)none["IsSuccessful"], (string)none["ErrorMessage"]);
+                Assert.Equal(JTokenType.Null, none["Data"].Type);
+            }
+            Assert.True((bool)(await api.Post("BSSafeCheck/GetCheckAllInfo", ById(check.ID)))["IsSuccessful"]);
         }
 
         [Fact]
@@ -81,15 +84,16 @@ namespace NORNEZA.BS.WebApi.Tests
         }
 
         [Fact]
-        public async Task GetPageEntitiesShowsTheDepartmentTreeUnlessAdminOrAnExemptDepartment()
+        public async Task GetPageEntitiesShowsTheDepartmentTreeUnlessAdminOrAnExemptOrNoDepartment()
         {
             var top = new T_FM_DEPARTMENT { ID = Guid.NewGuid(), NAME = "上级", ORG_ID = ApiFactory.OrgId };
             var sub = new T_FM_DEPARTMENT { ID = Guid.NewGuid(), NAME = "下级", PARENT_ID = top.ID, ORG_ID = ApiFactory.OrgId };
             var exempt = new T_FM_DEPARTMENT { ID = Guid.NewGuid(), NAME = "安监处", DEPARTMENT_STATUS = 2, ORG_ID = ApiFactory.OrgId };
             T_FM_USER User(string name, Guid dep) => new T_FM_USER { ID = Guid.NewGuid(), NAME = name, DEPARTMENT_ID = dep, ORG_ID = ApiFactory.OrgId };
-            var (atTop, atSub, admin, watcher) = (User("上级人", top.ID), User("下级人", sub.ID), User("admin", sub.ID), User("安监", exempt.ID));
+            var (atTop, atSub, admin, watcher, admin2) = (User("上级人", top.ID), User("下级人", sub.ID), User("admin", sub.ID), User("安监", exempt.ID), User("admin2", sub.ID));
+            var noDepartment = new T_FM_USER { ID = Guid.NewGuid(), NAME = "平台账号", ORG_ID = ApiFactory.OrgId };
             T_BS_SAFE_CHECK Check(string code, Guid dep, STATECHECK state) => new T_BS_SAFE_CHECK { ID = Guid.NewGuid(), CODE = code, DEPARTMENTID = dep, STATECHECK = state, ORG_ID = ApiFactory.OrgId };
-            api.Insert(top, sub, exempt, atTop, atSub, admin, watcher,
+            api.Insert(top, sub, exempt, atTop, atSub, admin, watcher, admin2, noDepartment,
                 Check("J15-DEP-TOP", top.ID, STATECHECK.Checking), Check("J15-DEP-SUB", sub.ID, STATECHECK.符合), Check("J15-DEP-DRAFT", sub.ID, STATECHECK.DRAFT));
 
             async Task<string[]> Codes(T_FM_USER user, Guid? orgId = null)
@@ -102,6 +106,8 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(new[] { "J15-DEP-SUB" }, await Codes(atSub));
             Assert.Equal(new[] { "J15-DEP-TOP", "J15-DEP-SUB" }, await Codes(admin));
             Assert.Equal(new[] { "J15-DEP-TOP", "J15-DEP-SUB" }, await Codes(watcher));
+            Assert.Equal(new[] { "J15-DEP-SUB" }, await Codes(admin2));
+            Assert.Equal(new[] { "J15-DEP-TOP", "J15-DEP-SUB" }, await Codes(noDepartment));
             Assert.Empty(await Codes(atTop, Guid.NewGuid()));
 
             var noOrg = await api.Post("BSSafeCheck/GetPageEntities", new { PageIndex = 1, Limit = 10 }, atSub.ID);

@@ -89,7 +89,7 @@ namespace NORNEZA.BS.WebApi.Tests
                 new T_PF_APPROVE_DETAIL { ID = Guid.NewGuid(), APPROVE_ID = apply.ID, NUM = 2, APPROVE_USER_ID = waiting.ID, NODE_APPROVE_STATUS = 10 },
                 new T_PF_APPROVE_DETAIL { ID = Guid.NewGuid(), APPROVE_ID = apply.ID, NUM = 1, APPROVE_USER_ID = approver.ID, NODE_APPROVE_STATUS = 10 },
                 new T_PF_APPROVE_DETAIL { ID = Guid.NewGuid(), APPROVE_ID = audit.ID, NUM = 1, APPROVE_USER_ID = waiting.ID, NODE_APPROVE_STATUS = 0 },
-                new T_BS_RISK_SUBMIT_CONTENT_DEAL { ID = Guid.NewGuid(), RISK_SUBMIT_ID = submit.ID, RISK_SUBMIT_CONTENT_ID = content.ID, ISCHECKSIGN = true, CHECK_USER_ID = acceptor.ID });
+                new T_BS_RISK_SUBMIT_CONTENT_DEAL { ID = Guid.NewGuid(), RISK_SUBMIT_ID = submit.ID, RISK_SUBMIT_CONTENT_ID = content.ID, ISCHECKSIGN = true, CHECK_USER_ID = acceptor.ID, ISDEALSIGN = true });
 
             var result = await api.Post("BSSafeCheck/GetSum", new { FilterGroup = new { Rules = new[] { new { Field = "ID", Value = $"{check.ID}_{submit.ID}" } } } });
             Assert.True((bool)result["IsSuccessful"], (string)result["ErrorMessage"]);
@@ -130,7 +130,9 @@ namespace NORNEZA.BS.WebApi.Tests
             var reported = Check("J16-L1", STATECHECK.不符合);
             api.Insert(reported, Check("J16-L2", STATECHECK.不符合), Check("J16-L3", STATECHECK.符合), Check("J16-L4", STATECHECK.DRAFT, plan: 0), Check("J16-L5", STATECHECK.符合, dep: api.Department.ID),
                 new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), CODE = "J16-R1", CHECK_ID = reported.ID, SUBMIT_TYPE = 20, SUBMIT_STATUS = 20, DEPARTMENT_ID = department.ID },
-                new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), CODE = "J16-H1", SUBMIT_TYPE = 10, SUBMIT_STATUS = 10, DEPARTMENT_ID = department.ID });
+                new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), CODE = "J16-H1", SUBMIT_TYPE = 10, SUBMIT_STATUS = 10, DEPARTMENT_ID = department.ID },
+                new T_BS_RISK_SUBMIT { ID = Guid.NewGuid(), CODE = "J16-H2", SUBMIT_TYPE = 10, SUBMIT_STATUS = 10 });
+            var caller = user.ID;
 
             async Task<JObject> List(Guid? orgId, params object[] rules)
             {
@@ -138,7 +140,7 @@ namespace NORNEZA.BS.WebApi.Tests
                 {
                     Content = new StringContent(JsonConvert.SerializeObject(new { PageIndex = 1, Limit = 10, OrgId = orgId, FilterGroup = new { Rules = rules } }), Encoding.UTF8, "application/json"),
                 };
-                var response = await api.Client(user.ID).SendAsync(request);
+                var response = await api.Client(caller).SendAsync(request);
                 return JObject.Parse(await response.Content.ReadAsStringAsync());
             }
             string[] Rows(JObject page) => page["Data"].Select(e => $"{e["CODE"]}|{e["stateMake"]}|{e["stateCheck"]}|{e["stateSubmit"]}").OrderBy(e => e).ToArray();
@@ -146,6 +148,13 @@ namespace NORNEZA.BS.WebApi.Tests
             Assert.Equal(new[] { "J16-H1|手动上报|手动上报|草稿", "J16-L1|已归档|不符合|处理中", "J16-L2|已归档|不符合|", "J16-L3|已归档|符合|无需整改" }, Rows(await List(ApiFactory.OrgId)));
             Assert.Equal(new[] { "J16-L2", "J16-L3" }, Rows(await List(ApiFactory.OrgId, new { Field = "stateSubmit", Value = "10" })).Select(e => e[..6]));
             Assert.Equal(new[] { "J16-H1" }, Rows(await List(ApiFactory.OrgId, new { Field = "stateCheck", Value = "50" })).Select(e => e[..6]));
+
+            // Only the account named exactly "admin" sees every department, hand-filed reports without one included.
+            caller = NewUser("admin2", department.ID).ID;
+            Assert.Equal(4, Rows(await List(ApiFactory.OrgId)).Length);
+            caller = NewUser("admin", department.ID).ID;
+            Assert.Contains("J16-H2|手动上报|手动上报|草稿", Rows(await List(ApiFactory.OrgId, new { Field = "CODE", Value = "J16-" })));
+            caller = user.ID;
 
             var noOrg = await List(null);
             Assert.True((bool)noOrg["IsSuccessful"]);
