@@ -137,8 +137,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 else
                 {
                     //表达式
-                    System.Linq.Expressions.Expression<Func<T_BS_CHECK_PROJECT, bool>> exp11 = e => e.IS_DELETED == false && listProjectID.Contains(e.ID);
-                    var res = GetOrderPageEntities<NORNEZA.MS.Domain.Entities.BS.T_BS_CHECK_PROJECT>(exp11, pageFilter);
+                    System.Linq.Expressions.Expression<Func<T_BS_CHECK_PROJECT, bool>> expProject = e => e.IS_DELETED == false && listProjectID.Contains(e.ID);
+                    var res = GetOrderPageEntities<NORNEZA.MS.Domain.Entities.BS.T_BS_CHECK_PROJECT>(expProject, pageFilter);
 
                     #region 组装返回
                     result.Data = res.Data;
