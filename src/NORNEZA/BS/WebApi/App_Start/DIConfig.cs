@@ -72,9 +72,7 @@ namespace NORNEZA.BS.WebApi.App_Start
             builder.RegisterType<PFSysLogService>().As<NORNEZA.BaseData.Domain.IServices.FM.IPFSysLogService>().InstancePerLifetimeScope();
             builder.RegisterType<FMUserService>().As<NORNEZA.BaseData.Domain.IServices.FM.IFMUserService>().InstancePerLifetimeScope();
             builder.RegisterType<FMRoleService>().As<NORNEZA.BaseData.Domain.IServices.FM.IFMRoleService>().InstancePerLifetimeScope();
-            // The interface name is spelled IFMNotificatoinService and must match exactly when
-            // requesting it.
-            builder.RegisterType<NotificationService>().As<NORNEZA.BaseData.Domain.IServices.FM.IFMNotificatoinService>().InstancePerLifetimeScope();
+            builder.RegisterType<NotificationService>().As<NORNEZA.BaseData.Domain.IServices.FM.IFMNotificationService>().InstancePerLifetimeScope();
             builder.RegisterType<FMImportService>().As<NORNEZA.BaseData.Domain.IServices.FM.IFMImportService>().InstancePerLifetimeScope();
             builder.RegisterType<PFFlowService>().As<NORNEZA.BaseData.Domain.IServices.FM.IPFFlowService>().InstancePerLifetimeScope();
             builder.RegisterType<FMFlowPermitService>().As<NORNEZA.BaseData.Domain.IServices.FM.IFMFlowPermitService>().InstancePerLifetimeScope();

@@ -5,7 +5,7 @@ namespace NORNEZA.BaseData.Services.Services.FM
     /// <summary>
     /// 通知服务
     /// </summary>
-    public class NotificationService : IFMNotificatoinService
+    public class NotificationService : IFMNotificationService
     {
     }
 }

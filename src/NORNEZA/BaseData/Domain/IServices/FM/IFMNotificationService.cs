@@ -3,7 +3,7 @@ namespace NORNEZA.BaseData.Domain.IServices.FM
     /// <summary>
     /// 通知服务
     /// </summary>
-    public interface IFMNotificatoinService
+    public interface IFMNotificationService
     {
     }
 }
