@@ -33,8 +33,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 // Materializes the page once when rows exist; an empty page is returned as it
                 // came.
-                var enitites = data.Data.ToList();
-                data.Data = enitites;
+                data.Data = data.Data.ToList();
             }
             return data;
         }
