@@ -132,8 +132,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    //插入成功标记
-                    bool rnum = false;
+                    //是否需要审批
+                    bool isNeedApprove = false;
                     //是否需要新增问题
                     bool IsAdd = true;
                     //问题数据库匹配
@@ -165,29 +165,29 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // question (the matched question when the text was changed); an existing
                         // match lets the hazard be recorded directly.
                         Guid? questionId = ques != null ? ques.ID : entity.CHECK_QUESTION_ID;
-                        T_BS_CHECK_MAIN RISK = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECKCONTENT == entity.CHECKCONTENT && e.CHECK_QUESTION_ID == questionId);
-                        if (RISK == null)
+                        T_BS_CHECK_MAIN checkMain = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECKCONTENT == entity.CHECKCONTENT && e.CHECK_QUESTION_ID == questionId);
+                        if (checkMain == null)
                         {
-                            rnum = true;
+                            isNeedApprove = true;
                         }
                     }
                     else
                     {
-                        rnum = true;
+                        isNeedApprove = true;
                     }
-                    if (rnum)
+                    if (isNeedApprove)
                     {
-                        SystemCodeFilter po = new SystemCodeFilter();
-                        po.CodeType = 1;
-                        po.Count = 1;
-                        po.OrgId = AppContext.CurrentSession.OrgId;
+                        SystemCodeFilter filterCode = new SystemCodeFilter();
+                        filterCode.CodeType = 1;
+                        filterCode.Count = 1;
+                        filterCode.OrgId = AppContext.CurrentSession.OrgId;
                         // A new serial is generated only on the approval path, so the
                         // direct-record path consumes no number.
-                        string num = CodeRuleService.NewGenSerial(po);
+                        string serialCode = CodeRuleService.NewGenSerial(filterCode);
                         // The approval ID is set before InsertApprove so the entity saved inside
                         // its callback already carries it.
                         entity.APPROVE_ID = Guid.NewGuid();
-                        MFlowPermitService.InsertApprove(num, "BS048", null,
+                        MFlowPermitService.InsertApprove(serialCode, "BS048", null,
                             entity.ID,
                             "BS048_SHOWPRINT",
                             entity.TaskID,
