@@ -232,7 +232,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             throw new Exception("行【" + index + "】延期理由不能为空!");
                         }
 
-                        if (string.IsNullOrEmpty(item.TEMPDEMAND) && item.QUESTION_LEVEL == 10)
+                        if (string.IsNullOrEmpty(item.TEMPDEMAND) && item.QUESTION_LEVEL == (int)BSQuestionLevelEnum.BigRisk)
                         {
                             throw new Exception("行【" + index + "】重大隐患临时整改建议与措施不能为空!");
                         }
@@ -309,9 +309,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     var woSerialCode = CodeRuleService.NewGenSerial(filterCode);
 
                     string strCode = string.Empty;
-                    if (entity.QUESTION_LEVEL == 10 || entity.QUESTION_LEVEL == 20)
+                    if (entity.QUESTION_LEVEL == (int)BSQuestionLevelEnum.BigRisk || entity.QUESTION_LEVEL == (int)BSQuestionLevelEnum.General)
                     {
-                        strCode = ((int)entity.QUESTION_LEVEL) + "";
+                        strCode = entity.QUESTION_LEVEL + "";
                     }
                     else
                     {
@@ -319,7 +319,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     foreach (var item in listContent)
                     {
-                        item.RiskContentState = 28;
+                        item.RiskContentState = (int)RiskContentState.Delay;
                     }
                     //流程类型编码  人员 Dictionary
                     var dictUser = new Dictionary<int, T_FM_USER>();
@@ -449,7 +449,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         var applyDetail = result.Nav_ListApplyDetail;
                         if (applyDetail != null && applyDetail.Count() > 0)
                         {
-                            var Details = applyDetail.ToList().FindAll(e => e.Nav_SubmitContent.RiskContentState == 30
+                            var Details = applyDetail.ToList().FindAll(e => e.Nav_SubmitContent.RiskContentState == (int)RiskContentState.EXAMINE
                       && e.CHCEKUSERID ==LoginID && !e.CHCEKTIME.HasValue);
                             if (Details !=null && Details.Count >0)
                             {
@@ -509,9 +509,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var task = GetEntity<T_FM_NOTIFICATION_TASK>(taskId);
                 task.TASK_DT = DateTime.Now;
                 if (task.TASK_ENDDT >= task.TASK_DT)
-                    task.NOTICE_STATUS = 1;
+                    task.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
                 else
-                    task.NOTICE_STATUS = 2;
+                    task.NOTICE_STATUS = (int)FMNoticeStatusEnum.Overdue;
                 List<T_BS_OPERATE_LOG> listOperateLog = new List<T_BS_OPERATE_LOG>();
                 for (int i = 0; i < details.Count; i++)
                 {
