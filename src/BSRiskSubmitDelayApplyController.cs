@@ -496,9 +496,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 var id = new Guid(filter.Keyword);
                 var taskId = new Guid(filter.Parameter1);
-                var str = filter.Parameter2.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
+                var listDetailIdText = filter.Parameter2.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
                 List<Guid> listDetailGuid = new List<Guid>();
-                foreach (var d in str)
+                foreach (var d in listDetailIdText)
                 {
                     listDetailGuid.Add(new Guid(d));
                 }
