@@ -43,14 +43,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 // A keyword that is not a GUID throws here, and the failure is left to
                 // SafeExecute.
-                Guid tmpID = new Guid(filter.Keyword);
+                Guid keywordID = new Guid(filter.Keyword);
 
                 Guid? CheckID = null;
                 Guid? SubmitID = null;
                 Guid? SubmitContentID = null;
                 // The ID is tried as an inspection, then as a report, then as a report item. The
                 // first match decides which of the three IDs get filled.
-                T_BS_SAFE_CHECK check = GetEntity<T_BS_SAFE_CHECK>(tmpID);
+                T_BS_SAFE_CHECK check = GetEntity<T_BS_SAFE_CHECK>(keywordID);
                 T_BS_RISK_SUBMIT_CONTENT content = null;
                 T_BS_RISK_SUBMIT submit = null;
 
@@ -67,7 +67,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    submit = GetEntity<T_BS_RISK_SUBMIT>(tmpID);
+                    submit = GetEntity<T_BS_RISK_SUBMIT>(keywordID);
                     if (submit != null)
                     {
                         SubmitID = submit.ID;
@@ -78,7 +78,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        content = GetEntity<T_BS_RISK_SUBMIT_CONTENT>(tmpID);
+                        content = GetEntity<T_BS_RISK_SUBMIT_CONTENT>(keywordID);
                         if (content != null)
                         {
                             SubmitContentID = content.ID;
@@ -101,21 +101,21 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     return rets;
                 }
 
-                List<T_BS_OPERATE_LOG> check90Logs = new List<T_BS_OPERATE_LOG>();
-                List<T_BS_OPERATE_LOG> check190Logs = new List<T_BS_OPERATE_LOG>();
-                List<T_BS_OPERATE_LOG> submit1xxLogs = new List<T_BS_OPERATE_LOG>();
-                List<T_BS_OPERATE_LOG> srryLogs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> checkMainLogs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> checkDelayLogs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> submitLogs = new List<T_BS_OPERATE_LOG>();
+                List<T_BS_OPERATE_LOG> firstContentLogs = new List<T_BS_OPERATE_LOG>();
                 List<T_BS_OPERATE_LOG> wrongLogs = new List<T_BS_OPERATE_LOG>();
                 if (CheckID.HasValue)
                 {
                     var checkLogs = GetEntities<T_BS_OPERATE_LOG>(e => e.DATA_ID == CheckID.Value).OrderBy(e => e.OPERATEPOINT).ToList();
-                    check90Logs = checkLogs.Where(e => e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_BEGIN ||
+                    checkMainLogs = checkLogs.Where(e => e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_BEGIN ||
                        e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_SCORE_BEGIN ||
                        e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_SCORE_END ||
                        e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_END
                     ).OrderBy(e => e.OPERATEPOINT).ToList();
 
-                    check190Logs = checkLogs.Where(e => e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_APPLY_DELEY_BEGIN ||
+                    checkDelayLogs = checkLogs.Where(e => e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_APPLY_DELEY_BEGIN ||
                       e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_APPLY_DELEY_END ||
                       e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_CHECK_DELEY_BEGIN ||
                       e.OPERATEPOINT == OPERATEPOINT_Enums.SAFECHECK_CHECK_DELEY_END ||
@@ -124,8 +124,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 // Both inspection groups are always added, even when empty. This keeps report data
                 // starting at index 2.
-                rets.Add(check90Logs);
-                rets.Add(check190Logs);
+                rets.Add(checkMainLogs);
+                rets.Add(checkDelayLogs);
                 int nSubmit = 0;
                 if (SubmitID.HasValue)
                 {
@@ -140,22 +140,22 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     // The report-level group takes every log without an item ID except the
                     // wrong-report entry. It also takes begin, input-end and end logs even when
                     // they carry an item ID.
-                    submit1xxLogs = listLog.Where(e => (!e.DATA_ID_SUB.HasValue && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_WRONG) || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_BEGIN || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_END).OrderBy(e=>e.OPERATEPOINT).ToList();
-                    rets.Add(submit1xxLogs);
+                    submitLogs = listLog.Where(e => (!e.DATA_ID_SUB.HasValue && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_WRONG) || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_BEGIN || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END || e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_END).OrderBy(e=>e.OPERATEPOINT).ToList();
+                    rets.Add(submitLogs);
                     // Each distinct item ID that has item-specific logs becomes its own group.
                     // nSubmit counts them, so item groups sit at rets[3 .. 3+nSubmit-1].
-                    var lsecs = listLog.Where(e => e.DATA_ID_SUB.HasValue && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END &&  e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END).Select(e => e.DATA_ID_SUB).Distinct().ToList();
-                    if (lsecs != null && lsecs.Count > 0)
+                    var listContentID = listLog.Where(e => e.DATA_ID_SUB.HasValue && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END &&  e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END).Select(e => e.DATA_ID_SUB).Distinct().ToList();
+                    if (listContentID != null && listContentID.Count > 0)
                     {
-                        foreach (var item in lsecs)
+                        foreach (var item in listContentID)
                         {
                             ++nSubmit;
                             if (nSubmit == 1)
                             {
                                 // Item logs are ordered by creation time first, not by operation
                                 // point. This is because the same step can repeat for one item.
-                                srryLogs = listLog.Where(e => e.DATA_ID_SUB == item && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_BEGIN && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END).OrderBy(e=>e.CREATE_TIME).ThenBy(e => e.OPERATEPOINT).ThenBy(e => e.ORDERNO).ToList();
-                                rets.Add(srryLogs);
+                                firstContentLogs = listLog.Where(e => e.DATA_ID_SUB == item && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_BEGIN && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_INPUT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END && e.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END).OrderBy(e=>e.CREATE_TIME).ThenBy(e => e.OPERATEPOINT).ThenBy(e => e.ORDERNO).ToList();
+                                rets.Add(firstContentLogs);
                             }
                             else
                             { 
@@ -167,75 +167,75 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // With no item logs, an empty group is still added at index 3. The
                         // placeholder step below fills rets[3] in place.
-                        rets.Add(srryLogs);
+                        rets.Add(firstContentLogs);
                     }
                     // Only the first report-wide wrong-report log is kept.
-                    var submit203Log = listLog.FirstOrDefault(e => !e.DATA_ID_SUB.HasValue && e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_WRONG);
-                    if (submit203Log != null)
+                    var wrongLog = listLog.FirstOrDefault(e => !e.DATA_ID_SUB.HasValue && e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_WRONG);
+                    if (wrongLog != null)
                     {
-                        wrongLogs.Add(submit203Log);
+                        wrongLogs.Add(wrongLog);
                         rets.Add(wrongLogs);
                     }
                 }
 
-                List<EnumsResult>  Reasons = DataHelper.GetEnum("OPERATEPOINT_Enums");
+                List<EnumsResult>  listOperatePoint = DataHelper.GetEnum("OPERATEPOINT_Enums");
 
-                T_BS_OPERATE_LOG tmp2;
+                T_BS_OPERATE_LOG lastLog;
                 if (CheckID.HasValue)
                 {
-                    if (check90Logs.Count > 0)
+                    if (checkMainLogs.Count > 0)
                     {
                         // If the inspection has not reached its end step, placeholders from the
                         // last reached step up to 40 are appended. For example, a last step of 20
                         // adds the remaining steps in the range (20, 40].
-                        tmp2 = check90Logs[check90Logs.Count - 1];
-                        if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.SAFECHECK_END)
+                        lastLog = checkMainLogs[checkMainLogs.Count - 1];
+                        if (lastLog.OPERATEPOINT != OPERATEPOINT_Enums.SAFECHECK_END)
                         {
-                            check90Logs.AddRange(GetListLog((int)tmp2.OPERATEPOINT, 40, Reasons));
-                            rets[0] = check90Logs;
+                            checkMainLogs.AddRange(GetListLog((int)lastLog.OPERATEPOINT, 40, listOperatePoint));
+                            rets[0] = checkMainLogs;
                         }
                     }
                     else
                     {
                         // With no inspection logs, the full main range (10, 40] is shown as
                         // placeholders.
-                        check90Logs.AddRange(GetListLog(10, 40, Reasons));
-                        rets[0] = check90Logs;
+                        checkMainLogs.AddRange(GetListLog(10, 40, listOperatePoint));
+                        rets[0] = checkMainLogs;
                     }
-                    if (check190Logs.Count > 0)
+                    if (checkDelayLogs.Count > 0)
                     {
-                        tmp2 = check190Logs[check190Logs.Count - 1];
-                        if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.SAFECHECK_CHANGE_CHECKER)
+                        lastLog = checkDelayLogs[checkDelayLogs.Count - 1];
+                        if (lastLog.OPERATEPOINT != OPERATEPOINT_Enums.SAFECHECK_CHANGE_CHECKER)
                         {
-                            check190Logs.AddRange(GetListLog((int)tmp2.OPERATEPOINT, 80, Reasons));
-                            rets[1] = check190Logs;
+                            checkDelayLogs.AddRange(GetListLog((int)lastLog.OPERATEPOINT, 80, listOperatePoint));
+                            rets[1] = checkDelayLogs;
                         }
                     }
                     else
                     {
                         // With no delay logs, the full range (48, 80] is shown as placeholders.
-                        check190Logs.AddRange(GetListLog(48, 80, Reasons));
-                        rets[1] = check190Logs;
+                        checkDelayLogs.AddRange(GetListLog(48, 80, listOperatePoint));
+                        rets[1] = checkDelayLogs;
                     }
                 }
 
                 bool isRiskSd = false;
                 if (SubmitID.HasValue)
                 {
-                    if (submit1xxLogs != null && submit1xxLogs.Count > 0)
+                    if (submitLogs != null && submitLogs.Count > 0)
                     {
                         // A group whose first entry is the score-end step is left without
                         // placeholders.
-                        if (submit1xxLogs[0].OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END)
+                        if (submitLogs[0].OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END)
                         {
-                            tmp2 = submit1xxLogs[submit1xxLogs.Count - 1];
-                            if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END)
+                            lastLog = submitLogs[submitLogs.Count - 1];
+                            if (lastLog.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_END)
                             {
                                 // Report-level placeholders pass isRiskSD = true. This keeps the
                                 // begin, input and end steps, which GetListLog drops otherwise. It
                                 // also means the score-end step is skipped.
-                                submit1xxLogs.AddRange(GetListLog((int)tmp2.OPERATEPOINT, 110, Reasons, isRiskSd, true));
-                                rets[2] = submit1xxLogs;
+                                submitLogs.AddRange(GetListLog((int)lastLog.OPERATEPOINT, 110, listOperatePoint, isRiskSd, true));
+                                rets[2] = submitLogs;
                             }
                         }
                     }
@@ -245,7 +245,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // shows only a single score-end placeholder.
                         if (submit.SUBMIT_TYPE == 20)
                         {
-                            rets[2] = GetListLog(90, 110, Reasons, isRiskSd, true);
+                            rets[2] = GetListLog(90, 110, listOperatePoint, isRiskSd, true);
                         }
                         else if (submit.SUBMIT_TYPE == 10)
                         {
@@ -254,40 +254,40 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     if (nSubmit == 0)
                     {
-                        // rets[3] exists here because the empty srryLogs group was added when no
+                        // rets[3] exists here because the empty firstContentLogs group was added when no
                         // item logs were found.
-                        var zdList = GetListLog(130, 210, Reasons);
-                        if (zdList != null && zdList.Count > 0)
-                            rets[3].AddRange(zdList);
+                        var placeholderLogs = GetListLog(130, 210, listOperatePoint);
+                        if (placeholderLogs != null && placeholderLogs.Count > 0)
+                            rets[3].AddRange(placeholderLogs);
                     }
                     else
                     {
-                        List<T_BS_OPERATE_LOG> lpK = null;
+                        List<T_BS_OPERATE_LOG> contentLogs = null;
                         for (int k = 0; k < nSubmit; k++)
                         {
-                            lpK = rets[3 + k];
-                            if (lpK.Count > 0)
+                            contentLogs = rets[3 + k];
+                            if (contentLogs.Count > 0)
                             {
-                                tmp2 = lpK[lpK.Count - 1];
-                                if (tmp2.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_END)
+                                lastLog = contentLogs[contentLogs.Count - 1];
+                                if (lastLog.OPERATEPOINT != OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_END)
                                 {
                                     // Once an item has a confirmed cancel log with a real ID,
                                     // isRiskSd stays true for every later item in this loop,
                                     // because it is never reset.
-                                    T_BS_OPERATE_LOG log165 = lpK.FirstOrDefault(e => e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_CANCEL_171_CONFIRM);
-                                    if (log165 != null && log165.ID != Guid.Empty)
+                                    T_BS_OPERATE_LOG cancelConfirmLog = contentLogs.FirstOrDefault(e => e.OPERATEPOINT == OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_CANCEL_171_CONFIRM);
+                                    if (cancelConfirmLog != null && cancelConfirmLog.ID != Guid.Empty)
                                         isRiskSd = true;
 
                                     // Item placeholders run from the last reached step up to 210,
                                     // unless the item already ended.
-                                    rets[3 + k].AddRange(GetListLog((int)tmp2.OPERATEPOINT, 210, Reasons, isRiskSd));
+                                    rets[3 + k].AddRange(GetListLog((int)lastLog.OPERATEPOINT, 210, listOperatePoint, isRiskSd));
                                 }
                             }
                             else
                             {
                                 // An item group with no entries is replaced by the full
                                 // placeholder range (130, 210].
-                                rets[3 + k] = GetListLog(130, 210, Reasons);
+                                rets[3 + k] = GetListLog(130, 210, listOperatePoint);
                             }
                         }
                     }
