@@ -523,7 +523,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     newModel.CHECK_TYPE_ID = typeModel.ID;
                     newModel.CHECK_TYPE_LEVEL_ID = typeLevelModel.ID;
                     newModel.RISK_AREA_ID = riskAreaModel.ID;
-                    newModel.ENABLE_STATUS = 0;
+                    newModel.ENABLE_STATUS = (int)BSEnableStatusEnum.Enable;
                     newModel.NUM = rowNo;
                     newModel.IS_DELETED = false;
                     newModel.ORG_ID = OrgID;
@@ -967,7 +967,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     model.CHECKPROOF = item.CHECKPROOF;
                     model.DESCREPTION = questionModel.DESCREPTION;
                     model.QUESTION_LEVEL = ((BSQuestionLevelEnum)item.QUESTION_LEVEL).GetDescription();
-                    if (item.SERIOUS_RISK == 1) model.SERIOUS_RISK = "是";
+                    if (item.SERIOUS_RISK == (int)BSSeriousRiskEnum.Yes) model.SERIOUS_RISK = "是";
                     model.DEMAND = questionModel.DEMAND;
                     model.RESPONOBJECT = BSPLANCHECKOBJECTModel.HasValue ? BSPLANCHECKOBJECTModel.GetDescription() : "";
 

@@ -243,11 +243,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // SUBMIT_TYPE 20 shows the range (90, 110] as placeholders. SUBMIT_TYPE 10
                         // shows only a single score-end placeholder.
-                        if (submit.SUBMIT_TYPE == 20)
+                        if (submit.SUBMIT_TYPE == (int)SUBMIT_TYPE.隐患整改)
                         {
                             rets[2] = GetListLog(90, 110, listOperatePoint, isRiskSd, true);
                         }
-                        else if (submit.SUBMIT_TYPE == 10)
+                        else if (submit.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报)
                         {
                             rets[2] = new List<T_BS_OPERATE_LOG>() { new T_BS_OPERATE_LOG() { OPERATEPOINT = OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_SCORE_END } };
                         }
@@ -334,7 +334,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // The cancel-confirm, inspect-ok and 175 steps appear only when
                         // isAddApplyDely is true.
-                        if (re.ID == (int)OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_CANCEL_171_CONFIRM || re.ID == (int)OPERATEPOINT_Enums.RELEASE_RISK_INSPECT_OK || re.ID == 175)
+                        if (re.ID == (int)OPERATEPOINT_Enums.RISKSUBMIT_CONTENT_CANCEL_171_CONFIRM || re.ID == (int)OPERATEPOINT_Enums.RELEASE_RISK_INSPECT_OK || re.ID == (int)OPERATEPOINT_Enums.BSRISKSUMBITDELAY2)
                         {
                             continue;
                         }
