@@ -34,7 +34,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                   // non-empty result, so it is listed even when no recorded question matches.
                   listID.Add(new Guid("55555555-5555-5555-5555-555555555555"));//不应设置检查项
                                                                               //查询不应设置单独查询
-                  var IListQuestion = GetEntities<T_BS_CHECK_QUESTION>(e => listID.Contains(e.ID));
+                  var IListDefaultQuestion = GetEntities<T_BS_CHECK_QUESTION>(e => listID.Contains(e.ID));
 
                   // The first filter group holds the field rules and the second, if present, holds
                   // the keyword. Their order in the request decides which is which.
@@ -97,8 +97,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                           // The safe check is assumed to exist and to carry a type level. A
                           // missing record or a null level throws here, which ends the whole
                           // request.
-                          var tSCentity = GetEntity<T_BS_SAFE_CHECK>(SAFE_CHECK_ID);
-                          CHECK_TYPE_LEVEL_ID = tSCentity.CHECK_TYPE_LEVEL_ID.Value;
+                          var safeCheck = GetEntity<T_BS_SAFE_CHECK>(SAFE_CHECK_ID);
+                          CHECK_TYPE_LEVEL_ID = safeCheck.CHECK_TYPE_LEVEL_ID.Value;
                       }
                       if (keywordfilters != null && keywordfilters.Any())
                       {
@@ -109,28 +109,28 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                       // Every id is compared for equality, so an id left at Guid.Empty matches
                       // only rows whose column is empty. A filter that was not sent narrows the
                       // result instead of widening it.
-                      Expression<Func<T_BS_CHECK_MAIN, bool>> filter2 = e => e.RISK_AREA_ID == RISK_AREA_ID && e.CHECK_TYPE_LEVEL_ID == CHECK_TYPE_LEVEL_ID && e.CHECK_PROJECT_ID == CHECK_PROJECT_ID
+                      Expression<Func<T_BS_CHECK_MAIN, bool>> filterMain = e => e.RISK_AREA_ID == RISK_AREA_ID && e.CHECK_TYPE_LEVEL_ID == CHECK_TYPE_LEVEL_ID && e.CHECK_PROJECT_ID == CHECK_PROJECT_ID
                                           && e.CHECK_PROJECT_CATEGORY_ID == CHECK_PROJECT_CATEGORY_ID
                                           && e.CHECKCONTENT == CHECKCONTENT && !e.IS_DELETED
                                           && e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable
                                           && e.CHECK_QUESTION_ID != null; //是否不合格，existingNonCompliances
                       if (!string.IsNullOrEmpty(CHECKCONTENTSearch))
                       {
-                          filter2 = filter2.And(e => e.Nav_CheckQuestion != null && e.Nav_CheckQuestion.DESCREPTION.Contains(CHECKCONTENTSearch));
+                          filterMain = filterMain.And(e => e.Nav_CheckQuestion != null && e.Nav_CheckQuestion.DESCREPTION.Contains(CHECKCONTENTSearch));
                       }
                       // Distinct runs on the question entities, so duplicates are removed only
                       // when the same question is reached through several main rows.
-                      var IListQuestions = GetEntities<T_BS_CHECK_MAIN>(filter2, null, new System.String[] { "Nav_CheckQuestion" }).Select(e => e.Nav_CheckQuestion).Distinct();
+                      var IListQuestions = GetEntities<T_BS_CHECK_MAIN>(filterMain, null, new System.String[] { "Nav_CheckQuestion" }).Select(e => e.Nav_CheckQuestion).Distinct();
                       if (IListQuestions != null && IListQuestions.Any())
                       {
                           //查询主表信息
-                          var IListmain = GetEntities<T_BS_CHECK_MAIN>(filter2).Distinct();
-                          List<T_BS_CHECK_QUESTION> IListQuestion1 = new List<T_BS_CHECK_QUESTION>();
-                          if (IListQuestion != null && IListQuestion.Any())
+                          var IListmain = GetEntities<T_BS_CHECK_MAIN>(filterMain).Distinct();
+                          List<T_BS_CHECK_QUESTION> IListResultQuestion = new List<T_BS_CHECK_QUESTION>();
+                          if (IListDefaultQuestion != null && IListDefaultQuestion.Any())
                           {
-                              IListQuestion1 = IListQuestion.ToList();
+                              IListResultQuestion = IListDefaultQuestion.ToList();
                               if (!string.IsNullOrEmpty(CHECKCONTENTSearch))
-                                  IListQuestion1 = IListQuestion1.FindAll(e => e.DESCREPTION.Contains(CHECKCONTENTSearch));
+                                  IListResultQuestion = IListResultQuestion.FindAll(e => e.DESCREPTION.Contains(CHECKCONTENTSearch));
                               foreach (var item in IListQuestions)
                               {
                                   // FirstOrDefault is run against the query once for each
@@ -138,29 +138,29 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                   item.Nav_Main = IListmain.FirstOrDefault(e => e.CHECK_QUESTION_ID == item.ID);
                               }
                               // The default entry goes first and the recorded questions follow it.
-                              IListQuestion1.AddRange(IListQuestions.ToList());
+                              IListResultQuestion.AddRange(IListQuestions.ToList());
                           }
                           else
                           {
-                              IListQuestion1 = IListQuestions.ToList();
+                              IListResultQuestion = IListQuestions.ToList();
                           }
-                          result.Data = IListQuestion1;
+                          result.Data = IListResultQuestion;
                           // The count leaves out the default entry, so TotalCount can be one less
                           // than the number of items in Data.
                           result.TotalCount = IListQuestions.Count();
                       }
                       else
                       {
-                          bool IsHaveData = false;//判断是否存在数据
+                          bool isNoData = false;//判断是否存在数据
                           // When no recorded question matches, questions are looked up from the
                           // content library by check object. If the request gave no object, it is
                           // taken from the safe check.
                           if (!CHECKOBJECT.HasValue && SAFE_CHECK_ID != Guid.Empty)
                           {
-                              var tSentity = GetEntity<T_BS_SAFE_CHECK>(SAFE_CHECK_ID);
-                              if (tSentity != null && tSentity.CHECKOBJECT.HasValue)
+                              var safeCheck = GetEntity<T_BS_SAFE_CHECK>(SAFE_CHECK_ID);
+                              if (safeCheck != null && safeCheck.CHECKOBJECT.HasValue)
                               {
-                                  CHECKOBJECT = (BSMineTypeEnum)tSentity.CHECKOBJECT.Value;
+                                  CHECKOBJECT = (BSMineTypeEnum)safeCheck.CHECKOBJECT.Value;
                               }
                           }
                           if (CHECKOBJECT.HasValue)//根据检查内容的name查询检查内容信息
@@ -169,56 +169,56 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                               var econtents = GetEntities<T_BS_CHECK_CONTENTS>(lambda);
                               if (econtents != null && econtents.Any())
                               {
-                                  Expression<Func<T_BS_CHECK_QUESTION, bool>> filter1 = e => !e.IS_DELETED ;
+                                  Expression<Func<T_BS_CHECK_QUESTION, bool>> filterQuestion = e => !e.IS_DELETED ;
                                   var listContentIDs = econtents.Select(e => e.ID).ToList();
                                   // With one content id a simple equality is used, and with
                                   // several a Contains. Both select the same rows.
                                   if (econtents.Count() == 1)
                                   {
-                                      filter1 = filter1.And(e => listContentIDs[0] == e.CHECK_CONTENTS_ID);
+                                      filterQuestion = filterQuestion.And(e => listContentIDs[0] == e.CHECK_CONTENTS_ID);
                                   }
                                   else
                                   {
-                                      filter1 = filter1.And(e => e.CHECK_CONTENTS_ID != null && listContentIDs.Contains(e.CHECK_CONTENTS_ID.Value));
+                                      filterQuestion = filterQuestion.And(e => e.CHECK_CONTENTS_ID != null && listContentIDs.Contains(e.CHECK_CONTENTS_ID.Value));
                                   }
                                   //存在筛选查询
                                   if (!string.IsNullOrEmpty(CHECKCONTENTSearch))
                                   {
-                                      filter1 = filter1.And(e => e.DESCREPTION.Contains(CHECKCONTENTSearch));
+                                      filterQuestion = filterQuestion.And(e => e.DESCREPTION.Contains(CHECKCONTENTSearch));
                                   }
-                                  var IListQuestion2 = GetEntities<T_BS_CHECK_QUESTION>(filter1).ToList();
-                                  if (IListQuestion2 != null && IListQuestion2.Any())
+                                  var IListLibraryQuestion = GetEntities<T_BS_CHECK_QUESTION>(filterQuestion).ToList();
+                                  if (IListLibraryQuestion != null && IListLibraryQuestion.Any())
                                   {
                                       // Here the default entry is added after the library
                                       // questions, and the count includes it. This differs from
                                       // the branch above.
-                                      IListQuestion2.AddRange(string.IsNullOrEmpty(CHECKCONTENTSearch) ? IListQuestion : IListQuestion.Where(e => e.DESCREPTION.Contains(CHECKCONTENTSearch)));
-                                      result.TotalCount = IListQuestion2.Count;
-                                      result.Data = IListQuestion2;
+                                      IListLibraryQuestion.AddRange(string.IsNullOrEmpty(CHECKCONTENTSearch) ? IListDefaultQuestion : IListDefaultQuestion.Where(e => e.DESCREPTION.Contains(CHECKCONTENTSearch)));
+                                      result.TotalCount = IListLibraryQuestion.Count;
+                                      result.Data = IListLibraryQuestion;
                                   }
-                                  else IsHaveData = true;
+                                  else isNoData = true;
                               }
-                              else IsHaveData = true;
+                              else isNoData = true;
                           }
-                          else IsHaveData = true;
+                          else isNoData = true;
                           // This is reached when there is no check object, no matching content, or
                           // no matching library question. In each case only the default entry is
                           // returned, after the keyword is applied.
-                          if (IsHaveData)
+                          if (isNoData)
                           {
                               if (!string.IsNullOrEmpty(CHECKCONTENTSearch))
                               {
-                                  IListQuestion = IListQuestion.ToList().FindAll(e => e.DESCREPTION.Contains(CHECKCONTENTSearch));
+                                  IListDefaultQuestion = IListDefaultQuestion.ToList().FindAll(e => e.DESCREPTION.Contains(CHECKCONTENTSearch));
                               }
-                              result.TotalCount = IListQuestion.Count();
-                              result.Data = IListQuestion;
+                              result.TotalCount = IListDefaultQuestion.Count();
+                              result.Data = IListDefaultQuestion;
                           }
                       }
                   }
                   else
                   {
-                      result.TotalCount = IListQuestion.Count();
-                      result.Data = IListQuestion;
+                      result.TotalCount = IListDefaultQuestion.Count();
+                      result.Data = IListDefaultQuestion;
                   }
                   //类型数据
                   if (result.Data != null && result.Data.Any())
@@ -360,8 +360,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // safe check when SAFE_CHECK_ID is set.
                 if (CHECK_TYPE_LEVEL_ID == Guid.Empty && SAFE_CHECK_ID != Guid.Empty)
                 {
-                    var tSCentity = GetEntity<T_BS_SAFE_CHECK>(SAFE_CHECK_ID);
-                    CHECK_TYPE_LEVEL_ID = tSCentity.CHECK_TYPE_LEVEL_ID.Value;
+                    var safeCheck = GetEntity<T_BS_SAFE_CHECK>(SAFE_CHECK_ID);
+                    CHECK_TYPE_LEVEL_ID = safeCheck.CHECK_TYPE_LEVEL_ID.Value;
                 }
                 // 单独查询不合格项的问题内容
                 var QuestionId = new Guid("55555555-5555-5555-5555-555555555555");
@@ -379,31 +379,31 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         CHECKCONTENTSearch = keywordfilters.ToList()[0].Value.ToString();
                     }
                 }
-                Expression<Func<T_BS_CHECK_MAIN, bool>> filter2 = e => e.RISK_AREA_ID == RISK_AREA_ID && e.CHECK_TYPE_LEVEL_ID == CHECK_TYPE_LEVEL_ID && e.CHECK_PROJECT_ID == CHECK_PROJECT_ID
+                Expression<Func<T_BS_CHECK_MAIN, bool>> filterMain = e => e.RISK_AREA_ID == RISK_AREA_ID && e.CHECK_TYPE_LEVEL_ID == CHECK_TYPE_LEVEL_ID && e.CHECK_PROJECT_ID == CHECK_PROJECT_ID
                                       && e.CHECK_PROJECT_CATEGORY_ID == CHECK_PROJECT_CATEGORY_ID
                                       && e.CHECKCONTENT == CHECKCONTENT && !e.IS_DELETED && e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable
                                       && e.CHECK_QUESTION_ID != null; //是否不合格，existingNonCompliances
                 if (!string.IsNullOrEmpty(CHECKCONTENTSearch))
                 {
 
-                    filter2 = filter2.And(e => e.Nav_CheckQuestion != null && e.Nav_CheckQuestion.DESCREPTION.Contains(CHECKCONTENTSearch));
+                    filterMain = filterMain.And(e => e.Nav_CheckQuestion != null && e.Nav_CheckQuestion.DESCREPTION.Contains(CHECKCONTENTSearch));
                 }
                 var IListQuestions =
                 GetEntities<T_BS_CHECK_MAIN>(
-                            filter2, null, new System.String[] { "Nav_CheckQuestion" })
+                            filterMain, null, new System.String[] { "Nav_CheckQuestion" })
                 .Select(e => e.Nav_CheckQuestion).Distinct();
                 if (IListQuestions != null && IListQuestions.Any())
                 {
                     //查询主表信息
-                    var IListmain = GetEntities<T_BS_CHECK_MAIN>(filter2).Distinct();
+                    var IListmain = GetEntities<T_BS_CHECK_MAIN>(filterMain).Distinct();
                     // The default entry comes first and is dropped when its description does not
                     // contain the keyword.
                     List<T_BS_CHECK_QUESTION> IListQuestion = new List<T_BS_CHECK_QUESTION>() { Question };
                     if (!string.IsNullOrEmpty(CHECKCONTENTSearch))
                         IListQuestion = IListQuestion.FindAll(e => e.DESCREPTION.Contains(CHECKCONTENTSearch));
-                    foreach (var item3 in IListQuestions)
+                    foreach (var itemQuestion in IListQuestions)
                     {
-                        item3.Nav_Main = IListmain.FirstOrDefault(e => e.CHECK_QUESTION_ID == item3.ID);
+                        itemQuestion.Nav_Main = IListmain.FirstOrDefault(e => e.CHECK_QUESTION_ID == itemQuestion.ID);
                     }
                     IListQuestion.AddRange(IListQuestions.ToList());
                     result.Data = IListQuestion;
