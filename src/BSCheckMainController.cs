@@ -290,12 +290,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
             var listDepAll = GetEntities<T_FM_DEPARTMENT>().ToList();
 
-            var columnCount = dtSource.Rows.Count;
-            List<EnumsResult> tempList = DataHelper.GetEnum("BSQuestionLevelEnum");
+            var rowCount = dtSource.Rows.Count;
+            List<EnumsResult> listQuestionLevel = DataHelper.GetEnum("BSQuestionLevelEnum");
 
             EnumsResult questionLevelModel = null;
 
-            for (var rowNo = 0; rowNo < columnCount; rowNo++)
+            for (var rowNo = 0; rowNo < rowCount; rowNo++)
             {
                 List<int> ListDataCol = null;
                 for (var j = 0; j <= 9; j++)
@@ -477,7 +477,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 strQuestionLevel = dtSource.Rows[rowNo][8].ToString().Trim();
-                questionLevelModel = tempList.FirstOrDefault(e => e.NAME == strQuestionLevel);
+                questionLevelModel = listQuestionLevel.FirstOrDefault(e => e.NAME == strQuestionLevel);
                 if (questionLevelModel != null) IntQuestionLevel = questionLevelModel.ID;
                 else
                 {
@@ -909,7 +909,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (listQuestion == null || !listQuestion.Any()) return;
 
 
-                var listDepDep = GetEntities<T_BS_CHECK_CONTENT_MAIN_DEPARTMENT>(e => !e.IS_DELETED && e.MAIN_ID.HasValue);
+                var listMainDep = GetEntities<T_BS_CHECK_CONTENT_MAIN_DEPARTMENT>(e => !e.IS_DELETED && e.MAIN_ID.HasValue);
                 var listDep = GetEntities<T_FM_DEPARTMENT>(e => !e.IS_DELETED);
 
 
@@ -929,7 +929,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     ListDepNames = new List<string>();
                     BSPLANCHECKOBJECTModel = null;
-                    item.Nav_ListMainDep = listDepDep.Where(e => e.MAIN_ID.Value == item.ID).ToList();
+                    item.Nav_ListMainDep = listMainDep.Where(e => e.MAIN_ID.Value == item.ID).ToList();
                     if (item.Nav_ListMainDep != null && item.Nav_ListMainDep.Any())
                     {
                         foreach (var itemDep in item.Nav_ListMainDep)
