@@ -100,8 +100,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 // The name check skips the record being edited and soft-deleted records, so a
                 // deleted category's name can be used again.
-                var isNameExists = GetEntity<T_BS_CHECK_PROJECT_CATEGORY>(e => e.ID != entity.ID && e.NAME == entity.NAME && !e.IS_DELETED);
-                if (isNameExists != null && isNameExists.ID != Guid.Empty)
+                var sameNameEntity = GetEntity<T_BS_CHECK_PROJECT_CATEGORY>(e => e.ID != entity.ID && e.NAME == entity.NAME && !e.IS_DELETED);
+                if (sameNameEntity != null && sameNameEntity.ID != Guid.Empty)
                 {
                     throw new Exception("该名称已被使用！");
                 }
@@ -209,12 +209,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         else if (rule.Field == "Nav_ListCheckProjectCategory")
                         {
-                            var add = rule.Value.ToString().FromJson<List<BS032SubSelectProjectCategory>>();
+                            var listSelectCategory = rule.Value.ToString().FromJson<List<BS032SubSelectProjectCategory>>();
                             try
                             {
                                 // Entries with IS_DELETED null count as not deleted; repeated
                                 // category IDs are collapsed.
-                                listCategoryID = add.FindAll(e => e.IS_DELETED == null || e.IS_DELETED == false)
+                                listCategoryID = listSelectCategory.FindAll(e => e.IS_DELETED == null || e.IS_DELETED == false)
                                 .Select(e => e.CHECK_PROJECT_CATEGORY_ID).Distinct().ToList();
                             }
                             catch { }
