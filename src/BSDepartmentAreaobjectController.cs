@@ -44,8 +44,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeExecute(() =>
             {
-                var e = GetEntity<T_BS_DEPARTMENT_AREAOBJECT>(e => e.DEPARTMENTID == entity.DEPARTMENTID && e.ID != entity.ID && !e.IS_DELETED);
-                if (e != null)
+                var existEntity = GetEntity<T_BS_DEPARTMENT_AREAOBJECT>(e => e.DEPARTMENTID == entity.DEPARTMENTID && e.ID != entity.ID && !e.IS_DELETED);
+                if (existEntity != null)
                 {
                     throw new Exception("该部门已经设置过所属范围，操作失败！");
                 }
@@ -151,10 +151,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listTem = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value && !e.IS_DELETED);
-                    if (listTem != null && listTem.Any())
+                    IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listDepAreaObj = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value && !e.IS_DELETED);
+                    if (listDepAreaObj != null && listDepAreaObj.Any())
                     {
-                        List<Guid> listDepID = listTem.Select(e => e.DEPARTMENTID).Distinct().ToList();
+                        List<Guid> listDepID = listDepAreaObj.Select(e => e.DEPARTMENTID).Distinct().ToList();
                         where = where.And(e => !e.DEPARTMENT_ID.HasValue || (e.DEPARTMENT_ID.HasValue && listDepID.Contains(e.DEPARTMENT_ID.Value)));
 
                         var pagedResult = GetOrderPageEntities(where, pageFilter);
@@ -224,10 +224,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listTem = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value && !e.IS_DELETED);
-                        if (listTem != null && listTem.Any())
+                        IEnumerable<T_BS_DEPARTMENT_AREAOBJECT> listDepAreaObj = GetEntities<T_BS_DEPARTMENT_AREAOBJECT>(e => (int)e.CHECKOBJECT == (int)CHECKOBJECT.Value && !e.IS_DELETED);
+                        if (listDepAreaObj != null && listDepAreaObj.Any())
                         {
-                            List<Guid> listDepID = listTem.Select(e => e.DEPARTMENTID).Distinct().ToList();
+                            List<Guid> listDepID = listDepAreaObj.Select(e => e.DEPARTMENTID).Distinct().ToList();
                             where = where.And(e => e.DEPARTMENT_ID.HasValue && listDepID.Contains(e.DEPARTMENT_ID.Value));
                             var pagedResult = GetOrderPageEntities(where, pageFilter);
                             result.Data = pagedResult.Data;
