@@ -111,10 +111,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // Value 0 is always added alongside the user's units, so types linked to
                         // unit 0 stay visible to every user; for "1,3" the list becomes 0, 1, 3.
                         listiMineType.Add(0);
-                        List<string> s = new List<string>();
-                        s = mType.Split(",", StringSplitOptions.RemoveEmptyEntries).ToList();
+                        List<string> listMineTypeText = new List<string>();
+                        listMineTypeText = mType.Split(",", StringSplitOptions.RemoveEmptyEntries).ToList();
                         // int.Parse throws on a non-numeric part, which fails the whole request.
-                        s.ForEach(i => listiMineType.Add(int.Parse(i)));
+                        listMineTypeText.ForEach(str => listiMineType.Add(int.Parse(str)));
                     }
                     else
                     {
