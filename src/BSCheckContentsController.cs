@@ -96,8 +96,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             }
             else
             {
-                BSPLANCHECKOBJECTEnum[] array = Enum.GetValues<BSPLANCHECKOBJECTEnum>();
-                foreach (BSPLANCHECKOBJECTEnum item in array)
+                foreach (BSPLANCHECKOBJECTEnum item in Enum.GetValues<BSPLANCHECKOBJECTEnum>())
                 {
                     // The loop does not stop on a match, so if two enum members share a
                     // description the last one in declaration order wins; when nothing matches,

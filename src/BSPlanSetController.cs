@@ -30,8 +30,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             //分页查询
             if (result.TotalCount > 0)
             {
-                var lst = result.Data.ToList();
-                result.Data = lst;
+                result.Data = result.Data.ToList();
             }
             return result;
         }
