@@ -53,9 +53,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // The user for a stored creator ID is assumed to exist, so a missing user
                     // fails here inside SafeExecute.
-                    var User = GetEntity<T_FM_USER>(model.CREATER_ID.Value);
-
-                    model.CREATE_NAME = User.NAME;
+                    model.CREATE_NAME = GetEntity<T_FM_USER>(model.CREATER_ID.Value).NAME;
                 }
 
                 return model;

@@ -123,8 +123,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // attached; without one Nav_ApplyDetail is left as GetEntity returns it.
                 if (modelSubConDel.RISK_SUBMIT_CONTENT_ID.HasValue)
                 {
-                    var modelSubConDelApply = GetEntity<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>(e => e.RISK_SUBMIT_CONTENT_ID == modelSubConDel.RISK_SUBMIT_CONTENT_ID.Value);
-                    modelSubConDel.Nav_ApplyDetail = modelSubConDelApply;
+                    modelSubConDel.Nav_ApplyDetail = GetEntity<T_BS_RISK_SUBMIT_DELAY_APPLY_DETAIL>(e => e.RISK_SUBMIT_CONTENT_ID == modelSubConDel.RISK_SUBMIT_CONTENT_ID.Value);
                 }
 
                 return modelSubConDel;

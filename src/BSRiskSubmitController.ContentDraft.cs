@@ -379,8 +379,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // This is the user whose department and approval role match the liable
                     // department and post of the evaluation. It is null when no such user exists.
-                    var userMaster = GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID == evaluateRisk.DEPARTMENT_LIABLE_ID && e.APPROVE_ROLE_ID == evaluateRisk.POST_LIABLE_ID, "Nav_Department");
-                    return userMaster;
+                    return GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID == evaluateRisk.DEPARTMENT_LIABLE_ID && e.APPROVE_ROLE_ID == evaluateRisk.POST_LIABLE_ID, "Nav_Department");
                 }
                 return null;
             });

@@ -241,7 +241,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             // Takes the first signature file of the user; a user with no signature file makes the
             // indexer throw.
             modelUser = GetEntity<T_FM_USER>(USER_ID, nameof(T_FM_USER.Nav_UserSignFiles) + ".Nav_ImgFile.Nav_File");
-            T_BS_RISK_SUBMIT_CONTENT_DEAL_USERSIGN model = new T_BS_RISK_SUBMIT_CONTENT_DEAL_USERSIGN
+            return new T_BS_RISK_SUBMIT_CONTENT_DEAL_USERSIGN
             {
                 ID = Guid.NewGuid(),
                 SUBMIT_CONTENT_DEAL_ID = DEAL_ID,
@@ -250,7 +250,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 IMG_FILE_ID = modelUser.Nav_UserSignFiles[0].Nav_ImgFile.Nav_File.ID,
                 ORG_ID = ORG_ID,
             };
-            return model;
         }
 
 

@@ -84,8 +84,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.Nav_Files != null && entity.Nav_Files.Any())
                 {
-                    var fileIds = entity.Nav_Files.Select(t => t.ID).ToList();
-                    filesIds.AddRange(fileIds);
+                    filesIds.AddRange(entity.Nav_Files.Select(t => t.ID).ToList());
                 }
                 var submitNotice = GetEntities<T_BS_RISK_SUBMIT_NOTICE>(t => t.RISK_SUBMIT_ID == entity.ID);
                 if (submitNotice != null && submitNotice.Any())

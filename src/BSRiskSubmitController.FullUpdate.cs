@@ -27,7 +27,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("FullUpdate")]
         public JsonActionResult<bool> FullUpdate([FromBody] T_BS_RISK_SUBMIT entity)
         {
-            var tsUP = SafeExecute<bool>(() =>
+            return SafeExecute<bool>(() =>
             {
                 #region 检查信息
                 //验收表
@@ -267,8 +267,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             {
                                 item.APPROVE_ID = newNotice.APPROVE_ID;
                                 item.RISK_SUBMIT_NOTICE_ID = newNotice.ID;
-                                var conts = keyValuePairs[item.QUESTION_LEVEL];
-                                conts.Add(item.ID);
+                                keyValuePairs[item.QUESTION_LEVEL].Add(item.ID);
                             }
                         }
                         //问题原因
@@ -323,8 +322,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //有关联任务且无开始时间-开始时间取任务创建时间
                 if (entity.TaskID != Guid.Empty && entity.STARTTIME == null)
                 {
-                    var nfy = GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID);
-                    entity.STARTTIME = nfy.CREATE_TIME;
+                    entity.STARTTIME = GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID).CREATE_TIME;
                 }
 
                 if (listContentFile.Count > 0)
@@ -441,7 +439,6 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 return true;
             });
-            return tsUP;
         }
     }
 }

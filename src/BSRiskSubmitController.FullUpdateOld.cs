@@ -197,8 +197,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.TaskID != Guid.Empty && entity.STARTTIME == null)
                 {
-                    T_FM_NOTIFICATION_TASK model = this.GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID);
-                    entity.STARTTIME = model.CREATE_TIME;
+                    entity.STARTTIME = this.GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID).CREATE_TIME;
                 }
 
                 //处理图片

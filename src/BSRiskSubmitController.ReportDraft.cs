@@ -83,11 +83,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     continue;
                                 }
 
-                                var item1 = item;
                                 // Entries are matched per detail, not per question, so a detail
                                 // with several questions reuses one entry and the last non-ignored
                                 // question's values win.
-                                var model = listRiskContent.FirstOrDefault(e => e.SAFE_CHECK_DETAIL_ID == item1.ID);
+                                var model = listRiskContent.FirstOrDefault(e => e.SAFE_CHECK_DETAIL_ID == item.ID);
 
                                 if (model == null)
                                 {
