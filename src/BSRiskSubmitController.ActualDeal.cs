@@ -71,7 +71,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     GetEntityTask(entity.TaskID, ref task, "BS049_SHOWPRINT");
                     if (entity.ACTUAL_DEAL_USER_ID == null) throw new Exception("请填写整改落实人！");
                     if ((ListRiskQuestionReason == null || !ListRiskQuestionReason.Any())
-                        && (DataHelper.GetRequestType(HttpContext.Request.Headers) != (int)RequestTypeEnum.两客一危企业端 || DateTime.Now.Month > 2))
+                        && (DataHelper.GetRequestType(HttpContext.Request.Headers) != RequestTypeEnum.两客一危企业端 || DateTime.Now.Month > 2))
                     {
                         throw new Exception("请选择隐患原因！");
                     }

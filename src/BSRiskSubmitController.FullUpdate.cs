@@ -114,8 +114,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             {
                                 throw new Exception("行【" + (i + 1) + "】整改责任人和验收人不能同一个人！");
                             }
-                            if (DataHelper.GetRequestType(HttpContext.Request.Headers) != (int)RequestTypeEnum.妥善 ||
-                                (DataHelper.GetRequestType(HttpContext.Request.Headers) == (int)RequestTypeEnum.妥善 && DateTime.Now.Month > 2))
+                            if (DataHelper.GetRequestType(HttpContext.Request.Headers) != RequestTypeEnum.妥善 ||
+                                (DataHelper.GetRequestType(HttpContext.Request.Headers) == RequestTypeEnum.妥善 && DateTime.Now.Month > 2))
                             {
                                 if (listRiskSubminContentl[i].CHECK_PROJECT_ID == null)
                                 {

@@ -77,7 +77,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         throw new Exception("请上传附件，手动上报必须上传附件！");
                     }
-                    if ((HttpContext.Request.Headers.GetRequestType() != (int)NORNEZA.Utility.RequestType.PC || HttpContext.Request.Headers.GetRequestType() == (int)NORNEZA.Utility.RequestType.PC 
+                    if ((HttpContext.Request.Headers.GetRequestType() != NORNEZA.Utility.RequestType.PC || HttpContext.Request.Headers.GetRequestType() == NORNEZA.Utility.RequestType.PC 
                         && DateTime.Now.Month>2))
                     {
                         if (!entityContent.CHECK_PROJECT_ID.HasValue)

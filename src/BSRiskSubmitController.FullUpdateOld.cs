@@ -127,7 +127,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 bS_RISK_SUBMIT_NOTICE.CODE = entity.CODE + "_" + (noticeLevleList.Count() + 1);
                                 bS_RISK_SUBMIT_NOTICE.NAME = entity.NAME + ((BSQuestionLevelEnum)item.QUESTION_LEVEL).GetDescription();
                                 bS_RISK_SUBMIT_NOTICE.RISK_SUBMIT_ID = (Guid)item.RISK_SUBMIT_ID;
-                                bS_RISK_SUBMIT_NOTICE.QUESTION_LEVEL = (int)item.QUESTION_LEVEL;
+                                bS_RISK_SUBMIT_NOTICE.QUESTION_LEVEL = item.QUESTION_LEVEL;
                                 bS_RISK_SUBMIT_NOTICE.NOTICETIME = DateTime.Now;
                                 bS_RISK_SUBMIT_NOTICE.RiskContentState = 15;
                                 bS_RISK_SUBMIT_NOTICE.APPROVE_ID = Guid.NewGuid();

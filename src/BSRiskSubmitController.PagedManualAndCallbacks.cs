@@ -357,7 +357,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (baseModel.FORM_ID != null)
                     {
                         var dd = obj != null ? ((ShowObjectFlow)obj).CCMans.Where(ee => !ee.IsToDoTask).Select(ee => ee.UserId).ToList() : new List<Guid>();
-                        var deleteList = GetEntities<T_FM_NOTIFICATION_TASK>(e => !e.IS_DELETED && e.MASTER_ID == baseModel.FORM_ID && !dd.Contains((Guid)e.USER_ID) && e.CODE == "BS062");
+                        var deleteList = GetEntities<T_FM_NOTIFICATION_TASK>(e => !e.IS_DELETED && e.MASTER_ID == baseModel.FORM_ID && !dd.Contains(e.USER_ID) && e.CODE == "BS062");
                         if (deleteList != null && deleteList.Any())
                         {
                             foreach (var item in deleteList)
