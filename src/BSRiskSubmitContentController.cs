@@ -72,7 +72,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             return SafeGetPagedData(result =>
             {
                 //分页查询
-                var resultFirst = GetOrderPageEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.Nav_Submit.SUBMIT_TYPE != 10, pageFilter, null);
+                var resultFirst = GetOrderPageEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.Nav_Submit.SUBMIT_TYPE != (int)MS.Domain.Enums.SUBMIT_TYPE.手动上报, pageFilter, null);
                 //分页查询
                 if (resultFirst.TotalCount > 0)
                 {

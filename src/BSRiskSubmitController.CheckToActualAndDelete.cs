@@ -255,7 +255,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     throw new Exception("该单已删除，点击右上角[X]按钮关闭该页面！");
                 }
                 //找信息待办
-                var task = GetEntity<T_FM_NOTIFICATION_TASK>(it => it.SOURCE_DATA_ID.HasValue && it.SOURCE_DATA_ID.Value == ID && it.NOTICE_STATUS == 0);
+                var task = GetEntity<T_FM_NOTIFICATION_TASK>(it => it.SOURCE_DATA_ID.HasValue && it.SOURCE_DATA_ID.Value == ID && it.NOTICE_STATUS == (int)NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Untreated);
 
                 if (task == null)
                 {
@@ -266,9 +266,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     throw new Exception("您不是该单的信息完善人员，操作失败！");
                 }
-                // Status 9 closes the task. It is written as a number here and not through the
-                // enum.
-                task.NOTICE_STATUS = 9;
+                // Status 9 (Terminated) closes the task.
+                task.NOTICE_STATUS = (int)NORNEZA.MS.Domain.Enums.FMNoticeStatusEnum.Terminated;
                 task.MODIFY_TIME = DateTime.Now;
                 task.MODIFIER_ID = AppContext.CurrentSession.UserID;
 

@@ -85,15 +85,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // confirmed the item, so it may take two calls from different users.
                         if (item.ISDEALUSERCHECK && item.ISCHECKERCHECK)
                         {
-                            item.RiskContentState = 22;
+                            item.RiskContentState = (int)RiskContentState.YHQR;
                         }
                     });
                     // Deal records and follow-up tasks are created for the items that reached 22.
-                    if (listRiskSubminContentl.Any(e => e.RiskContentState == 22))
+                    if (listRiskSubminContentl.Any(e => e.RiskContentState == (int)RiskContentState.YHQR))
                     {
                         var dtEnd = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.TypeAPIBSRISK_SUBMIT_10, entity.ORG_ID.Value, DateTime.Now, null, null, null);
 
-                        foreach (var item in listRiskSubminContentl.Where(e => e.RiskContentState == 22))
+                        foreach (var item in listRiskSubminContentl.Where(e => e.RiskContentState == (int)RiskContentState.YHQR))
                         {
                             iCount++;
                             addDeal = new T_BS_RISK_SUBMIT_CONTENT_DEAL();
@@ -110,7 +110,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             // built from it do not repeat it.
                             addDeal.NAME = item.NAME.Replace("隐患整改通知：", "");
                             addDeal.QUESTION_LEVEL = item.QUESTION_LEVEL;
-                            addDeal.DEALSITUATION = 2;
+                            addDeal.DEALSITUATION = (int)DealSituation.整改未落实;
                             addDeal.DEAL_USER_ID = item.DEAL_USER_ID;
                             addDeal.ACTUAL_DEAL_USER_ID = item.ACTUAL_DEAL_USER_ID;
                             addDeal.CHECK_USER_ID = item.CHECK_USER_ID;
@@ -177,7 +177,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         item.ISCHECKERCHECK = false;
                         item.CHECK_USER_REFUSED_REASON = filter.Parameter3;
-                        item.RiskContentState = 15;
+                        item.RiskContentState = (int)RiskContentState.已开启;
                         // The rejection notice goes to the item's creator when one is recorded,
                         // otherwise to the assigned handler.
                         dealUserId = item.CREATER_ID == null ? item.DEAL_USER_ID.Value : item.CREATER_ID.Value;
@@ -253,7 +253,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     listRiskSubminContentl.ForEach(item =>
                     {
                         // Every content of the notice person is moved to state 17 on acceptance.
-                        item.RiskContentState = 17;
+                        item.RiskContentState = (int)RiskContentState.AwaitingVerification;
                         if (!string.IsNullOrEmpty(filter.Parameter3))
                         {
                             item.CHECK_USER_REFUSED_REASON = filter.Parameter3;

@@ -131,7 +131,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         string STATUSSTR = string.Empty;
                         // Level 10 yields a status string of "_10_"; every other level yields the
                         // fixed "_20_30_40_50_", which is passed to the approval flow.
-                        if (entity.QUESTION_LEVEL == 10)//一级隐患关注安全员
+                        if (entity.QUESTION_LEVEL == (int)MS.Domain.Enums.BSQuestionLevelEnum.BigRisk)//一级隐患关注安全员
                         {
                             STATUSSTR = "_" + entity.QUESTION_LEVEL + "_";
                         }

@@ -43,15 +43,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             if (contentDeal == null) throw new Exception("获取驳回信息失败！");
             // The record goes back to state 3 with both signatures cleared and the check time
             // removed, so it must be dealt with and checked again.
-            contentDeal.DEALSITUATION = 3;
+            contentDeal.DEALSITUATION = (int)MS.Domain.Enums.DealSituation.Reject;
             contentDeal.ISDEALSIGN = false;
             contentDeal.ISCHECKSIGN = false;
             contentDeal.CHCECKTIME = null;
             var content = contentDeal.Nav_SubmitContent;
-            content.RiskContentState = 70;
+            content.RiskContentState = (int)MS.Domain.Enums.RiskContentState.ReturnToRectify;
 
             //重新生成被驳回人待办
-            var taskPrint = GetEntity<T_FM_NOTIFICATION_TASK>(e => e.NOTICE_STATUS == 1 && e.SOURCE_DATA_ID == entity.DATA_ID
+            var taskPrint = GetEntity<T_FM_NOTIFICATION_TASK>(e => e.NOTICE_STATUS == (int)MS.Domain.Enums.FMNoticeStatusEnum.Normal && e.SOURCE_DATA_ID == entity.DATA_ID
                 && e.USER_ID == contentDeal.ACTUAL_DEAL_USER_ID.Value && e.SOURCE_FORMCODE == "BS044_SHOWPRINT"
                 && e.NOTICE_TITLE.StartsWith("隐患整改单："));
             string title = "(驳回)";

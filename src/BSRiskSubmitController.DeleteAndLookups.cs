@@ -42,7 +42,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var entityCheck = GetEntity<T_BS_SAFE_CHECK>(t => t.ID == entity.CHECK_ID);
                 if (entityCheck != null)
                 {
-                    entityCheck.RISKSTATE = 10;
+                    entityCheck.RISKSTATE = (int)MS.Domain.Enums.RiskStateENUM.未处理;
                 }
                 List<Guid> listSubmitContentID = new List<Guid>();
                 List<Guid> listApproveId = new List<Guid>();

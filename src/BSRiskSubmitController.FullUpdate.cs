@@ -58,7 +58,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.CHECK_ID == null)//手动上报
                 {
-                    if (entity.SUBMIT_STATUS != 15)
+                    if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                     {
                         if (entity.CHECK_TYPE_ID == null)
                         {
@@ -135,7 +135,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         entity.CHECKTIME = DateTime.Now;
                     }
                 }
-                else if (entity.SUBMIT_STATUS != 15)//修改 
+                else if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)//修改 
                 {
                     for (int i = 0; i < listRiskSubminContentl.Count(); i++)
                     {
@@ -236,7 +236,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             listContentFile.AddRange(item.Nav_Files);
                         }
-                        if (entity.SUBMIT_STATUS != 15)
+                        if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                         {
                             // 问题等级是否存在
                             var newNotice = listSubmitNotice.FirstOrDefault(e => e.QUESTION_LEVEL == item.QUESTION_LEVEL);
@@ -335,7 +335,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //修改
-                if (entity.SUBMIT_STATUS == 15)
+                if (entity.SUBMIT_STATUS == (int)BS_RISK_SubmitStatus.完善)
                 {
                     UnifiedCommit(() =>
                     {

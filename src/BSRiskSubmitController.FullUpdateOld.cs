@@ -49,7 +49,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //手动上报
                 if (entity.CHECK_ID == null)
                 {
-                    if (entity.SUBMIT_STATUS != 15)
+                    if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                     {
                         if (entity.CHECK_TYPE_ID == null) throw new Exception("请选择检查类型！");
                         if (entity.CHECK_TYPE_LEVEL_ID == null) throw new Exception("请选择检查层级！");
@@ -72,7 +72,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         entity.CHECKTIME = DateTime.Now;
                 }
                 //检查发起,上报状态不为上报时校验明细
-                else if (entity.SUBMIT_STATUS != 15)
+                else if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                 {
                     for (int i = 0; i < listRiskSubminContentl.Count(); i++)
                     {
@@ -118,7 +118,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             listContentFile.AddRange(item.Nav_Files);
                         }
-                        if (entity.SUBMIT_STATUS != 15)
+                        if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                         {
                             if (!noticeLevleList.Contains(item.QUESTION_LEVEL.ToString()))
                             {
@@ -129,7 +129,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 bS_RISK_SUBMIT_NOTICE.RISK_SUBMIT_ID = (Guid)item.RISK_SUBMIT_ID;
                                 bS_RISK_SUBMIT_NOTICE.QUESTION_LEVEL = item.QUESTION_LEVEL;
                                 bS_RISK_SUBMIT_NOTICE.NOTICETIME = DateTime.Now;
-                                bS_RISK_SUBMIT_NOTICE.RiskContentState = 15;
+                                bS_RISK_SUBMIT_NOTICE.RiskContentState = (int)RiskContentState.已开启;
                                 bS_RISK_SUBMIT_NOTICE.APPROVE_ID = Guid.NewGuid();
 
                                 bS_RISK_SUBMIT_NOTICE.ORG_ID = item.ORG_ID;
@@ -214,7 +214,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
 
                 //手动上报
-                if (entity.SUBMIT_STATUS == 15)
+                if (entity.SUBMIT_STATUS == (int)BS_RISK_SubmitStatus.完善)
                 {
                     this.UnifiedCommit(()=>
                     {

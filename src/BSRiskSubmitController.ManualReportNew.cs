@@ -87,7 +87,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         if (entity.TaskID != Guid.Empty) //隐患整改上报
                         {
                             entity.CODE = "TPM" + DateTime.Now.ToString("yyyyMMddHHmm");
-                            risk.SUBMIT_TYPE = 30;
+                            risk.SUBMIT_TYPE = (int)SUBMIT_TYPE.BSWDA;
                         }
                         else
                         {
@@ -117,7 +117,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 T_FM_NOTIFICATION_TASK taskMaster = null;
                 T_FM_NOTIFICATION_TASK taskEnd = null;
                 List<T_BS_OPERATE_LOG> listLog = null;
-                if (risk.SUBMIT_STATUS == 15)//完善状态下，生成整改人代办
+                if (risk.SUBMIT_STATUS == (int)BS_RISK_SubmitStatus.完善)//完善状态下，生成整改人代办
                 {
                     Guid masterID = Guid.Empty;
                     string masterName = string.Empty;
@@ -134,7 +134,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        if (master.Nav_Department.DEPARTMENT_TYPE == 2)//上报人所在部门为中心级部门
+                        if (master.Nav_Department.DEPARTMENT_TYPE == (int)FMDepartmentTypeEnum.Team)//上报人所在部门为中心级部门
                         {
                             if (master.Nav_Department.USER_ID.HasValue)
                             {

@@ -40,7 +40,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     throw new Exception("隐患通知明细不能为空!");
                 }
-                if(listRiskSubminContentl[0].RiskContentState == 22)
+                if(listRiskSubminContentl[0].RiskContentState == (int)RiskContentState.YHQR)
                 {
                     throw new Exception("该整改信息已经设置过整改期限，并通知相关整改、验收人员，操作失败!");
                 }
@@ -166,7 +166,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //发出系统通知
                     listRiskSubminContentl.ForEach(item =>
                     {
-                        item.RiskContentState = 17;//公示
+                        item.RiskContentState = (int)RiskContentState.AwaitingVerification;//公示
                         if (!String.IsNullOrEmpty(filter.Parameter3))//验收人驳回整改
                         {
                             item.CHECK_USER_REFUSED_REASON = filter.Parameter3;

@@ -50,7 +50,7 @@ public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_S
             GetEntity<T_BS_RISK_SUBMIT_NOTICE>(entity.DATA_ID, "Nav_Submit");
         // State 12 is set on the notice here and on every content row below. Nothing is written
         // until the unified commit.
-        subNotice.RiskContentState = 12;
+        subNotice.RiskContentState = (int)RiskContentState.上报驳回;
 
         IEnumerable<T_BS_RISK_SUBMIT_CONTENT> listSubContent;
         listSubContent = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_NOTICE_ID == subNotice.ID);
@@ -61,7 +61,7 @@ public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_S
             throw new Exception("获取隐患上报信息失败！");
         }
 
-        listSubContent.ForEach(e => e.RiskContentState = 12);
+        listSubContent.ForEach(e => e.RiskContentState = (int)RiskContentState.上报驳回);
 
         var subContent = subNotice.Nav_Submit;
         if (!subContent.CREATER_ID.HasValue)

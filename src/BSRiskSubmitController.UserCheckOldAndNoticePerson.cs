@@ -83,19 +83,19 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         };
                         if(item.ISDEALUSERCHECK && item.ISCHECKERCHECK)
                         {
-                            item.RiskContentState =22;
+                            item.RiskContentState =(int)RiskContentState.YHQR;
                         }
                         
                        
                     } );
                     // Deal records and follow-up tasks are made for the rows that reached 22.
-                    if (listRiskSubminContentl.Any(e => e.RiskContentState == 22))
+                    if (listRiskSubminContentl.Any(e => e.RiskContentState == (int)RiskContentState.YHQR))
                     {
                         // One deadline is worked out per call from the org's BSRiskReChange
                         // settings and is shared by every task created below.
                         DateTime taskEndTime = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.BSRiskReChange, (Guid)entity.ORG_ID, DateTime.Now, null, null, null);
 
-                        foreach (var riskContent in listRiskSubminContentl.Where(e => e.RiskContentState == 22))
+                        foreach (var riskContent in listRiskSubminContentl.Where(e => e.RiskContentState == (int)RiskContentState.YHQR))
                         {
                             j++;
                             ContentDeal = new T_BS_RISK_SUBMIT_CONTENT_DEAL();
