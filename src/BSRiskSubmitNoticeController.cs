@@ -91,7 +91,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                    , "Nav_Approve.Nav_ApproveDetails.Nav_ApproveUser.Nav_UserSignFiles.Nav_ImgFile.Nav_File");
 
 
-                IEnumerable<T_BS_RISK_SUBMIT_CONTENT> shcnl = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(
+                IEnumerable<T_BS_RISK_SUBMIT_CONTENT> listContent = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(
                e => e.RISK_SUBMIT_NOTICE_ID == ID
               , null
               , "Nav_SafeCheckDetail"
@@ -104,9 +104,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
               , "Nav_User"
               , "Nav_Department"
               );
-                if (shcnl != null && shcnl.Any())
+                if (listContent != null && listContent.Any())
                 {
-                    _enity.Nav_ListRiskSubmitContent = shcnl.ToList();
+                    _enity.Nav_ListRiskSubmitContent = listContent.ToList();
                     if (_enity.Nav_ListRiskSubmitContent != null && _enity.Nav_ListRiskSubmitContent.Count > 0)
                     {
                         if (DataHelper.GetRequestType(Request.Headers) == 2)
@@ -222,7 +222,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 T_BS_RISK_SUBMIT_NOTICE_PERSON _enity = GetEntity<T_BS_RISK_SUBMIT_NOTICE_PERSON>(e => e.ID == ID, "Nav_Submit.Nav_Check", "Nav_User.Nav_Department");
 
-                IEnumerable<T_BS_RISK_SUBMIT_CONTENT> shcnl;
+                IEnumerable<T_BS_RISK_SUBMIT_CONTENT> listContent;
                 Expression<Func<T_BS_RISK_SUBMIT_CONTENT, bool>> where = e => e.RISK_SUBMIT_NOTICE_PERSON_ID == ID;
 
                 if (RiskContentState == (int)MS.Domain.Enums.RiskContentState.YHQR)
@@ -234,7 +234,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     where = where.And(e => e.DEAL_USER_ID == AppContext.CurrentSession.UserID || e.ACTUAL_DEAL_USER_ID == AppContext.CurrentSession.UserID || e.CHECK_USER_ID == AppContext.CurrentSession.UserID);
                 }
 
-                shcnl = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(where
+                listContent = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(where
                       , null
                       , "Nav_Question"
                       , "Nav_ListRiskQuestionReason.Nav_RiskReason"
@@ -246,7 +246,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                       , "Nav_UserActualDeal"
                       , "Nav_Files.Nav_ImgFile.Nav_File"
                       );
-                _enity.Nav_ListRiskSubmitContent = shcnl.ToList();
+                _enity.Nav_ListRiskSubmitContent = listContent.ToList();
 
                 if (_enity.Nav_ListRiskSubmitContent != null && _enity.Nav_ListRiskSubmitContent.Any() && DataHelper.GetRequestType(Request.Headers) == 2)
                 {
@@ -271,9 +271,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (_enity.RISK_SUBMIT_ID != null)
                 {
-                    var rc = GetEntities<T_BS_RISK_SUBMIT_FILE>(e => e.RISK_SUBMIT_ID == _enity.RISK_SUBMIT_ID, null, "Nav_ImgFile.Nav_File");
-                    if (rc != null && rc.Any())
-                        _enity.Nav_Files = rc;
+                    var listFile = GetEntities<T_BS_RISK_SUBMIT_FILE>(e => e.RISK_SUBMIT_ID == _enity.RISK_SUBMIT_ID, null, "Nav_ImgFile.Nav_File");
+                    if (listFile != null && listFile.Any())
+                        _enity.Nav_Files = listFile;
                 }
                 return _enity;
             });
