@@ -293,13 +293,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             }
                             if (item.Nav_CheckMain != null && item.Nav_CheckMain.Nav_CheckQuestion != null && item.CHECK_QUESTION_ID != item.Nav_CheckMain.Nav_CheckQuestion.ID)
                             {
-                                var cm = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECK_QUESTION_ID == item.CHECK_QUESTION_ID
+                                var checkMain = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECK_QUESTION_ID == item.CHECK_QUESTION_ID
                                          && e.CHECK_PROJECT_ID == item.Nav_CheckMain.CHECK_PROJECT_ID
                                          && e.CHECK_PROJECT_CATEGORY_ID == item.Nav_CheckMain.CHECK_PROJECT_CATEGORY_ID
                                          && e.CHECK_PROJECT_CATEGORY_ID == item.Nav_CheckMain.CHECK_PROJECT_CATEGORY_ID
                                          && e.CHECKCONTENT == item.Nav_CheckMain.CHECKCONTENT);
 
-                                if (cm == null)
+                                if (checkMain == null)
                                 {
                                     throw new Exception("行号：【" + line + "】的整改建议与措施【" + item.Nav_CheckMain.Nav_CheckQuestion.DEMAND + "】不能修改，操作失败！");
                                 }
@@ -368,22 +368,22 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //查找年份，截取code后面的字符串
                     List<string> codeApproves = new List<string>();
 
-                    int leng = entity.CODE.IndexOf(DateTime.Now.Year.ToString());
-                    if (leng == -1)
+                    int yearIndex = entity.CODE.IndexOf(DateTime.Now.Year.ToString());
+                    if (yearIndex == -1)
                     {
-                        leng = entity.CODE.IndexOf((DateTime.Now.Year - 1).ToString());
+                        yearIndex = entity.CODE.IndexOf((DateTime.Now.Year - 1).ToString());
                     }
-                    string parch = string.Empty;
-                    if (leng > 0)
+                    string codeDate = string.Empty;
+                    if (yearIndex > 0)
                     {
-                        parch = entity.CODE.Substring(leng);
+                        codeDate = entity.CODE.Substring(yearIndex);
                     }
                     else
                     {
-                        parch = (DateTime.Now.ToString("yyyyMMddHHmmss"));
+                        codeDate = (DateTime.Now.ToString("yyyyMMddHHmmss"));
                     }
 
-                    string code = "YHSB" + (parch);
+                    string code = "YHSB" + (codeDate);
                     if (code.Length > 20)
                     {
                         code = code.Substring(0, 20);
@@ -399,13 +399,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     #endregion
                     #region 确定审批单根据
                     //定義處理人
-                    Guid? check = null;
+                    Guid? dealUserId = null;
                     if (entity.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报 && listRiskSubminContentl != null && listRiskSubminContentl.Count > 0)
                     {
-                        var dld = listRiskSubminContentl.Select(e => e.DEAL_USER_ID).Distinct();
-                        if (dld != null && dld.Count() == 1)
+                        var listDealUserID = listRiskSubminContentl.Select(e => e.DEAL_USER_ID).Distinct();
+                        if (listDealUserID != null && listDealUserID.Count() == 1)
                         {
-                            check = listRiskSubminContentl[0].DEAL_USER_ID;
+                            dealUserId = listRiskSubminContentl[0].DEAL_USER_ID;
                         }
                     }
                     #endregion
@@ -433,7 +433,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         if (listSubmitContentReason.Any())
                             BantchSaveEntityNoCommit(listSubmitContentReason);
-                    }, levelCode, notictId, check, "BS006_VIEW", null, deptIds, FMTASKTYPE.风险研判, null,QuestionLevel: quesLevels, NoticeID:entity.ID, NoticeQuestionLeve: keyValuePairs);
+                    }, levelCode, notictId, dealUserId, "BS006_VIEW", null, deptIds, FMTASKTYPE.风险研判, null,QuestionLevel: quesLevels, NoticeID:entity.ID, NoticeQuestionLeve: keyValuePairs);
                 }
 
 

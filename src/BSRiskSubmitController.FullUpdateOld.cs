@@ -154,9 +154,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         if (item.Nav_ListRiskQuestionReason != null && item.Nav_ListRiskQuestionReason.Any())
                         {
-                            foreach (T_BS_RISK_SUBMIT_CONTENT_REASON item2 in item.Nav_ListRiskQuestionReason)
+                            foreach (T_BS_RISK_SUBMIT_CONTENT_REASON reason in item.Nav_ListRiskQuestionReason)
                             {
-                                item2.ORG_ID = entity.ORG_ID;
+                                reason.ORG_ID = entity.ORG_ID;
                             }
                             listSubmitContentReason.AddRange(item.Nav_ListRiskQuestionReason);
                         }
@@ -232,18 +232,18 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     List<string> listCode = new List<string>();
                     var yearIndex = entity.CODE.IndexOf(DateTime.Now.Year.ToString());
-                    string str = string.Empty;
+                    string codeDate = string.Empty;
                     string code = entity.CODE;
                     if (yearIndex >= 0)
-                        str = code.Substring(yearIndex);
-                    str = DateTime.Now.ToString("yyyyMMddHHmmss");
-                    var str2 = "YHSB" + str;
-                    listCode.Add(str2);
+                        codeDate = code.Substring(yearIndex);
+                    codeDate = DateTime.Now.ToString("yyyyMMddHHmmss");
+                    var codeApprove = "YHSB" + codeDate;
+                    listCode.Add(codeApprove);
                     if (noticeLevleList.Count > 1)
                     {
                         for (int j = 1; j < noticeLevleList.Count; j++)
                         {
-                            listCode.Add(str2 + j);
+                            listCode.Add(codeApprove + j);
                         }
 
                     }
