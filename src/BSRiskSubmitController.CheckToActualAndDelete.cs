@@ -141,7 +141,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             // The files are copied as new rows that point at the new deal record.
                             // The file IDs are shared, and the files themselves are not copied.
-                            var tem = new T_BS_RISK_SUBMIT_CONTENT_DEAL_FILE
+                            var dealFile = new T_BS_RISK_SUBMIT_CONTENT_DEAL_FILE
                             {
                                 ID = Guid.NewGuid(),
                                 RISK_SUBMIT_CONTENT_DEAL_ID = dealTemp.ID,
@@ -152,7 +152,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 FLOW_STATUS = item.FLOW_STATUS,
                                 FLOW_SEND_STATUS = item.FLOW_SEND_STATUS,
                             };
-                            listDealF.Add(tem);
+                            listDealF.Add(dealFile);
                         }
                     }
 

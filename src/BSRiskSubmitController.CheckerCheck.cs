@@ -122,10 +122,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             // LastDateUser. For example, an end time on the 20th and a
                             // LastDateUser on the 15th gives the 15th.
                             var dtEndItem = (item.LastDateUser.HasValue && dtEnd > item.LastDateUser.Value) ? item.LastDateUser.Value : dtEnd;
-                            T_FM_NOTIFICATION_TASK rc = NotificationTaskService.InsertUserNoticeTaskModel("指定整改落实人：" + addDeal.NAME, item.ID, entity.ORG_ID, item.DEAL_USER_ID.Value, item.Nav_UserDeal.NAME, dtNow, dtEndItem, 0, "BS049");
+                            T_FM_NOTIFICATION_TASK noticeTask = NotificationTaskService.InsertUserNoticeTaskModel("指定整改落实人：" + addDeal.NAME, item.ID, entity.ORG_ID, item.DEAL_USER_ID.Value, item.Nav_UserDeal.NAME, dtNow, dtEndItem, 0, "BS049");
 
-                            rc.CREATE_TIME = dtNow;
-                            listNoticeDeal.Add(rc);
+                            noticeTask.CREATE_TIME = dtNow;
+                            listNoticeDeal.Add(noticeTask);
 
                         }
                     }

@@ -296,11 +296,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     }
                                     // The first matching user in the parent department is taken.
                                     // If none is found, CHECK_USER_ID stays unset.
-                                    var depParent = listUser.FirstOrDefault(x => x.DEPARTMENT_ID == depThis.PARENT_ID.Value);
-                                    if (depParent != null)
+                                    var userCheck = listUser.FirstOrDefault(x => x.DEPARTMENT_ID == depThis.PARENT_ID.Value);
+                                    if (userCheck != null)
                                     {
-                                        item.CHECK_USER_ID = depParent.ID;
-                                        item.Nav_UserCheck = depParent;
+                                        item.CHECK_USER_ID = userCheck.ID;
+                                        item.Nav_UserCheck = userCheck;
                                     }
                                 }
                             }
@@ -323,12 +323,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             // gets a deadline of the end of today.
             int value = 0;
             // 从配置表中获取到设置的隐患整改时限
-            var time = GetEntity<T_BS_RISK_LEVEL_DELAY_DAYS>(e => e.QUESTION_LEVEL == QUESTION_LEVEL);
+            var levelDelay = GetEntity<T_BS_RISK_LEVEL_DELAY_DAYS>(e => e.QUESTION_LEVEL == QUESTION_LEVEL);
             // A row in the delay configuration table takes precedence over the built-in defaults
             // below.
-            if (time != null)
+            if (levelDelay != null)
             {
-                value = time.MAX_DELAY_DAYS;
+                value = levelDelay.MAX_DELAY_DAYS;
             }
             else
             {

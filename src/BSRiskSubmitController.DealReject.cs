@@ -34,8 +34,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             // The callback fills the approval, its details, the finished to-do and a message
             // through ref parameters; a false result or a missing approval or detail list stops
             // the rejection before anything is changed.
-            var i = ApproveCallBackService.GetApproject(entity, ref modelApp, ref listAppDetail, ref taskFinish,ref msg);
-            if (!i) throw new Exception("驳回失败！");
+            var result = ApproveCallBackService.GetApproject(entity, ref modelApp, ref listAppDetail, ref taskFinish,ref msg);
+            if (!result) throw new Exception("驳回失败！");
             if (modelApp == null || listAppDetail == null) throw new Exception("获取驳回信息失败！");
 
             //获取全部隐患信息

@@ -108,9 +108,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     risk.SUBMIT_STATUS = entity.RiskContentState;
                 }
 
-                files.ForEach(hfp =>
+                files.ForEach(file =>
                 {
-                    hfp.RISK_SUBMIT_ID = risk.ID;
+                    file.RISK_SUBMIT_ID = risk.ID;
                 });
 
                 //创建隐患代办

@@ -63,11 +63,11 @@ public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_S
 
         listSubContent.ForEach(e => e.RiskContentState = (int)RiskContentState.上报驳回);
 
-        var subContent = subNotice.Nav_Submit;
-        if (!subContent.CREATER_ID.HasValue)
+        var submit = subNotice.Nav_Submit;
+        if (!submit.CREATER_ID.HasValue)
             throw new Exception("获取上报人员信息失败！");
 
-        var submitUser = GetEntity<T_FM_USER>(subContent.CREATER_ID.Value);
+        var submitUser = GetEntity<T_FM_USER>(submit.CREATER_ID.Value);
 
         //插入任务消息通知
         var noticeBack = new T_FM_NOTIFICATION_TASK();
@@ -78,7 +78,7 @@ public partial class BSRiskSubmitController : AuthorizeApiController<T_BS_RISK_S
         // The rejection task goes back to the user who created the submission, with code "BS062"
         // and a deadline one day from now.
         noticeBack = NotificationTaskService.InsertUserNoticeTaskModel("(驳回)" + noticeTitle,
-            subNotice.ID, subNotice.ORG_ID, subContent.CREATER_ID.Value, submitUser.NAME, DateTime.Now, DateTime.Now.AddDays(1),
+            subNotice.ID, subNotice.ORG_ID, submit.CREATER_ID.Value, submitUser.NAME, DateTime.Now, DateTime.Now.AddDays(1),
             0, "BS062");
 
         // All changes are saved in one commit, so the approval, its details, the content states,

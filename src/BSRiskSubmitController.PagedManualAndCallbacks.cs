@@ -351,13 +351,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return SafeExecute(() =>
             {
-                return ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/NoticeBack", entity, true, (baseModel, obj) =>
+                return ApproveCallBackService.CallBackNew("BS/BSRiskSubmit/NoticeBack", entity, true, (baseModel, flowObject) =>
                 {
                     //删除历史数据
                     if (baseModel.FORM_ID != null)
                     {
-                        var dd = obj != null ? ((ShowObjectFlow)obj).CCMans.Where(ee => !ee.IsToDoTask).Select(ee => ee.UserId).ToList() : new List<Guid>();
-                        var deleteList = GetEntities<T_FM_NOTIFICATION_TASK>(e => !e.IS_DELETED && e.MASTER_ID == baseModel.FORM_ID && !dd.Contains(e.USER_ID) && e.CODE == "BS062");
+                        var listCcUserID = flowObject != null ? ((ShowObjectFlow)flowObject).CCMans.Where(ee => !ee.IsToDoTask).Select(ee => ee.UserId).ToList() : new List<Guid>();
+                        var deleteList = GetEntities<T_FM_NOTIFICATION_TASK>(e => !e.IS_DELETED && e.MASTER_ID == baseModel.FORM_ID && !listCcUserID.Contains(e.USER_ID) && e.CODE == "BS062");
                         if (deleteList != null && deleteList.Any())
                         {
                             foreach (var item in deleteList)

@@ -38,15 +38,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var detailContentList = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e =>
                     e.RISK_SUBMIT_NOTICE_ID == detailID, null, "Nav_SafeCheckDetail", "Nav_ListRiskQuestionReason.Nav_RiskReason", "Nav_User", "Nav_Department", "Nav_Files.Nav_ImgFile.Nav_File", "Nav_DepartmentDeal", "Nav_UserDeal", "Nav_UserCheck");
                 // Stays empty unless content rows were found for the notice ID.
-                var detailID2 = Guid.Empty;
+                var riskSubmitID = Guid.Empty;
                 //如果是检查表列表，则加载整个检查表的数据
                 if (detailContentList != null && detailContentList.Any())
                 {
                     var detailContents = detailContentList.ToList();
                     // All rows are assumed to share the submission of the first row; a row with no
                     // RISK_SUBMIT_ID throws on Value.
-                    detailID2 = detailContents[0].RISK_SUBMIT_ID.Value;
-                    detailEntity = GetEntity<T_BS_RISK_SUBMIT>(detailID2, "Nav_Check", "Nav_Check", "Nav_CheckTypeLevel.Nav_Enums", "Nav_Files.Nav_ImgFile.Nav_File");
+                    riskSubmitID = detailContents[0].RISK_SUBMIT_ID.Value;
+                    detailEntity = GetEntity<T_BS_RISK_SUBMIT>(riskSubmitID, "Nav_Check", "Nav_Check", "Nav_CheckTypeLevel.Nav_Enums", "Nav_Files.Nav_ImgFile.Nav_File");
 
                     foreach (var bsRiskSubmitContent in detailContents)
                     {

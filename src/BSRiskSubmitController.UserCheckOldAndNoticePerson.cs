@@ -55,7 +55,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
 
-                Guid ID = new Guid(filter.Parameter1);
+                Guid taskId = new Guid(filter.Parameter1);
                 int j = 0;
                 T_BS_RISK_SUBMIT_CONTENT_DEAL ContentDeal = null;
                 DateTime sendtime = DateTime.Now;
@@ -131,9 +131,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //更改启动待办状态
 
                     var task = default(T_FM_NOTIFICATION_TASK);
-                    // Fills task with the start task for ID if one is found. Only its
+                    // Fills task with the start task for taskId if one is found. Only its
                     // NOTICE_STATUS, TASK_DT and MODIFIER_ID fields are written back.
-                    GetEntityTask(ID, ref task);
+                    GetEntityTask(taskId, ref task);
 
 
 
@@ -195,7 +195,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //更改启动待办状态
 
                     var task = default(T_FM_NOTIFICATION_TASK);
-                    GetEntityTask(ID, ref task);
+                    GetEntityTask(taskId, ref task);
 
 
 

@@ -53,9 +53,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             return SafeExecute(() =>
             {
                 T_BS_RISK_SUBMIT modelSub;
-                var bj = filter.FilterGroup.Rules.ToList();
-                Guid guid = new Guid(bj[0].Value.ToString());
-                T_BS_RISK_SUBMIT_NOTICE otice;
+                var listRule = filter.FilterGroup.Rules.ToList();
+                Guid guid = new Guid(listRule[0].Value.ToString());
+                T_BS_RISK_SUBMIT_NOTICE notice;
             // Lookup order is submission key, then inspection key, then notice key; a notice with
             // a submission jumps back here with that submission's key, and a notice without one
             // falls through to drafting.
@@ -68,10 +68,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // Reached only when the key matches neither a submission nor an
                         // inspection's submission.
-                        otice = GetEntity<T_BS_RISK_SUBMIT_NOTICE>(guid);
-                        if (otice != null && otice.RISK_SUBMIT_ID != null)
+                        notice = GetEntity<T_BS_RISK_SUBMIT_NOTICE>(guid);
+                        if (notice != null && notice.RISK_SUBMIT_ID != null)
                         {
-                            guid = otice.RISK_SUBMIT_ID.Value;
+                            guid = notice.RISK_SUBMIT_ID.Value;
                             goto kaishi;
                         }
                         // From here the key is taken as an inspection key; if no inspection
