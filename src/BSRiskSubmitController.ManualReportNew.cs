@@ -303,8 +303,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     int type = DataHelper.GetRequestType(HttpContext.Request.Headers);
                     foreach (var question in pageData.Data)
                     {
-                        int i = GetDealyDays((int)question.QUESTION_LEVEL) + 1;
-                        question.LastDateSystem = DateTime.Now.Date.AddDays(i).AddSeconds(-1);
+                        int days = GetDealyDays((int)question.QUESTION_LEVEL) + 1;
+                        question.LastDateSystem = DateTime.Now.Date.AddDays(days).AddSeconds(-1);
                         if (type == 2)
                         {
                             if ((int)question.QUESTION_LEVEL > 0)

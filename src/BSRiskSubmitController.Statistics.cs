@@ -203,15 +203,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         if (item.Field == "ID")
                         {
-                            var temp = item.Value.ToString();
+                            var idValue = item.Value.ToString();
                             //避免前端传递错误参数 导致list（json）数据有误
-                            if (temp.IndexOf('_') > -1)
+                            if (idValue.IndexOf('_') > -1)
                             {
                                 // Parts come back in the order OrderPagedRISKINFO joins them:
                                 // question ID, area ID, check content, description, level. Content
                                 // and description may hold '_' themselves, so the parts between
                                 // the area ID and the level are matched as one text below.
-                                string[] idArray = temp.Split('_');
+                                string[] idArray = idValue.Split('_');
                                 if (idArray.Length < 5)
                                     throw new Exception("获取参数有误！");
                                 QUESTION_ID = new Guid(idArray[0]);

@@ -250,7 +250,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         //需要处理级联对象
 
-                        List<string> ListString = new List<string>();
+                        List<string> listInclude = new List<string>();
                         // Include paths are re-based for the content query. Substring(26) removes
                         // the "Nav_ListRiskSubmitContent." prefix, which is 26 characters long, so
                         // the path must start with that prefix.
@@ -258,12 +258,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             if (item.Contains("Nav_ListRiskSubmitContent."))
                             {
-                                ListString.Add(item.Substring(26));
+                                listInclude.Add(item.Substring(26));
                             }
 
                         }
 
-                        var listContentData = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_NOTICE_PERSON_ID == modelPersonNotice.ID, null, ListString.ToArray());
+                        var listContentData = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_NOTICE_PERSON_ID == modelPersonNotice.ID, null, listInclude.ToArray());
 
                         if (listContentData != null && listContentData.Any())
                         {
