@@ -42,7 +42,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var entityCheck = GetEntity<T_BS_SAFE_CHECK>(t => t.ID == entity.CHECK_ID);
                 if (entityCheck != null)
                 {
-                    entityCheck.RISKSTATE = 10;
+                    entityCheck.RISKSTATE = (int)MS.Domain.Enums.RiskStateENUM.未处理;
                 }
                 List<Guid> listSubmitContentID = new List<Guid>();
                 List<Guid> listApproveId = new List<Guid>();
@@ -84,8 +84,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.Nav_Files != null && entity.Nav_Files.Any())
                 {
-                    var fileIds = entity.Nav_Files.Select(t => t.ID).ToList();
-                    filesIds.AddRange(fileIds);
+                    filesIds.AddRange(entity.Nav_Files.Select(t => t.ID).ToList());
                 }
                 var submitNotice = GetEntities<T_BS_RISK_SUBMIT_NOTICE>(t => t.RISK_SUBMIT_ID == entity.ID);
                 if (submitNotice != null && submitNotice.Any())

@@ -55,7 +55,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
 
-                Guid ID = new Guid(filter.Parameter1);
+                Guid taskId = new Guid(filter.Parameter1);
                 int j = 0;
                 T_BS_RISK_SUBMIT_CONTENT_DEAL ContentDeal = null;
                 DateTime sendtime = DateTime.Now;
@@ -83,19 +83,19 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         };
                         if(item.ISDEALUSERCHECK && item.ISCHECKERCHECK)
                         {
-                            item.RiskContentState =22;
+                            item.RiskContentState =(int)RiskContentState.YHQR;
                         }
                         
                        
                     } );
                     // Deal records and follow-up tasks are made for the rows that reached 22.
-                    if (listRiskSubminContentl.Any(e => e.RiskContentState == 22))
+                    if (listRiskSubminContentl.Any(e => e.RiskContentState == (int)RiskContentState.YHQR))
                     {
                         // One deadline is worked out per call from the org's BSRiskReChange
                         // settings and is shared by every task created below.
                         DateTime taskEndTime = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.BSRiskReChange, (Guid)entity.ORG_ID, DateTime.Now, null, null, null);
 
-                        foreach (var riskContent in listRiskSubminContentl.Where(e => e.RiskContentState == 22))
+                        foreach (var riskContent in listRiskSubminContentl.Where(e => e.RiskContentState == (int)RiskContentState.YHQR))
                         {
                             j++;
                             ContentDeal = new T_BS_RISK_SUBMIT_CONTENT_DEAL();
@@ -131,9 +131,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //更改启动待办状态
 
                     var task = default(T_FM_NOTIFICATION_TASK);
-                    // Fills task with the start task for ID if one is found. Only its
+                    // Fills task with the start task for taskId if one is found. Only its
                     // NOTICE_STATUS, TASK_DT and MODIFIER_ID fields are written back.
-                    GetEntityTask(ID, ref task);
+                    GetEntityTask(taskId, ref task);
 
 
 
@@ -195,7 +195,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //更改启动待办状态
 
                     var task = default(T_FM_NOTIFICATION_TASK);
-                    GetEntityTask(ID, ref task);
+                    GetEntityTask(taskId, ref task);
 
 
 
@@ -250,7 +250,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         //需要处理级联对象
 
-                        List<string> ListString = new List<string>();
+                        List<string> listInclude = new List<string>();
                         // Include paths are re-based for the content query. Substring(26) removes
                         // the "Nav_ListRiskSubmitContent." prefix, which is 26 characters long, so
                         // the path must start with that prefix.
@@ -258,12 +258,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             if (item.Contains("Nav_ListRiskSubmitContent."))
                             {
-                                ListString.Add(item.Substring(26));
+                                listInclude.Add(item.Substring(26));
                             }
 
                         }
 
-                        var listContentData = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_NOTICE_PERSON_ID == modelPersonNotice.ID, null, ListString.ToArray());
+                        var listContentData = GetEntities<T_BS_RISK_SUBMIT_CONTENT>(e => e.RISK_SUBMIT_NOTICE_PERSON_ID == modelPersonNotice.ID, null, listInclude.ToArray());
 
                         if (listContentData != null && listContentData.Any())
                         {

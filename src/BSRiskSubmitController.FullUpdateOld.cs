@@ -49,7 +49,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //手动上报
                 if (entity.CHECK_ID == null)
                 {
-                    if (entity.SUBMIT_STATUS != 15)
+                    if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                     {
                         if (entity.CHECK_TYPE_ID == null) throw new Exception("请选择检查类型！");
                         if (entity.CHECK_TYPE_LEVEL_ID == null) throw new Exception("请选择检查层级！");
@@ -72,7 +72,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         entity.CHECKTIME = DateTime.Now;
                 }
                 //检查发起,上报状态不为上报时校验明细
-                else if (entity.SUBMIT_STATUS != 15)
+                else if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                 {
                     for (int i = 0; i < listRiskSubminContentl.Count(); i++)
                     {
@@ -118,7 +118,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             listContentFile.AddRange(item.Nav_Files);
                         }
-                        if (entity.SUBMIT_STATUS != 15)
+                        if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                         {
                             if (!noticeLevleList.Contains(item.QUESTION_LEVEL.ToString()))
                             {
@@ -127,9 +127,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                 bS_RISK_SUBMIT_NOTICE.CODE = entity.CODE + "_" + (noticeLevleList.Count() + 1);
                                 bS_RISK_SUBMIT_NOTICE.NAME = entity.NAME + ((BSQuestionLevelEnum)item.QUESTION_LEVEL).GetDescription();
                                 bS_RISK_SUBMIT_NOTICE.RISK_SUBMIT_ID = (Guid)item.RISK_SUBMIT_ID;
-                                bS_RISK_SUBMIT_NOTICE.QUESTION_LEVEL = (int)item.QUESTION_LEVEL;
+                                bS_RISK_SUBMIT_NOTICE.QUESTION_LEVEL = item.QUESTION_LEVEL;
                                 bS_RISK_SUBMIT_NOTICE.NOTICETIME = DateTime.Now;
-                                bS_RISK_SUBMIT_NOTICE.RiskContentState = 15;
+                                bS_RISK_SUBMIT_NOTICE.RiskContentState = (int)RiskContentState.已开启;
                                 bS_RISK_SUBMIT_NOTICE.APPROVE_ID = Guid.NewGuid();
 
                                 bS_RISK_SUBMIT_NOTICE.ORG_ID = item.ORG_ID;
@@ -154,9 +154,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         if (item.Nav_ListRiskQuestionReason != null && item.Nav_ListRiskQuestionReason.Any())
                         {
-                            foreach (T_BS_RISK_SUBMIT_CONTENT_REASON item2 in item.Nav_ListRiskQuestionReason)
+                            foreach (T_BS_RISK_SUBMIT_CONTENT_REASON reason in item.Nav_ListRiskQuestionReason)
                             {
-                                item2.ORG_ID = entity.ORG_ID;
+                                reason.ORG_ID = entity.ORG_ID;
                             }
                             listSubmitContentReason.AddRange(item.Nav_ListRiskQuestionReason);
                         }
@@ -197,8 +197,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.TaskID != Guid.Empty && entity.STARTTIME == null)
                 {
-                    T_FM_NOTIFICATION_TASK model = this.GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID);
-                    entity.STARTTIME = model.CREATE_TIME;
+                    entity.STARTTIME = this.GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID).CREATE_TIME;
                 }
 
                 //处理图片
@@ -215,7 +214,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
 
                 //手动上报
-                if (entity.SUBMIT_STATUS == 15)
+                if (entity.SUBMIT_STATUS == (int)BS_RISK_SubmitStatus.完善)
                 {
                     this.UnifiedCommit(()=>
                     {
@@ -233,18 +232,18 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     List<string> listCode = new List<string>();
                     var yearIndex = entity.CODE.IndexOf(DateTime.Now.Year.ToString());
-                    string str = string.Empty;
+                    string codeDate = string.Empty;
                     string code = entity.CODE;
                     if (yearIndex >= 0)
-                        str = code.Substring(yearIndex);
-                    str = DateTime.Now.ToString("yyyyMMddHHmmss");
-                    var str2 = "YHSB" + str;
-                    listCode.Add(str2);
+                        codeDate = code.Substring(yearIndex);
+                    codeDate = DateTime.Now.ToString("yyyyMMddHHmmss");
+                    var codeApprove = "YHSB" + codeDate;
+                    listCode.Add(codeApprove);
                     if (noticeLevleList.Count > 1)
                     {
                         for (int j = 1; j < noticeLevleList.Count; j++)
                         {
-                            listCode.Add(str2 + j);
+                            listCode.Add(codeApprove + j);
                         }
 
                     }

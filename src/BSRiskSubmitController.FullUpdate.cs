@@ -27,7 +27,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         [Route("FullUpdate")]
         public JsonActionResult<bool> FullUpdate([FromBody] T_BS_RISK_SUBMIT entity)
         {
-            var tsUP = SafeExecute<bool>(() =>
+            return SafeExecute<bool>(() =>
             {
                 #region 检查信息
                 //验收表
@@ -58,7 +58,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.CHECK_ID == null)//手动上报
                 {
-                    if (entity.SUBMIT_STATUS != 15)
+                    if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                     {
                         if (entity.CHECK_TYPE_ID == null)
                         {
@@ -114,8 +114,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             {
                                 throw new Exception("行【" + (i + 1) + "】整改责任人和验收人不能同一个人！");
                             }
-                            if (DataHelper.GetRequestType(HttpContext.Request.Headers) != (int)RequestTypeEnum.妥善 ||
-                                (DataHelper.GetRequestType(HttpContext.Request.Headers) == (int)RequestTypeEnum.妥善 && DateTime.Now.Month > 2))
+                            if (DataHelper.GetRequestType(HttpContext.Request.Headers) != RequestTypeEnum.妥善 ||
+                                (DataHelper.GetRequestType(HttpContext.Request.Headers) == RequestTypeEnum.妥善 && DateTime.Now.Month > 2))
                             {
                                 if (listRiskSubminContentl[i].CHECK_PROJECT_ID == null)
                                 {
@@ -135,7 +135,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         entity.CHECKTIME = DateTime.Now;
                     }
                 }
-                else if (entity.SUBMIT_STATUS != 15)//修改 
+                else if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)//修改 
                 {
                     for (int i = 0; i < listRiskSubminContentl.Count(); i++)
                     {
@@ -236,7 +236,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             listContentFile.AddRange(item.Nav_Files);
                         }
-                        if (entity.SUBMIT_STATUS != 15)
+                        if (entity.SUBMIT_STATUS != (int)BS_RISK_SubmitStatus.完善)
                         {
                             // 问题等级是否存在
                             var newNotice = listSubmitNotice.FirstOrDefault(e => e.QUESTION_LEVEL == item.QUESTION_LEVEL);
@@ -267,8 +267,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             {
                                 item.APPROVE_ID = newNotice.APPROVE_ID;
                                 item.RISK_SUBMIT_NOTICE_ID = newNotice.ID;
-                                var conts = keyValuePairs[item.QUESTION_LEVEL];
-                                conts.Add(item.ID);
+                                keyValuePairs[item.QUESTION_LEVEL].Add(item.ID);
                             }
                         }
                         //问题原因
@@ -294,13 +293,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             }
                             if (item.Nav_CheckMain != null && item.Nav_CheckMain.Nav_CheckQuestion != null && item.CHECK_QUESTION_ID != item.Nav_CheckMain.Nav_CheckQuestion.ID)
                             {
-                                var cm = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECK_QUESTION_ID == item.CHECK_QUESTION_ID
+                                var checkMain = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECK_QUESTION_ID == item.CHECK_QUESTION_ID
                                          && e.CHECK_PROJECT_ID == item.Nav_CheckMain.CHECK_PROJECT_ID
                                          && e.CHECK_PROJECT_CATEGORY_ID == item.Nav_CheckMain.CHECK_PROJECT_CATEGORY_ID
                                          && e.CHECK_PROJECT_CATEGORY_ID == item.Nav_CheckMain.CHECK_PROJECT_CATEGORY_ID
                                          && e.CHECKCONTENT == item.Nav_CheckMain.CHECKCONTENT);
 
-                                if (cm == null)
+                                if (checkMain == null)
                                 {
                                     throw new Exception("行号：【" + line + "】的整改建议与措施【" + item.Nav_CheckMain.Nav_CheckQuestion.DEMAND + "】不能修改，操作失败！");
                                 }
@@ -323,8 +322,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //有关联任务且无开始时间-开始时间取任务创建时间
                 if (entity.TaskID != Guid.Empty && entity.STARTTIME == null)
                 {
-                    var nfy = GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID);
-                    entity.STARTTIME = nfy.CREATE_TIME;
+                    entity.STARTTIME = GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID).CREATE_TIME;
                 }
 
                 if (listContentFile.Count > 0)
@@ -337,7 +335,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //修改
-                if (entity.SUBMIT_STATUS == 15)
+                if (entity.SUBMIT_STATUS == (int)BS_RISK_SubmitStatus.完善)
                 {
                     UnifiedCommit(() =>
                     {
@@ -370,22 +368,22 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //查找年份，截取code后面的字符串
                     List<string> codeApproves = new List<string>();
 
-                    int leng = entity.CODE.IndexOf(DateTime.Now.Year.ToString());
-                    if (leng == -1)
+                    int yearIndex = entity.CODE.IndexOf(DateTime.Now.Year.ToString());
+                    if (yearIndex == -1)
                     {
-                        leng = entity.CODE.IndexOf((DateTime.Now.Year - 1).ToString());
+                        yearIndex = entity.CODE.IndexOf((DateTime.Now.Year - 1).ToString());
                     }
-                    string parch = string.Empty;
-                    if (leng > 0)
+                    string codeDate = string.Empty;
+                    if (yearIndex > 0)
                     {
-                        parch = entity.CODE.Substring(leng);
+                        codeDate = entity.CODE.Substring(yearIndex);
                     }
                     else
                     {
-                        parch = (DateTime.Now.ToString("yyyyMMddHHmmss"));
+                        codeDate = (DateTime.Now.ToString("yyyyMMddHHmmss"));
                     }
 
-                    string code = "YHSB" + (parch);
+                    string code = "YHSB" + (codeDate);
                     if (code.Length > 20)
                     {
                         code = code.Substring(0, 20);
@@ -401,13 +399,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     #endregion
                     #region 确定审批单根据
                     //定義處理人
-                    Guid? check = null;
+                    Guid? dealUserId = null;
                     if (entity.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报 && listRiskSubminContentl != null && listRiskSubminContentl.Count > 0)
                     {
-                        var dld = listRiskSubminContentl.Select(e => e.DEAL_USER_ID).Distinct();
-                        if (dld != null && dld.Count() == 1)
+                        var listDealUserID = listRiskSubminContentl.Select(e => e.DEAL_USER_ID).Distinct();
+                        if (listDealUserID != null && listDealUserID.Count() == 1)
                         {
-                            check = listRiskSubminContentl[0].DEAL_USER_ID;
+                            dealUserId = listRiskSubminContentl[0].DEAL_USER_ID;
                         }
                     }
                     #endregion
@@ -435,13 +433,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         if (listSubmitContentReason.Any())
                             BantchSaveEntityNoCommit(listSubmitContentReason);
-                    }, levelCode, notictId, check, "BS006_VIEW", null, deptIds, FMTASKTYPE.风险研判, null,QuestionLevel: quesLevels, NoticeID:entity.ID, NoticeQuestionLeve: keyValuePairs);
+                    }, levelCode, notictId, dealUserId, "BS006_VIEW", null, deptIds, FMTASKTYPE.风险研判, null,QuestionLevel: quesLevels, NoticeID:entity.ID, NoticeQuestionLeve: keyValuePairs);
                 }
 
 
                 return true;
             });
-            return tsUP;
         }
     }
 }

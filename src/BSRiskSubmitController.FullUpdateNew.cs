@@ -77,7 +77,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         throw new Exception("请上传附件，手动上报必须上传附件！");
                     }
-                    if ((HttpContext.Request.Headers.GetRequestType() != (int)NORNEZA.Utility.RequestType.PC || HttpContext.Request.Headers.GetRequestType() == (int)NORNEZA.Utility.RequestType.PC 
+                    if ((HttpContext.Request.Headers.GetRequestType() != NORNEZA.Utility.RequestType.PC || HttpContext.Request.Headers.GetRequestType() == NORNEZA.Utility.RequestType.PC 
                         && DateTime.Now.Month>2))
                     {
                         if (!entityContent.CHECK_PROJECT_ID.HasValue)
@@ -278,10 +278,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         if (entityContent.CHECK_QUESTION_ID != entityContent.Nav_CheckMain.Nav_CheckQuestion.ID)
                         {
-                            var check1 = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECK_QUESTION_ID == entityContent.CHECK_QUESTION_ID && e.CHECK_PROJECT_ID == entityContent.Nav_CheckMain.CHECK_PROJECT_ID
+                            var checkMain = GetEntity<T_BS_CHECK_MAIN>(e => e.CHECK_QUESTION_ID == entityContent.CHECK_QUESTION_ID && e.CHECK_PROJECT_ID == entityContent.Nav_CheckMain.CHECK_PROJECT_ID
                             && e.CHECK_PROJECT_CATEGORY_ID == entityContent.Nav_CheckMain.CHECK_PROJECT_CATEGORY_ID && e.CHECK_PROJECT_CATEGORY_ID == entityContent.Nav_CheckMain.CHECK_PROJECT_CATEGORY_ID && e.CHECKCONTENT == entityContent.Nav_CheckMain.CHECKCONTENT);
 
-                            if (check1 == null)
+                            if (checkMain == null)
                             {
                                 throw new Exception("整改建议与措施【" + entityContent.Nav_CheckMain.Nav_CheckQuestion.DEMAND + "】不能修改，操作失败！");
                             }

@@ -87,7 +87,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         if (entity.TaskID != Guid.Empty) //隐患整改上报
                         {
                             entity.CODE = "TPM" + DateTime.Now.ToString("yyyyMMddHHmm");
-                            risk.SUBMIT_TYPE = 30;
+                            risk.SUBMIT_TYPE = (int)SUBMIT_TYPE.BSWDA;
                         }
                         else
                         {
@@ -108,16 +108,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     risk.SUBMIT_STATUS = entity.RiskContentState;
                 }
 
-                files.ForEach(hfp =>
+                files.ForEach(file =>
                 {
-                    hfp.RISK_SUBMIT_ID = risk.ID;
+                    file.RISK_SUBMIT_ID = risk.ID;
                 });
 
                 //创建隐患代办
                 T_FM_NOTIFICATION_TASK taskMaster = null;
                 T_FM_NOTIFICATION_TASK taskEnd = null;
                 List<T_BS_OPERATE_LOG> listLog = null;
-                if (risk.SUBMIT_STATUS == 15)//完善状态下，生成整改人代办
+                if (risk.SUBMIT_STATUS == (int)BS_RISK_SubmitStatus.完善)//完善状态下，生成整改人代办
                 {
                     Guid masterID = Guid.Empty;
                     string masterName = string.Empty;
@@ -134,7 +134,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        if (master.Nav_Department.DEPARTMENT_TYPE == 2)//上报人所在部门为中心级部门
+                        if (master.Nav_Department.DEPARTMENT_TYPE == (int)FMDepartmentTypeEnum.Team)//上报人所在部门为中心级部门
                         {
                             if (master.Nav_Department.USER_ID.HasValue)
                             {
@@ -303,8 +303,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     int type = DataHelper.GetRequestType(HttpContext.Request.Headers);
                     foreach (var question in pageData.Data)
                     {
-                        int i = GetDealyDays((int)question.QUESTION_LEVEL) + 1;
-                        question.LastDateSystem = DateTime.Now.Date.AddDays(i).AddSeconds(-1);
+                        int days = GetDealyDays((int)question.QUESTION_LEVEL) + 1;
+                        question.LastDateSystem = DateTime.Now.Date.AddDays(days).AddSeconds(-1);
                         if (type == 2)
                         {
                             if ((int)question.QUESTION_LEVEL > 0)
