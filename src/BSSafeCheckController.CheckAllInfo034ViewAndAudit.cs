@@ -324,7 +324,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 // Inspectors whose SAFECHECKSTATE is 80 are left out. Distinct keeps a user who
                 // appears on several detail rows from being listed twice.
-                IEnumerable<Guid> listUserID = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == ID && e.SAFECHECKSTATE != 80).Select(e => e.USER_ID).Distinct();
+                IEnumerable<Guid> listUserID = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == ID && e.SAFECHECKSTATE != (int)SafeCheckDetailUserState.检查结束).Select(e => e.USER_ID).Distinct();
                 // An empty result is reported as an error, not an empty list. The message says
                 // whether the check itself is missing or only has no eligible inspectors, and in
                 // the second case it includes the check's state.

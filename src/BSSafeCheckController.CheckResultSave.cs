@@ -38,14 +38,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             List<T_BS_SAFE_CHECK_DETAIL> listDetail = entity.Nav_ListSafeCheckDetail.ToList();
             List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUser = listDetail[0].Nav_ListCheckDetailUser.ToList();
             int checkState = listDetailUser[0].SAFECHECKSTATE.Value;
-            if (!(checkState == 70 || checkState == 80))
+            if (!(checkState == (int)SafeCheckDetailUserState.Current || checkState == (int)SafeCheckDetailUserState.检查结束))
             {
                 throw new Exception("获取操作有误!");
             }
             Guid UserID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.UserID.Value;
             bool ismaincheck = false;
             T_BS_SAFE_CHECK_DETAIL_USER maindetailuser = listDetailUser.FirstOrDefault(e => e.USER_ID == UserID && e.ISMAINCHECK);
-            if (maindetailuser != null && listDetailUser[0].SAFECHECKSTATE == 80)
+            if (maindetailuser != null && listDetailUser[0].SAFECHECKSTATE == (int)SafeCheckDetailUserState.检查结束)
             {
                 ismaincheck = true;
             }
@@ -214,7 +214,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     if (!detailuser.ISMAINCHECK)
                     {
-                        if (checkState == 70)
+                        if (checkState == (int)SafeCheckDetailUserState.Current)
                         {
                             detailuser.ISCHECK = false;
                         }
@@ -262,14 +262,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         continue;
                     }
                 }
-                detailuser.ISCHECK = checkState == 70 ? false : true;
+                detailuser.ISCHECK = checkState == (int)SafeCheckDetailUserState.Current ? false : true;
 
                 detailuser.CHECKTIME = DateTime.Now;
                 detailuser.ISSAMEMAINCHECKOK = true;
                 detailuser.MODIFY_TIME = DateTime.Now;
                 listDetailUserEdit.Add(detailuser);
             }
-            if (checkState == 80)
+            if (checkState == (int)SafeCheckDetailUserState.检查结束)
             {
                 if (unresultchecklist.Count > 0 ||
                 mutilneedreset.Count > 0 ||
@@ -339,7 +339,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     throw new Exception(checksubresult);
                 }
             }
-            if (listDetailUserEdit.Count < 1 && checkState == 70)
+            if (listDetailUserEdit.Count < 1 && checkState == (int)SafeCheckDetailUserState.Current)
             {
                 return true;
             }
@@ -348,7 +348,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             ICollection<T_BS_SAFE_CHECK_USERSIGN> checkusersignedit = entity.Nav_ListCheckUserSign;
             List<T_BS_SAFE_CHECK_USERSIGN> listLoginSign = new List<T_BS_SAFE_CHECK_USERSIGN>();
             entity.Nav_ListCheckUserSign = null;
-            if (checkState == 80)
+            if (checkState == (int)SafeCheckDetailUserState.检查结束)
             {
                 //先处理签名再保存
                 if (checkusersignedit != null && checkusersignedit.Count > 0)
@@ -399,7 +399,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     item.SAFE_CHECK_ID = entity.ID;
                 }
             }
-            if (checkState == 70)
+            if (checkState == (int)SafeCheckDetailUserState.Current)
             {
                 foreach (var item in listDetail)
                 {
@@ -497,7 +497,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 STATECHECK stateIn = entity.STATECHECK;
                 entity.STATECHECK = STATECHECK.Checking;
                 IEnumerable<T_BS_SAFE_CHECK_DETAIL_USER> useroklist = this.GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>
-               (e => e.SAFE_CHECK_ID == entity.ID && e.USER_ID != UserID && e.SAFECHECKSTATE.HasValue && e.SAFECHECKSTATE != 80);
+               (e => e.SAFE_CHECK_ID == entity.ID && e.USER_ID != UserID && e.SAFECHECKSTATE.HasValue && e.SAFECHECKSTATE != (int)SafeCheckDetailUserState.检查结束);
 
                 if (useroklist != null && useroklist.Count() > 0)//检查内容未全部检查
                 {

@@ -87,7 +87,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     //更改此人隐含危险排查状态为通过已读（表明此人已经知道这是隐患）
                     if (taskDetailUser != null)
                     {
-                        taskDetailUser.SAFECHECKSTATE = 60;
+                        taskDetailUser.SAFECHECKSTATE = (int)SafeCheckDetailUserState.NoStart;
                         listDetailUser.Add(taskDetailUser);
                     }
                     if (isUpdateIsShowPrint)
@@ -96,7 +96,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // stays false and later details are not checked. The check runs after the
                         // current user's row has been set to 60 in this same pass, so the caller's
                         // own rows never hold it back.
-                        myTaskDetailUser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => e.SAFECHECKSTATE.GetValueOrDefault() < 60);
+                        myTaskDetailUser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => e.SAFECHECKSTATE.GetValueOrDefault() < (int)SafeCheckDetailUserState.NoStart);
                         if (myTaskDetailUser != null)
                         {
                             isUpdateIsShowPrint = false;
