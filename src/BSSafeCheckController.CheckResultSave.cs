@@ -127,7 +127,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             itemQuestion.SAFE_CHECK_ID = entity.ID;
                             if (itemQuestion.SAFE_CHECK_QUESTION_ID == AQGLY)
                             {
-                                listDetail[i].CHECKRESULT = 10;
+                                listDetail[i].CHECKRESULT = (int)CHECKRESULTEnum.未发现问题;
                                 if (listDetail[i].QUESTION_LEVEL > 0)
                                 {
                                     noproblemTxt.Add(i + 1);
@@ -135,7 +135,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             }
                             else if (itemQuestion.SAFE_CHECK_QUESTION_ID == OtherID)
                             {
-                                listDetail[i].CHECKRESULT = 30;
+                                listDetail[i].CHECKRESULT = (int)CHECKRESULTEnum.其他;
                                 if (string.IsNullOrEmpty(listDetail[i].ADDRESS))
                                 {
                                     addressIsNull.Add(i + 1);
@@ -143,7 +143,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             }
                             else
                             {
-                                listDetail[i].CHECKRESULT = 20;
+                                listDetail[i].CHECKRESULT = (int)CHECKRESULTEnum.问题;
                                 if (string.IsNullOrEmpty(listDetail[i].ADDRESS))
                                 {
                                     addressIsNull.Add(i + 1);
@@ -173,7 +173,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         listDetailQuestion.AddRange(listQuestion);
 
-                        if (listDetail[i].CHECKRESULT == 20
+                        if (listDetail[i].CHECKRESULT == (int)CHECKRESULTEnum.问题
                             && (listDetail[i].QUESTION_LEVEL == null || listDetail[i].QUESTION_LEVEL == 0))
                         {
 
@@ -239,7 +239,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         unresultchecklist.Add(i + 1);
 
                     }
-                    else if (listDetail[i].CHECKRESULT == 30
+                    else if (listDetail[i].CHECKRESULT == (int)CHECKRESULTEnum.其他
                         && (string.IsNullOrEmpty(listDetail[i].REMARK_RESULT) || listDetail[i].QUESTION_LEVEL == null || listDetail[i].QUESTION_LEVEL == 0))
                     {
                         problemTxtNoRemarkList.Add(i + 1);

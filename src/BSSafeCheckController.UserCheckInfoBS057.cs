@@ -318,7 +318,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     foreach (var item in existItem)
                     {
                         //通过安全检查结果来给默认值
-                        if (item.CHECKRESULT != null && item.CHECKRESULT != 10 && item.CHECKRESULT != 0)
+                        if (item.CHECKRESULT != null && item.CHECKRESULT != (int)CHECKRESULTEnum.未发现问题 && item.CHECKRESULT != 0)
                         {
                             //不自动加载空白的题
                             item.ISAUTOLOAD = false;

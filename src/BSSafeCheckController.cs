@@ -115,7 +115,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 enumValues.Add(new ResultDESCREPTION()
                 {
                     NAME = CHECKRESULTEnum.未发现问题.GetDescription().ToString(),
-                    CODE = 10
+                    CODE = (int)CHECKRESULTEnum.未发现问题
                 });
 
                 // The middle outcome takes its label from the caller's filter rather than from
@@ -123,13 +123,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 enumValues.Add(new ResultDESCREPTION()
                 {
                     NAME = desc,
-                    CODE =20
+                    CODE =(int)CHECKRESULTEnum.问题
                 });
 
                 enumValues.Add(new ResultDESCREPTION()
                 {
                     NAME = CHECKRESULTEnum.其他.GetDescription().ToString(),
-                    CODE = 30
+                    CODE = (int)CHECKRESULTEnum.其他
                 });
 
                 // Set by hand to match the three entries added above; change it together with the

@@ -292,15 +292,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (Result.SAFE_CHECK_QUESTION_ID == new Guid("55555555-5555-5555-5555-555555555555"))
                 {
                     // 检查明细结果类型：合格（未勾选【隐患问题】的任何问题）
-                    entity.CHECKRESULT = 10;
+                    entity.CHECKRESULT = (int)MS.Domain.Enums.CHECKRESULTEnum.未发现问题;
                 }
                 else
                 {
                     // 检查明细结果类型：不合格（已勾选【隐患问题】的任一问题
-                    entity.CHECKRESULT = 20;
+                    entity.CHECKRESULT = (int)MS.Domain.Enums.CHECKRESULTEnum.问题;
                 }
                 if (entity.CHECKRESULT == 0) throw new Exception("请选择问题描述！");
-                if (entity.CHECKRESULT == 20 && string.IsNullOrEmpty(entity.ADDRESS)) throw new Exception("请输入隐患地点！");
+                if (entity.CHECKRESULT == (int)MS.Domain.Enums.CHECKRESULTEnum.问题 && string.IsNullOrEmpty(entity.ADDRESS)) throw new Exception("请输入隐患地点！");
 
                 // 保持原样
                 if (ResultOld.SAFE_CHECK_QUESTION_ID == Result.SAFE_CHECK_QUESTION_ID)
