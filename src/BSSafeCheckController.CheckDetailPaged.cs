@@ -199,7 +199,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
 
             // Only templates with enable status 0 that are not deleted are taken as the base set.
-            Expression<Func<T_BS_CHECK_MAIN, bool>> exp = e => e.ENABLE_STATUS == 0 && e.IS_DELETED == false;
+            Expression<Func<T_BS_CHECK_MAIN, bool>> exp = e => e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable && e.IS_DELETED == false;
 
             List<FilterRule> ltExp = new List<FilterRule>();
 

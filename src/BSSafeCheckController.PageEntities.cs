@@ -27,7 +27,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             // records of the caller's department and its sub-departments are returned.
             return SafeGetPagedData(delegate (PagedActionResult<T_BS_SAFE_CHECK> result)
             {
-                Expression<Func<T_BS_SAFE_CHECK, bool>> expression = e => !e.IS_DELETED && e.ENABLE_STATUS == 0;
+                Expression<Func<T_BS_SAFE_CHECK, bool>> expression = e => !e.IS_DELETED && e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable;
                 var flag = true;
                 //平台过来的账号理论上是不用做校验的，有些取不到账号也会报错
                 if (AppContext.CurrentSession.UserName == "admin")
@@ -62,7 +62,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //发出但是未执行、执行中、验收中、退回的三种情况
-                expression = expression.And(e => e.STATECHECK > 0);
+                expression = expression.And(e => e.STATECHECK > STATECHECK.DRAFT);
 
                 var userID = (Guid)AppContext.CurrentSession.UserID;
 

@@ -200,7 +200,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // Draft saves (STATUSPLAN 0) skip the required-field checks. Only
                         // submission enforces them.
-                        if (entity.STATUSPLAN != 0)
+                        if (entity.STATUSPLAN != (int)BSStatusPlanEnum.待完成)
                         {
 
                             if (listDetail[i].Nav_ListCheckDetailUser == null || listDetail[i].Nav_ListCheckDetailUser.Count < 1)
@@ -350,7 +350,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //2.5、提示明细中的必填项
-                if (entity.STATUSPLAN != 0)
+                if (entity.STATUSPLAN != (int)BSStatusPlanEnum.待完成)
                 {
                     // The inspector errors are reported together in one message. The other
                     // required fields are reported one kind at a time, in this order.
@@ -712,7 +712,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 //检查类别和检查级别处理
 
-                if (entity.STATUSPLAN == 0)
+                if (entity.STATUSPLAN == (int)BSStatusPlanEnum.待完成)
                 {
                     // A draft is written in one unified commit, and no approval is started.
                     UnifiedCommit(() =>

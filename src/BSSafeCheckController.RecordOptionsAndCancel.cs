@@ -176,7 +176,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 T_BS_SAFE_CHECK Check = GetEntity<T_BS_SAFE_CHECK>(CheckID);
                 if (Check == null) throw new Exception("未获取到检查单，操作失败！");
                 // A value of 1 is what this endpoint writes to mark the check as cancelled.
-                Check.ENABLE_STATUS = 1;
+                Check.ENABLE_STATUS = (int)MS.Domain.Enums.BSEnableStatusEnum.NotEnabled;
                 Check.MODIFIER_ID = Infrastructure.Api.AppContext.CurrentSession.UserID;
                 Check.MODIFY_TIME = System.DateTime.Now;
                 T_FM_NOTIFICATION_TASK task = null;

@@ -131,7 +131,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             T_BS_SAFE_CHECK safeCheck = GetEntity<T_BS_SAFE_CHECK>(entity.DATA_ID);
             // This marks the plan as sent back so it can be entered again. The related tasks are
             // created or updated below.
-            safeCheck.STATUSPLAN = 30;
+            safeCheck.STATUSPLAN = (int)BSStatusPlanEnum.驳回;
 
             //生成一条退回任务
             T_FM_NOTIFICATION_TASK taskBack = GetEntity<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID == safeCheck.ID

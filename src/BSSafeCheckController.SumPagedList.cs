@@ -184,7 +184,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // choice returns no checks.
                 Expression<Func<T_BS_SAFE_CHECK, bool>> pmCheck =
                     e => e.IS_DELETED == false &&
-                         e.STATUSPLAN > 0 && e.ENABLE_STATUS == 0;
+                         e.STATUSPLAN > (int)BSStatusPlanEnum.待完成 && e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable;
                 if (CODE != string.Empty)
                 {
                     // Checks are date-filtered on CREATE_TIME while submissions use CHECKTIME, so
@@ -227,13 +227,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else if (stateMake == 10)
                     {
-                        pmCheck = pmCheck.And(e => e.STATUSPLAN > 0 && e.STATUSPLAN !=20
-                     && (int)e.STATECHECK != 10 && (int)e.STATECHECK != 20 && (int)e.STATECHECK != 30 && (int)e.STATECHECK != 40);
+                        pmCheck = pmCheck.And(e => e.STATUSPLAN > (int)BSStatusPlanEnum.待完成 && e.STATUSPLAN !=(int)BSStatusPlanEnum.已归档
+                     && e.STATECHECK != STATECHECK.Checking && e.STATECHECK != STATECHECK.Checkaudit && e.STATECHECK != STATECHECK.不符合 && e.STATECHECK != STATECHECK.符合);
                     }
                     else if (stateMake == 20)
                     {
                         pmCheck = pmCheck.And(e => e.STATUSPLAN == stateMake
-                     || (int)e.STATECHECK == 10 || (int)e.STATECHECK == 20 || (int)e.STATECHECK == 30 || (int)e.STATECHECK == 40);
+                     || e.STATECHECK == STATECHECK.Checking || e.STATECHECK == STATECHECK.Checkaudit || e.STATECHECK == STATECHECK.不符合 || e.STATECHECK == STATECHECK.符合);
                     }
                     else if (stateMake == 30)
                     {
@@ -241,7 +241,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        pmCheck = pmCheck.And(e =>  e.STATUSPLAN>0 && e.STATUSPLAN != 20);
+                        pmCheck = pmCheck.And(e =>  e.STATUSPLAN>(int)BSStatusPlanEnum.待完成 && e.STATUSPLAN != (int)BSStatusPlanEnum.已归档);
                     } 
                 }
                 if (stateCheck!=null)
@@ -269,7 +269,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                    e => e.IS_DELETED == false &&
                    e.SUBMIT_STATUS!=null &&
                    (e.SUBMIT_TYPE == (int)SUBMIT_TYPE.隐患整改 ||
-                   (e.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报 && e.SUBMIT_STATUS.Value > 5));
+                   (e.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报 && e.SUBMIT_STATUS.Value > (int)BS_RISK_SubmitStatus.UnSubmit));
 
                 if (CODE != string.Empty)
                 {
@@ -348,19 +348,19 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             break;
                         case (int)BS_STATUS_CHECK_SUBMIT.待整改录入:
                             pmCheck = pmCheck.And(e => e.STATECHECK == STATECHECK.不符合);
-                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS==null || e.SUBMIT_STATUS<20);
+                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS==null || e.SUBMIT_STATUS<(int)BS_RISK_SubmitStatus.处理中);
                             pmTest = e => e.SUBMITID != null;
                             break;
                         case (int)BS_STATUS_CHECK_SUBMIT.待确认:
                             pmCheck = pmCheck.And(e => e.STATECHECK == STATECHECK.不符合);
                             // ">= 20 || == 50" reduces to ">= 20"; together with "!= 40" this
                             // means submitted but not yet archived.
-                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && (e.SUBMIT_STATUS.Value >= 20 || e.SUBMIT_STATUS.Value == 50) && e.SUBMIT_STATUS.Value != 40);
+                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && (e.SUBMIT_STATUS.Value >= (int)BS_RISK_SubmitStatus.处理中 || e.SUBMIT_STATUS.Value == 50) && e.SUBMIT_STATUS.Value != (int)BS_RISK_SubmitStatus.END);
                             pmTest = e => e.SUBMITID != null;
                             break;
                         case (int)BS_STATUS_CHECK_SUBMIT.已归档:
                             pmCheck = pmCheck.And(e => e.STATECHECK == STATECHECK.不符合);
-                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && e.SUBMIT_STATUS.Value == 40);
+                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && e.SUBMIT_STATUS.Value == (int)BS_RISK_SubmitStatus.END);
                             pmTest = e => e.SUBMITID != null;
                             break;
                     }
@@ -399,13 +399,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         CHECKTIME = (c.check == null ? sub==null? null:sub.CREATE_TIME: c.check.CHECKTIME),
                         CheckUsers = (c.check != null ? c.check.CheckUsers : sub != null ? sub.Nav_User?.NAME : null),
 
-                        stateMake = (c.check != null ? (c.check.STATUSPLAN == 0 ?
-                        "草稿" : (c.check.STATUSPLAN == 20 || (int)c.check.STATECHECK == 10
-                        || (int)c.check.STATECHECK == 20
-                        || (int)c.check.STATECHECK == 30
-                        || (int)c.check.STATECHECK == 40) ? "已归档" : "处理中") : "手动上报"),
+                        stateMake = (c.check != null ? (c.check.STATUSPLAN == (int)BSStatusPlanEnum.待完成 ?
+                        "草稿" : (c.check.STATUSPLAN == (int)BSStatusPlanEnum.已归档 || c.check.STATECHECK == STATECHECK.Checking
+                        || c.check.STATECHECK == STATECHECK.Checkaudit
+                        || c.check.STATECHECK == STATECHECK.不符合
+                        || c.check.STATECHECK == STATECHECK.符合) ? "已归档" : "处理中") : "手动上报"),
                         stateCheck = (c.check != null ? c.check.STATECHECK.GetDescription() : "手动上报"), 
-                        stateSubmit = sub==null? c.check.STATECHECK==STATECHECK.符合?"无需整改":"": !sub.ISORDEREND ? ((!sub.SUBMIT_STATUS.HasValue ||sub.SUBMIT_STATUS.Value >= 20) ? "处理中" : "草稿") : "已归档",
+                        stateSubmit = sub==null? c.check.STATECHECK==STATECHECK.符合?"无需整改":"": !sub.ISORDEREND ? ((!sub.SUBMIT_STATUS.HasValue ||sub.SUBMIT_STATUS.Value >= (int)BS_RISK_SubmitStatus.处理中) ? "处理中" : "草稿") : "已归档",
                         SUBMIT_TYPE = c.check != null ? SUBMIT_TYPE.隐患整改: SUBMIT_TYPE.手动上报,
                         CREATE_TIME=c.check==null? sub==null?null:sub.CREATE_TIME:c.check.CREATE_TIME,
                         Nav_Submit = sub
@@ -437,7 +437,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     CheckUsers =  subn.Nav_User?.NAME,
                     stateMake = "手动上报" ,
                     stateCheck = "手动上报" ,
-                    stateSubmit =  !subn.ISORDEREND ? ((!subn.SUBMIT_STATUS.HasValue || subn.SUBMIT_STATUS.Value >= 20) ? "处理中" : "草稿") : "已归档",
+                    stateSubmit =  !subn.ISORDEREND ? ((!subn.SUBMIT_STATUS.HasValue || subn.SUBMIT_STATUS.Value >= (int)BS_RISK_SubmitStatus.处理中) ? "处理中" : "草稿") : "已归档",
                      SUBMIT_TYPE = SUBMIT_TYPE.手动上报,
                     CREATE_TIME = subn.CREATE_TIME,
                     Nav_Submit =subn
