@@ -470,24 +470,24 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (Record != null)
                     {//多检查内容推送的任务
                         taskCheck = this.GetEntity<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID.HasValue &&
-                        e.SOURCE_DATA_ID == Record.SAFE_CHECK_ID && e.NOTICE_STATUS == 0 &&
+                        e.SOURCE_DATA_ID == Record.SAFE_CHECK_ID && e.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated &&
                         e.SOURCE_FORMCODE == "BS032_SHOWPRINT" && e.USER_ID == UserID);
                     }
                     else
                     {//单个检查内容推送的任务
                         taskCheck = this.GetEntity<T_FM_NOTIFICATION_TASK>(
                            e => e.SOURCE_DATA_ID.HasValue && e.SOURCE_DATA_ID == task.SOURCE_DATA_ID
-                           && e.NOTICE_STATUS == 0
+                           && e.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated
                            && e.SOURCE_FORMCODE == "BS032_SHOWPRINT"
                            && e.USER_ID == UserID);
                     }
                     if (taskCheck != null)
                     {
                         taskCheck.TASK_DT = DateTime.Now;
-                        taskCheck.NOTICE_STATUS = 1;
+                        taskCheck.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
                         if (taskCheck.TASK_ENDDT < taskCheck.TASK_DT)
                         {
-                            taskCheck.NOTICE_STATUS = 2;
+                            taskCheck.NOTICE_STATUS = (int)FMNoticeStatusEnum.Overdue;
                         }
                         listOpLog = OperateLogService.
                         GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_SCORE_BEGIN, entity.ID, UserID,
@@ -627,10 +627,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             var taskRedo = this.GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID);
                             if (taskRedo != null)
                             {
-                                if (taskRedo.NOTICE_STATUS == 0)
+                                if (taskRedo.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated)
                                 {
                                     taskRedo.TASK_DT = DateTime.Now;
-                                    taskRedo.NOTICE_STATUS = 1;
+                                    taskRedo.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
                                     taskRedo.SOURCE_FORMCODE = "BS034_SHOWPRINT";
                                     UnifiedCommit(() =>
                                     {

@@ -106,16 +106,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var modelApprove = GetEntity<T_PF_APPROVE>(i => i.APPROVE_CODE == APPROVE_CODE && i.DATA_ID == DATA_ID);
                 if (modelApprove != null)
                 {
-                    entity = GetEntity<T_FM_NOTIFICATION_TASK>(i => i.SOURCE_DATA_ID == modelApprove.ID && i.NOTICE_STATUS == 0 && i.IS_DELETED == false && i.USER_ID == UserID, new BaseFilter(ORG_ID));
+                    entity = GetEntity<T_FM_NOTIFICATION_TASK>(i => i.SOURCE_DATA_ID == modelApprove.ID && i.NOTICE_STATUS == (int)MS.Domain.Enums.FMNoticeStatusEnum.Untreated && i.IS_DELETED == false && i.USER_ID == UserID, new BaseFilter(ORG_ID));
                 }
             }
             if (entity != null)
             {
                 entity.TASK_DT = DateTime.Now;
                 if (DateTime.Now <= entity.TASK_ENDDT)
-                    entity.NOTICE_STATUS = 1;
+                    entity.NOTICE_STATUS = (int)MS.Domain.Enums.FMNoticeStatusEnum.Normal;
                 else
-                    entity.NOTICE_STATUS = 2;
+                    entity.NOTICE_STATUS = (int)MS.Domain.Enums.FMNoticeStatusEnum.Overdue;
                 entity.MODIFIER_ID = AppContext.CurrentSession.UserID;
 
             }

@@ -199,7 +199,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     task.ISCANCEL = true;
                     task.MODIFIER_ID = Infrastructure.Api.AppContext.CurrentSession.UserID;
                     task.MODIFY_TIME = System.DateTime.Now;
-                    task.NOTICE_STATUS = 1;
+                    task.NOTICE_STATUS = (int)MS.Domain.Enums.FMNoticeStatusEnum.Normal;
                     // The statistics row is keyed by TASK_ID, so it is found only after the
                     // notification task is resolved. It is soft-deleted rather than removed.
                     taskBI = GetEntity<T_BI_NOTIFICATION_TASK_NEW>(e => e.TASK_ID == task.ID);

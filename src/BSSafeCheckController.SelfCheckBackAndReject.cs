@@ -83,7 +83,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // Status 0 reopens the task, and the form code BS057 routes it to the self-check
                 // form instead of the BS034_VIEW view. That view is also what this method requires
                 // on entry, so a task already sent back cannot be sent back again.
-                task.NOTICE_STATUS = 0;
+                task.NOTICE_STATUS = (int)FMNoticeStatusEnum.Untreated;
                 task.SOURCE_FORMCODE = "BS057";
                 UnifiedCommit(() =>
                 {
@@ -135,7 +135,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
             //生成一条退回任务
             T_FM_NOTIFICATION_TASK taskBack = GetEntity<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID == safeCheck.ID
-                                  && e.NOTICE_STATUS != 0
+                                  && e.NOTICE_STATUS != (int)FMNoticeStatusEnum.Untreated
                                   && e.USER_ID == safeCheck.USERID_DOPLAN
                                   && e.SOURCE_FORMCODE == "BS032_SHOWPRINT");
 
@@ -237,7 +237,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             // Titles that already start with "(驳回)" are excluded. This way a repeated rejection
             // copies only the original registration tasks and the prefix does not stack.
             var listTaskCheckDJ = GetEntities<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID == safeCheck.ID
-                                     && e.NOTICE_STATUS != 0
+                                     && e.NOTICE_STATUS != (int)FMNoticeStatusEnum.Untreated
                                      && e.NOTICE_TITLE.EndsWith("-检查登记")
                                      && !e.NOTICE_TITLE.StartsWith("(驳回)")
                                      && e.SOURCE_FORMCODE == "BS034_VIEW");

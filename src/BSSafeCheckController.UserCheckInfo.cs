@@ -147,7 +147,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (checkrecord.ISCHECK)
                     {
                         // 通知结束
-                        var task = this.GetEntity<T_FM_NOTIFICATION_TASK>(e => e.NOTICE_STATUS == 0 && e.SOURCE_DATA_ID == RecordID && e.USER_ID == LoginUserId && e.SOURCE_FORMCODE == "BS034");
+                        var task = this.GetEntity<T_FM_NOTIFICATION_TASK>(e => e.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated && e.SOURCE_DATA_ID == RecordID && e.USER_ID == LoginUserId && e.SOURCE_FORMCODE == "BS034");
                         if (task != null)
                         {
                             task.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
