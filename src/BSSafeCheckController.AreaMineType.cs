@@ -30,7 +30,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // A null filter leaves the area list unnarrowed, which is the result when neither
                 // the filter nor the user's department gives a mine type, or no production unit
                 // matches it.
-                Expression<Func<T_HM_RISK_AREA, bool>> bjg = null;
+                Expression<Func<T_HM_RISK_AREA, bool>> expression = null;
                 List<int> listMineType = new List<int>();
                 if (pageFilter.FilterGroup.Groups.Count() > 0)
                 {
@@ -106,15 +106,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // leaves only those.
                         if (listDepId.Count > 0)
                         {
-                            bjg = e => e.DEPARTMENT_ID == null || listDepId.Contains(e.DEPARTMENT_ID.Value);
+                            expression = e => e.DEPARTMENT_ID == null || listDepId.Contains(e.DEPARTMENT_ID.Value);
                         }
                         else
                         {
-                            bjg = e => e.DEPARTMENT_ID == null;
+                            expression = e => e.DEPARTMENT_ID == null;
                         }
                     }
                 }
-                var tmp = GetOrderPageEntities<T_HM_RISK_AREA>(bjg, pageFilter);
+                var tmp = GetOrderPageEntities<T_HM_RISK_AREA>(expression, pageFilter);
                 result.Data = tmp.Data;
                 result.TotalCount = tmp.TotalCount;
             });

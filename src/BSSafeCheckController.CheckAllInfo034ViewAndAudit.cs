@@ -43,14 +43,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     // When the ID matches a record, every "ID" rule is rewritten to that record's
                     // SAFE_CHECK_ID, so the following GetEntity loads the parent check. If no
                     // record matches, the ID is used as a check ID directly.
-                    var wife = GetEntity<T_BS_SAFE_CHECK_RECORD>(safe_check_id);
-                    if (wife != null)
+                    var checkRecord = GetEntity<T_BS_SAFE_CHECK_RECORD>(safe_check_id);
+                    if (checkRecord != null)
                     {
                         foreach (var f in filter.FilterGroup.Rules)
                         {
                             if (f.Field == "ID")
                             {
-                                f.Value = wife.SAFE_CHECK_ID;
+                                f.Value = checkRecord.SAFE_CHECK_ID;
                             }
                         }
                     }
@@ -182,9 +182,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                     // Deleted project categories are excluded on top of whatever rules are left in
                     // the filter.
-                    Expression<Func<T_BS_CHECK_PROJECT_PROJECT_CATEGORY, bool>> GC_ITEM_CONTROL_LEVEL = e => !e.IS_DELETED && listPROJECT_CATEGORY_ID.Contains(e.CHECK_PROJECT_CATEGORY_ID);
+                    Expression<Func<T_BS_CHECK_PROJECT_PROJECT_CATEGORY, bool>> expression = e => !e.IS_DELETED && listPROJECT_CATEGORY_ID.Contains(e.CHECK_PROJECT_CATEGORY_ID);
 
-                    var paged = GetOrderPageEntities<T_BS_CHECK_PROJECT_PROJECT_CATEGORY>(GC_ITEM_CONTROL_LEVEL, pageFilter);
+                    var paged = GetOrderPageEntities<T_BS_CHECK_PROJECT_PROJECT_CATEGORY>(expression, pageFilter);
                     result.Data = paged.Data;
                     result.TotalCount = paged.TotalCount;
 
@@ -219,10 +219,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (entity.STATUS == 0)
                 {
                     // IS_AUDITED is cleared so the plan goes back to its first-submission state.
-                    T_BS_SAFE_CHECK T_BS_checkreortListCheck = GetEntity<T_BS_SAFE_CHECK>(e => e.ID == entity.THIRDBILLID);
-                    T_BS_checkreortListCheck.IS_AUDITED = false;
+                    T_BS_SAFE_CHECK safeCheck = GetEntity<T_BS_SAFE_CHECK>(e => e.ID == entity.THIRDBILLID);
+                    safeCheck.IS_AUDITED = false;
                     BSSafeCheckService service = (BSSafeCheckService)ServiceProvider.GetService(typeof(BSSafeCheckService));
-                    service.UpdateT_BS_SAFE_CHECK(T_BS_checkreortListCheck, true);
+                    service.UpdateT_BS_SAFE_CHECK(safeCheck, true);
                     return true;
                 }
                 return false;
@@ -241,10 +241,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // THIRDBILLID is cast to Guid directly, so a missing bill ID throws instead of
                     // being skipped.
-                    T_BS_SAFE_CHECK entity2 = GetEntity((Guid)entity.THIRDBILLID);
+                    T_BS_SAFE_CHECK safeCheck = GetEntity((Guid)entity.THIRDBILLID);
 
                     BSSafeCheckService service = (BSSafeCheckService)ServiceProvider.GetService(typeof(BSSafeCheckService));
-                    service.BackCheckAudit(entity2);
+                    service.BackCheckAudit(safeCheck);
                 }
                 // This returns true whether or not the status led to a rollback.
                 return true;

@@ -215,7 +215,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             return SafeGetPagedData<T_BS_SAFE_CHECK_SUM>(result =>
             {
                 var filter = pageFilter.QueryFilter;
-                var aa = false;
+                var isEmptyResult = false;
                 if (filter.Any())
                 {
                     foreach (var item in filter)
@@ -232,7 +232,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     var number = item.Value.ToString().Split(',').Count();
                                     if (number != 1)
                                     {
-                                        aa = true;
+                                        isEmptyResult = true;
                                         break;
                                     }
                                 }
@@ -247,7 +247,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     {
                                         item.Operator = BaseFilter.LogicOperator.IN;
                                         item.Value = s;
-                                        aa = true;
+                                        isEmptyResult = true;
                                         break;
                                     }
                                 }
@@ -262,7 +262,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     var number = item.Value.ToString().Split(',').Count();
                                     if (number != 1)
                                     {
-                                        aa = true;
+                                        isEmptyResult = true;
                                         break;
                                     }
                                 }
@@ -274,7 +274,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     {
                                         item.Operator = BaseFilter.LogicOperator.IN;
                                         item.Value = s;
-                                        aa = true;
+                                        isEmptyResult = true;
                                         break;
                                     }
                                 }
@@ -285,7 +285,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // The empty result still sets a fresh summary object so callers always receive a
                 // non-null Sum.
-                if (aa)
+                if (isEmptyResult)
                 {
                     T_BS_SAFE_CHECK_SUM T_BS_SAFE_CHECK_SUM = new T_BS_SAFE_CHECK_SUM();
                     result.Data = null;

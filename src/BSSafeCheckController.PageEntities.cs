@@ -28,27 +28,27 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             return SafeGetPagedData(delegate (PagedActionResult<T_BS_SAFE_CHECK> result)
             {
                 Expression<Func<T_BS_SAFE_CHECK, bool>> expression = e => !e.IS_DELETED && e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable;
-                var flag = true;
+                var isDepartmentFiltered = true;
                 //平台过来的账号理论上是不用做校验的，有些取不到账号也会报错
                 if (AppContext.CurrentSession.UserName == "admin")
                 {
-                    flag = false;
+                    isDepartmentFiltered = false;
                 }
                 //账号的部门
-                if (flag && AppContext.CurrentSession.DepartmentID != null)
+                if (isDepartmentFiltered && AppContext.CurrentSession.DepartmentID != null)
                 {
                     var currentDeparent = GetEntity<T_FM_DEPARTMENT>((Guid)AppContext.CurrentSession.DepartmentID);
                     // A department with DEPARTMENT_STATUS 2 exempts its members from the
                     // department filter.
                     if (currentDeparent != null && currentDeparent.DEPARTMENT_STATUS == 2)
                     {
-                        flag = false;
+                        isDepartmentFiltered = false;
                     }
                 }
 
                 // A session with no DepartmentID has no department to scope by, so it is not
                 // filtered, like the platform accounts above.
-                if (flag && AppContext.CurrentSession.DepartmentID != null)
+                if (isDepartmentFiltered && AppContext.CurrentSession.DepartmentID != null)
                 {
                     var departmentIds = new List<Guid>() { (Guid)AppContext.CurrentSession.DepartmentID };
                     // Assumes OrgId is set when the filter applies; a null throws on the cast.

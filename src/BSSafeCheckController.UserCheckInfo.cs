@@ -60,7 +60,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             List<T_BS_SAFE_CHECK_DETAIL> rdetils = new List<T_BS_SAFE_CHECK_DETAIL>();
             T_BS_SAFE_CHECK_DETAIL_USER detailuser = null;
             T_BS_SAFE_CHECK_DETAIL_USER defaultuser = null;
-            List<T_BS_SAFE_CHECK_DETAIL_USER> errresluts = null;
+            List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
             foreach (var detail in noruledetails)
             {
                 detailuser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => !e.ISCHECK && e.USER_ID == LoginUserId);
@@ -79,16 +79,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         detail.CHECKRESULT_DESCRIPTION = ((CHECKRESULTEnum)detail.CHECKRESULT.Value).GetDescription();
                         detail.QUESTION_LEVEL_DESCRIPTION = (detail.QUESTION_LEVEL == null || detail.QUESTION_LEVEL == 0) ? "" : ((BSQuestionLevelEnum)detail.QUESTION_LEVEL.Value).GetDescription();
                     }
-                    errresluts = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
-                    errresluts.Add(detailuser);
+                    listDetailUserSorted = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
+                    listDetailUserSorted.Add(detailuser);
                     foreach (var item in detail.Nav_ListCheckDetailUser)
                     {
                         if (item.ID != detailuser.ID)
                         {
-                            errresluts.Add(item);
+                            listDetailUserSorted.Add(item);
                         }
                     }
-                    detail.Nav_ListCheckDetailUser = errresluts;
+                    detail.Nav_ListCheckDetailUser = listDetailUserSorted;
                     rdetils.Add(detail);
                 }
             }
@@ -220,13 +220,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //检查明细
-                var details3 = result.Nav_ListSafeCheckDetail;
+                var listCheckDetail = result.Nav_ListSafeCheckDetail;
                 List<T_BS_SAFE_CHECK_DETAIL> rdetils = new List<T_BS_SAFE_CHECK_DETAIL>();
                 T_BS_SAFE_CHECK_DETAIL_USER detailuser = null;
                 T_BS_SAFE_CHECK_DETAIL_USER defaultuser = null;
-                List<T_BS_SAFE_CHECK_DETAIL_USER> errresluts = null;
+                List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
                 List<T_BS_SAFE_CHECK_DETAIL_QUESTION> questionlist = null;
-                foreach (var detail in details3)
+                foreach (var detail in listCheckDetail)
                 {
                     detailuser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => !e.ISCHECK && e.USER_ID == LoginUserId);
                     if (detailuser != null)
@@ -249,16 +249,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             detail.QUESTION_LEVEL_DESCRIPTION = (detail.QUESTION_LEVEL == null || detail.QUESTION_LEVEL == 0) ? "" : ((BSQuestionLevelEnum)detail.QUESTION_LEVEL.Value).GetDescription();
                         }
 
-                        errresluts = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
-                        errresluts.Add(detailuser);
+                        listDetailUserSorted = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
+                        listDetailUserSorted.Add(detailuser);
                         foreach (var item in detail.Nav_ListCheckDetailUser)
                         {
                             if (item.ID != detailuser.ID)
                             {
-                                errresluts.Add(item);
+                                listDetailUserSorted.Add(item);
                             }
                         }
-                        detail.Nav_ListCheckDetailUser = errresluts;
+                        detail.Nav_ListCheckDetailUser = listDetailUserSorted;
 
                         // 检查问题要求拼接
                         if (detail.Nav_ListCheckDetailQuestion != null && detail.Nav_ListCheckDetailQuestion.Count > 0)

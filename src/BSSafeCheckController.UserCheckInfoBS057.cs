@@ -174,8 +174,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var listNew = result.Nav_ListSafeCheckDetail;
                 List<T_BS_SAFE_CHECK_DETAIL> listOld = new List<T_BS_SAFE_CHECK_DETAIL>();
                 T_BS_SAFE_CHECK_DETAIL_USER PeopleMain = null;
-                T_BS_SAFE_CHECK_DETAIL_USER http = null;
-                List<T_BS_SAFE_CHECK_DETAIL_USER> listOld2 = null;
+                T_BS_SAFE_CHECK_DETAIL_USER checkedMainUser = null;
+                List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
 
                 List<T_BS_SAFE_CHECK_DETAIL_QUESTION> questionList = null;
 
@@ -191,8 +191,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // main checker and has checked it.
                         if (!PeopleMain.ISMAINCHECK)
                         {
-                            http = item.Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISCHECK && e.ISMAINCHECK);
-                            if (http == null)
+                            checkedMainUser = item.Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISCHECK && e.ISMAINCHECK);
+                            if (checkedMainUser == null)
                                 continue;
                         }
 
@@ -208,16 +208,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         // The signed-in user's assignee row is moved to the front and the others
                         // keep their order.
-                        listOld2 = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
-                        listOld2.Add(PeopleMain);
-                        foreach (var item2 in item.Nav_ListCheckDetailUser)
+                        listDetailUserSorted = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
+                        listDetailUserSorted.Add(PeopleMain);
+                        foreach (var detailUser in item.Nav_ListCheckDetailUser)
                         {
-                            if (item2.ID != PeopleMain.ID)
+                            if (detailUser.ID != PeopleMain.ID)
                             {
-                                listOld2.Add(item2);
+                                listDetailUserSorted.Add(detailUser);
                             }
                         }
-                        item.Nav_ListCheckDetailUser = listOld2;
+                        item.Nav_ListCheckDetailUser = listDetailUserSorted;
 
                         #region 处理检查描述
                         if (item.Nav_ListCheckDetailQuestion != null && item.Nav_ListCheckDetailQuestion.Count > 0)
@@ -385,9 +385,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                     foreach (var item in listDetail)
                     {
-                        foreach (var item2 in item.Nav_ListCheckDetailUser)
+                        foreach (var detailUser in item.Nav_ListCheckDetailUser)
                         {
-                            item2.Nav_User = listUser.FirstOrDefault(e => e.ID == item2.USER_ID);
+                            detailUser.Nav_User = listUser.FirstOrDefault(e => e.ID == detailUser.USER_ID);
                         }
                     }
 

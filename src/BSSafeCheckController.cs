@@ -88,13 +88,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 // Requires FilterGroup and its Rules to be non-null. There is no fallback, so a
                 // filter without them fails inside SafeGetPagedData.
-                var s = pageFilter.FilterGroup.Rules.ToList();
+                var listRule = pageFilter.FilterGroup.Rules.ToList();
                 // Stays empty when no DESCREPTION rule is sent, so the code 20 entry then has an
                 // empty NAME.
                 string desc = "";//DESCREPTION
 
 
-                foreach (var item in s)
+                foreach (var item in listRule)
                 {
                     switch (item.Field)
                     {

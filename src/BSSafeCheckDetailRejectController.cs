@@ -148,7 +148,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return this.SafeExecute(() =>
             {
-                T_BS_SAFE_CHECK_DETAIL aaa = null;
+                T_BS_SAFE_CHECK_DETAIL safeCheckDetail = null;
                 T_BS_SAFE_CHECK_DETAIL_REJECT modelReject = null;
                 Guid ID = Guid.Empty;
                 foreach (var rule in filiter.FilterGroup.Rules)
@@ -186,22 +186,22 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 filiter.Include = include;
 
                 // 获取检查结果对象
-                aaa = GetEntity<T_BS_SAFE_CHECK_DETAIL>(null, filiter);
-                if (aaa == null)
+                safeCheckDetail = GetEntity<T_BS_SAFE_CHECK_DETAIL>(null, filiter);
+                if (safeCheckDetail == null)
                 {
                     throw new Exception("获取检查结果信息失败！");
                 }
 
                 // 重新排序登记人员
-                if (aaa != null && aaa.Nav_ListCheckDetailUser != null)
+                if (safeCheckDetail != null && safeCheckDetail.Nav_ListCheckDetailUser != null)
                 {
-                    aaa.Nav_ListCheckDetailUser = aaa.Nav_ListCheckDetailUser.OrderByDescending(e => e.ISMAINCHECK).ToList();
+                    safeCheckDetail.Nav_ListCheckDetailUser = safeCheckDetail.Nav_ListCheckDetailUser.OrderByDescending(e => e.ISMAINCHECK).ToList();
                 }
 
                 // 赋值退回人、申请退回人
-                aaa.Nav_Reject = modelReject;
+                safeCheckDetail.Nav_Reject = modelReject;
                 var CreaterID = modelReject.CREATER_ID;
-                if (!CreaterID.HasValue) CreaterID = aaa.USERID_REJECT;
+                if (!CreaterID.HasValue) CreaterID = safeCheckDetail.USERID_REJECT;
                 if (CreaterID.HasValue)
                 {
                     var createrUser = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(CreaterID.Value);
@@ -210,9 +210,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 if (DataHelper.GetRequestType(Request.Headers) == RequestType.Web)
                 {
-                    if (aaa.Nav_ListCheckDetailQuestion != null && aaa.Nav_ListCheckDetailQuestion.Any())
+                    if (safeCheckDetail.Nav_ListCheckDetailQuestion != null && safeCheckDetail.Nav_ListCheckDetailQuestion.Any())
                     {
-                        aaa.Nav_ListCheckDetailQuestion.ForEach(e =>
+                        safeCheckDetail.Nav_ListCheckDetailQuestion.ForEach(e =>
                         {
                             if (e.Nav_Question != null)
                             {
@@ -229,7 +229,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
 
-                return aaa;
+                return safeCheckDetail;
             });
         }
 
