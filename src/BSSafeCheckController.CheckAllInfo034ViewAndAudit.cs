@@ -165,11 +165,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // If no CHECK_TYPE_ID rule is sent, the ID stays Guid.Empty and almost certainly
                 // matches no mapping, so the page is empty.
-                var TListCheck = GetEntities<T_BS_CHECK_PROJECT_CATEGORY_CHECKTYPE>(e => e.CHECK_TYPE_ID.HasValue && e.CHECK_TYPE_ID == CHECK_TYPE_ID, null, new string[] { "Nav_ProjectCategory" });
+                var listCategoryCheckType = GetEntities<T_BS_CHECK_PROJECT_CATEGORY_CHECKTYPE>(e => e.CHECK_TYPE_ID.HasValue && e.CHECK_TYPE_ID == CHECK_TYPE_ID, null, new string[] { "Nav_ProjectCategory" });
 
 
 
-                if (TListCheck == null || !TListCheck.Any())
+                if (listCategoryCheckType == null || !listCategoryCheckType.Any())
                 {
                     // Data is left unset here; only the count is reported as zero.
                     result.TotalCount = 0;
@@ -178,7 +178,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // Mappings are one-to-many, so a category may appear more than once. Contains
                     // treats duplicates as one.
-                    IEnumerable<Guid?> listPROJECT_CATEGORY_ID = TListCheck.Select(e => e.PROJECT_CATEGORY_ID);
+                    IEnumerable<Guid?> listPROJECT_CATEGORY_ID = listCategoryCheckType.Select(e => e.PROJECT_CATEGORY_ID);
 
                     // Deleted project categories are excluded on top of whatever rules are left in
                     // the filter.

@@ -118,17 +118,17 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             var listCheckDetail = new List<T_BS_SAFE_CHECK_DETAIL>();
             // Detail rows come with project, area and attached image files. An empty result leaves
             // an empty list, which the caller receives unchanged.
-            var resultLista = GetEntities<T_BS_SAFE_CHECK_DETAIL>(e => e.SAFE_CHECK_ID == SAFE_CHECK_ID, BaseFilter: null, new string[] { "Nav_CheckProject", "Nav_CheckArea", "Nav_Files.Nav_ImgFile.Nav_File" });
-            if (resultLista != null && resultLista.Any())
+            var resultListDetail = GetEntities<T_BS_SAFE_CHECK_DETAIL>(e => e.SAFE_CHECK_ID == SAFE_CHECK_ID, BaseFilter: null, new string[] { "Nav_CheckProject", "Nav_CheckArea", "Nav_Files.Nav_ImgFile.Nav_File" });
+            if (resultListDetail != null && resultListDetail.Any())
             {
-                listCheckDetail = resultLista.ToList();
+                listCheckDetail = resultListDetail.ToList();
             }
 
             var listCheckDetailUser = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
-            var resultListb = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == SAFE_CHECK_ID, BaseFilter: null, new string[] { "Nav_User" });
-            if (resultListb != null && resultListb.Any())
+            var resultListDetailUser = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == SAFE_CHECK_ID, BaseFilter: null, new string[] { "Nav_User" });
+            if (resultListDetailUser != null && resultListDetailUser.Any())
             {
-                listCheckDetailUser = resultListb.ToList();
+                listCheckDetailUser = resultListDetailUser.ToList();
 
                 // Users are loaded separately with their sign-file chain because the Nav_User
                 // include on the line above does not reach the signature images.
@@ -150,10 +150,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             }
 
             var listCheckDetailQuestion = new List<T_BS_SAFE_CHECK_DETAIL_QUESTION>();
-            var resultListc = GetEntities<T_BS_SAFE_CHECK_DETAIL_QUESTION>(e => e.SAFE_CHECK_ID == SAFE_CHECK_ID, BaseFilter: null, new string[] { "Nav_Question" });
-            if (resultListc != null && resultListc.Any())
+            var resultListQuestion = GetEntities<T_BS_SAFE_CHECK_DETAIL_QUESTION>(e => e.SAFE_CHECK_ID == SAFE_CHECK_ID, BaseFilter: null, new string[] { "Nav_Question" });
+            if (resultListQuestion != null && resultListQuestion.Any())
             {
-                listCheckDetailQuestion = resultListc.ToList();
+                listCheckDetailQuestion = resultListQuestion.ToList();
             }
 
             //3、逐一赋值
@@ -190,18 +190,18 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             // Overload for an arbitrary set of detail IDs. Users and problems are matched by
             // SAFE_CHECK_DETAIL_ID instead of by the check ID, so the rows may come from different
             // checks.
-            var resultListA = GetEntities<T_BS_SAFE_CHECK_DETAIL>(e => listSafeCheckDetailId.Contains(e.ID), BaseFilter: null, new string[] { "Nav_CheckProject", "Nav_CheckArea", "Nav_Files.Nav_ImgFile.Nav_File" });
-            if (resultListA != null && resultListA.Any())
+            var resultListDetail = GetEntities<T_BS_SAFE_CHECK_DETAIL>(e => listSafeCheckDetailId.Contains(e.ID), BaseFilter: null, new string[] { "Nav_CheckProject", "Nav_CheckArea", "Nav_Files.Nav_ImgFile.Nav_File" });
+            if (resultListDetail != null && resultListDetail.Any())
             {
-                listCheckDetail = resultListA.ToList();
+                listCheckDetail = resultListDetail.ToList();
             }
 
             var listCheckDetailUser = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
             // A list of IDs that matches no rows produces empty lists at every step.
-            var resultListb = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => listSafeCheckDetailId.Contains(e.SAFE_CHECK_DETAIL_ID), BaseFilter: null, new string[] { "Nav_User" });
-            if (resultListb != null && resultListb.Any())
+            var resultListDetailUser = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => listSafeCheckDetailId.Contains(e.SAFE_CHECK_DETAIL_ID), BaseFilter: null, new string[] { "Nav_User" });
+            if (resultListDetailUser != null && resultListDetailUser.Any())
             {
-                listCheckDetailUser = resultListb.ToList();
+                listCheckDetailUser = resultListDetailUser.ToList();
 
                 List<Guid> listUserIDs = listCheckDetailUser.Select(e => e.USER_ID).Distinct().ToList();
                 List<T_FM_USER> listUserInfo = new List<T_FM_USER>();
@@ -218,10 +218,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             }
 
             var listCheckDetailQuestion = new List<T_BS_SAFE_CHECK_DETAIL_QUESTION>();
-            var resultListc = GetEntities<T_BS_SAFE_CHECK_DETAIL_QUESTION>(e => listSafeCheckDetailId.Contains(e.SAFE_CHECK_DETAIL_ID), BaseFilter: null, new string[] { "Nav_Question" });
-            if (resultListc != null && resultListc.Any())
+            var resultListQuestion = GetEntities<T_BS_SAFE_CHECK_DETAIL_QUESTION>(e => listSafeCheckDetailId.Contains(e.SAFE_CHECK_DETAIL_ID), BaseFilter: null, new string[] { "Nav_Question" });
+            if (resultListQuestion != null && resultListQuestion.Any())
             {
-                listCheckDetailQuestion = resultListc.ToList();
+                listCheckDetailQuestion = resultListQuestion.ToList();
             }
 
             //3、逐一赋值

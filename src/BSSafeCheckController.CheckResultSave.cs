@@ -71,7 +71,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             List<Guid> listIDOhter = new List<Guid>() { AQGLY, OtherID };
             List<Guid> listIDDel = new List<Guid>();
             //1行表，2二维表
-            int tableatype = DataHelper.GetRequestType(Request.Headers);
+            int requestType = DataHelper.GetRequestType(Request.Headers);
             for (int i = 0; i < listDetail.Count; i++)
             {
                 detailuser = null;
@@ -278,7 +278,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 noproblemTxt.Count > 0 ||
                 addressIsNull.Count > 0)
                 {
-                    if (tableatype == 2)
+                    if (requestType == 2)
                     {
                         if (unresultchecklist.Count > 0)
                         {
@@ -305,7 +305,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             checksubresult += $"{(string.IsNullOrEmpty(checksubresult) ? "请" : ",")}填写子项【{string.Join(",", addressIsNull)}】的隐患地点";
                         }
                     }
-                    else if (tableatype == 1)
+                    else if (requestType == 1)
                     {
                         if (unresultchecklist.Count > 0)
                         {
@@ -586,7 +586,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     entity.STATECHECK = STATECHECK.Checking;
 
-                    if (tableatype == 2)
+                    if (requestType == 2)
                     {
                         if (listDetailQuestion != null && listDetailQuestion.Any())
                         {

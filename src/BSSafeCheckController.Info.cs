@@ -183,10 +183,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             // All law rows are read with their standard and then filtered in
                             // memory to the items that have proof.
-                            var listMainlaw = GetEntities<T_BS_CHECK_MAIN_LAW>(e => true, null, "Nav_Standard");
-                            if (listMainlaw != null && listMainlaw.Any())
+                            var listAllMainLaw = GetEntities<T_BS_CHECK_MAIN_LAW>(e => true, null, "Nav_Standard");
+                            if (listAllMainLaw != null && listAllMainLaw.Any())
                             {
-                                listMainLaw = listMainlaw.Where(e => listMainID.Contains(e.CHECK_MAIN_ID));
+                                listMainLaw = listAllMainLaw.Where(e => listMainID.Contains(e.CHECK_MAIN_ID));
                             }
                             else
                             {
@@ -197,7 +197,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // This is set only when the item has proof and the law list is not empty.
                         // The value from an earlier item can remain when that condition is not
                         // met.
-                        IEnumerable<T_BS_CHECK_MAIN_LAW>? listMainLaw2 = null;
+                        IEnumerable<T_BS_CHECK_MAIN_LAW>? listItemLaw = null;
 
                         //新创建检查明细
                         List<T_BS_SAFE_CHECK_DETAIL> listCheckDetail = new List<T_BS_SAFE_CHECK_DETAIL>();
@@ -318,15 +318,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             {
                                 if (listMainLaw != null && listMainLaw.Any())
                                 {
-                                    listMainLaw2 = listMainLaw.Where(e => e.CHECK_MAIN_ID == item.ID);
+                                    listItemLaw = listMainLaw.Where(e => e.CHECK_MAIN_ID == item.ID);
                                 }
 
-                                if (listMainLaw2 != null && listMainLaw2.Any())
+                                if (listItemLaw != null && listItemLaw.Any())
                                 {
                                     // Each generated detail gets its own copies of the item's
                                     // laws, linked by the new detail ID.
                                     detailitoem.Nav_ListLaw = new List<T_BS_SAFE_CHECK_DETAIL_LAW>();
-                                    foreach (var law in listMainLaw2)
+                                    foreach (var law in listItemLaw)
                                     {
                                         var itemlaw = new T_BS_SAFE_CHECK_DETAIL_LAW();
                                         itemlaw.ID = Guid.NewGuid();

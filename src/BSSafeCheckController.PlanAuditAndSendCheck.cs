@@ -78,7 +78,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUser = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
                 // Stays true only while every detail's users have reached state 60. In that case
                 // the check itself is also marked as Checking.
-                bool isUpdateIsShowPrint = true;
+                bool isAllConfirmed = true;
                 foreach (var detail in entity.Nav_ListSafeCheckDetail )
                 {
                     // Only the first matching row per detail is changed. If the same user appears
@@ -90,7 +90,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         taskDetailUser.SAFECHECKSTATE = (int)SafeCheckDetailUserState.NoStart;
                         listDetailUser.Add(taskDetailUser);
                     }
-                    if (isUpdateIsShowPrint)
+                    if (isAllConfirmed)
                     {
                         // Once any detail is found with a user still below state 60, the flag
                         // stays false and later details are not checked. The check runs after the
@@ -99,7 +99,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         myTaskDetailUser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => e.SAFECHECKSTATE.GetValueOrDefault() < (int)SafeCheckDetailUserState.NoStart);
                         if (myTaskDetailUser != null)
                         {
-                            isUpdateIsShowPrint = false;
+                            isAllConfirmed = false;
                         }
                     }
                 }
@@ -133,7 +133,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 // Passes the task end time when a task exists. Otherwise it passes null.
                 var listOperateLog = OperateLogService.GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_BEGIN, entity.ID, LoginID, null, null, null, entity.ORG_ID, null, null, false, task?.TASK_ENDDT);
-                if (isUpdateIsShowPrint)
+                if (isAllConfirmed)
                 {
                     entity.STATECHECK = STATECHECK.Checking;
                     // All updates go through one commit, so the check, the user rows, the task and
@@ -183,11 +183,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var pageExpression = GetExpression(pageFilter, "OrderPagedArea", out projecttaskId);
                 // Loads every matching check row, then removes duplicate areas by ID in memory.
                 // Paging is applied after that, so TotalCount counts distinct areas, not rows.
-                var temp = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_RiskArea" }).Select(e => e.Nav_RiskArea).DistinctBy(e => e.ID).ToList();
-                result.TotalCount = temp.Count;
+                var listArea = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_RiskArea" }).Select(e => e.Nav_RiskArea).DistinctBy(e => e.ID).ToList();
+                result.TotalCount = listArea.Count;
                 // PageIndex is 1-based. For example, PageIndex 3 with Limit 20 skips 40 and takes
                 // 20.
-                result.Data = temp.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit).Take(pageFilter.Limit).ToList();
+                result.Data = listArea.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit).Take(pageFilter.Limit).ToList();
             });
         }
         /// <summary>
@@ -204,9 +204,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var pageExpression = GetExpression(pageFilter, "OrderPagedProject", out projecttaskId);
                 // Same in-memory distinct-then-page approach as the area list, keyed on project
                 // ID.
-                var temp = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_CheckProject" }).Select(e => e.Nav_CheckProject).DistinctBy(e => e.ID).ToList();
-                result.TotalCount = temp.Count;
-                result.Data = temp.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit).Take(pageFilter.Limit).ToList();
+                var listProject = GetEntities<T_BS_CHECK_MAIN>(pageExpression, null, new string[] { "Nav_CheckProject" }).Select(e => e.Nav_CheckProject).DistinctBy(e => e.ID).ToList();
+                result.TotalCount = listProject.Count;
+                result.Data = listProject.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit).Take(pageFilter.Limit).ToList();
             });
         }
 

@@ -821,15 +821,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
 
 
-                    Guid? UameUserID = null;
+                    Guid? departmentUserID = null;
                     // When the sheet belongs to another department, any one user of that
                     // department is passed to the approval call. Otherwise the value stays null.
                     if (entity.DEPARTMENTID != NORNEZA.Infrastructure.Api.AppContext.CurrentSession.DepartmentID)
                     {
-                        var userNull = GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID == entity.DEPARTMENTID);
-                        if (userNull != null)
+                        var departmentUser = GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID == entity.DEPARTMENTID);
+                        if (departmentUser != null)
                         {
-                            UameUserID = userNull.ID;
+                            departmentUserID = departmentUser.ID;
                         }
                     }
 
@@ -876,7 +876,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         null,
                         null,
                         "BS032_SHOWPRINT",
-                        UameUserID,
+                        departmentUserID,
                         busunitkey,//标题
                         NORNEZA.BaseData.Domain.Enums.FMTASKTYPE.安全检查表,
                         null,

@@ -366,18 +366,18 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
                 
-                var kw = GetEntities(pmCheck,null,"Nav_Department", "Nav_CheckType",
+                var listCheck = GetEntities(pmCheck,null,"Nav_Department", "Nav_CheckType",
                     "Nav_CheckTypeLevel.Nav_Enums");
 
 
                 // Submissions are materialised with ToList, so the join, the union, sorting and
                 // paging below all run in memory over every matching row.
-                var subsn = GetEntities(pmSubmit, null,      "Nav_Department",  "Nav_CheckType",  "Nav_CheckTypeLevel.Nav_Enums","Nav_User").ToList();
+                var listSubmit = GetEntities(pmSubmit, null,      "Nav_Department",  "Nav_CheckType",  "Nav_CheckTypeLevel.Nav_Enums","Nav_User").ToList();
               
                 // Submissions linked to a check are joined to it; unlinked ones become standalone
                 // hand-filed rows.
-                var subs =subsn.Where(e => e.CHECK_ID != null );
-                var subn = subsn.Where(e => e.CHECK_ID == null);
+                var listSubmitLinked =listSubmit.Where(e => e.CHECK_ID != null );
+                var listSubmitAlone = listSubmit.Where(e => e.CHECK_ID == null);
 
 #pragma warning disable CS8073 // 表达式的结果从不等于 "null"
            
@@ -385,7 +385,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // Left join: each check yields one row per linked submission, or one row with sub
                 // null. ID is "checkId_submitId", e.g. "a1_" for a check without a submission.
                 // Links whose check was filtered out are lost, not listed on their own.
-                var two = kw.GroupJoin(subs, check => (Guid?)check.ID, sub => sub.CHECK_ID, (check, temp) => new { check, temp })
+                var listCheckSum = listCheck.GroupJoin(listSubmitLinked, check => (Guid?)check.ID, sub => sub.CHECK_ID, (check, temp) => new { check, temp })
                     .SelectMany(c => c.temp.DefaultIfEmpty(), (c, sub) => new T_BS_SAFE_CHECK_SUM
                     {
                         ID = string.Concat(c.check == null ? "" : c.check.ID.ToString(), "_", sub == null ? "" : sub.ID.ToString()),
@@ -418,12 +418,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // filter returns only check-based rows plus the archived match below.
                 if (pmTest != null)
                 {
-                    two = two.Where(pmTest);  
+                    listCheckSum = listCheckSum.Where(pmTest);  
                 }
 
                 // Standalone rows get an ID starting with "_", so they cannot collide with
                 // "checkId_..." IDs from the join.
-                var threen = subn.Select(subn => new T_BS_SAFE_CHECK_SUM
+                var listSubmitAloneSum = listSubmitAlone.Select(subn => new T_BS_SAFE_CHECK_SUM
                 {
                     ID = string.Concat("_", subn.ID.ToString()),
                     CODE = subn.CODE,
@@ -444,7 +444,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 });
                 // Union compares whole objects; two SUM rows count as duplicates only if their
                 // type defines equality, otherwise every row is kept.
-                var three = two.Union(threen);
+                var listAllSum = listCheckSum.Union(listSubmitAloneSum);
 
                 if (stateSubmit != null)
                 {
@@ -452,7 +452,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // "Archived" is also tested on the display label, which depends on
                         // ISORDEREND and may differ from the SUBMIT_STATUS 40 test above.
-                        three = three.Where(e => e.stateSubmit == "已归档");
+                        listAllSum = listAllSum.Where(e => e.stateSubmit == "已归档");
                     }
                     
                 }
@@ -461,18 +461,18 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // Newest first; ties fall back to CHECKOBJECT and then to the stateMake label
                 // text, which sorts by string value, not by stage.
-                var one = three.OrderByDescending(e => e.CREATE_TIME)
+                var listSorted = listAllSum.OrderByDescending(e => e.CREATE_TIME)
                     .ThenBy(e => e.CHECKOBJECT)
                     .ThenBy(e => e.stateMake).ToList();
 
                 // PageIndex is 1-based; with PageIndex 3 and Limit 20, rows 41–60 are returned. A
                 // PageIndex of 0 gives a negative skip, which Skip treats as zero.
-                var data = one.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
+                var data = listSorted.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
                  .Take(pageFilter.Limit).ToList();
                 result.Data = data;
                 // TotalCount is taken after all in-memory filters, so it matches the rows that
                 // paging can reach.
-                result.TotalCount = one.Count();
+                result.TotalCount = listSorted.Count();
 
                  
       

@@ -316,15 +316,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var safeCheckObj = GetEntity<T_BS_SAFE_CHECK>(entity.SAFE_CHECK_ID);
                 if (Reject.RESULT == MS.Domain.Enums.RejectResult.OutletKeepGoing)
                 {
-                    var listUserIDRejectIsOutIet = entity.USERID_REJECT;
-                    var UserName = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(listUserIDRejectIsOutIet.Value);
+                    var userIDReject = entity.USERID_REJECT;
+                    var userReject = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(userIDReject.Value);
                     // 单次待办
                     listTaskToday.Add(NotificationTaskService.InsertUserNoticeTaskModel(
                         "检查退回结果保持不变【编号：" + safeCheckObj.CODE + "，序号：" + entity.ROW_NO + "】",
                         entity.ID,
                         entity.ORG_ID,
-                        UserName.ID,
-                        UserName.NAME,
+                        userReject.ID,
+                        userReject.NAME,
                         DateTime.Now,
                         2,
                         "")
