@@ -194,8 +194,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (model.Nav_ApproveCheckAudit != null && model.Nav_ApproveCheckAudit.Nav_ApproveDetails.Count > 0)
                 {
                     // The audit approval flow is ordered by NUM as well.
-                    var sortedDetails = model.Nav_ApproveCheckAudit.Nav_ApproveDetails.OrderBy(e => e.NUM);
-                    model.Nav_ApproveCheckAudit.Nav_ApproveDetails = sortedDetails.ToList();
+                    model.Nav_ApproveCheckAudit.Nav_ApproveDetails = model.Nav_ApproveCheckAudit.Nav_ApproveDetails.OrderBy(e => e.NUM).ToList();
 
                 }
 

@@ -117,8 +117,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.Nav_ApproveCheckAudit != null && entity.Nav_ApproveCheckAudit.Nav_ApproveDetails.Count > 0)
                 {
-                    var temlist = entity.Nav_ApproveCheckAudit.Nav_ApproveDetails.OrderBy(e => e.NUM);
-                    entity.Nav_ApproveCheckAudit.Nav_ApproveDetails = temlist.ToList();//根据序号进行还原
+                    entity.Nav_ApproveCheckAudit.Nav_ApproveDetails = entity.Nav_ApproveCheckAudit.Nav_ApproveDetails.OrderBy(e => e.NUM).ToList();//根据序号进行还原
                 }
                 return entity;
             });
@@ -342,8 +341,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
 
                 }
-                IEnumerable<T_FM_USER> list = GetEntities<T_FM_USER>(e => listUserID.Contains(e.ID));
-                return list;
+                return GetEntities<T_FM_USER>(e => listUserID.Contains(e.ID));
             });
         }
     }

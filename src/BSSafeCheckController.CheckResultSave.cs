@@ -204,8 +204,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             listDetailReason = new List<T_BS_SAFE_CHECK_DETAIL_REASON>();
                         }
-                        var ListreasonTemp = listDetail[i].Nav_ListCheckDetailReason.ToList();
-                        listDetailReason.AddRange(ListreasonTemp);
+                        listDetailReason.AddRange(listDetail[i].Nav_ListCheckDetailReason.ToList());
                         listDetail[i].Nav_ListCheckDetailReason = null;
                     }
                 }
@@ -654,8 +653,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        var enums = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value);
-                        level = enums.VALUE;
+                        level = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value).VALUE;
                     }
                     LEVEL = level.ToString();
                     DateTime? TaskEndTime = null;

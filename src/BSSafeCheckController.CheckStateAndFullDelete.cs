@@ -54,8 +54,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         if (listUserChange.Any()) BantchSaveEntityNoCommit(listUserChange);
                     });
                 }
-                var bl = true;
-                return bl;
+                return true;
 
             });
         }

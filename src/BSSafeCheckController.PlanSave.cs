@@ -758,8 +758,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        var enumsCheckLev = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value);
-                        check_Level_Value = enumsCheckLev.VALUE;
+                        check_Level_Value = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value).VALUE;
                     }
 
                     // The process number is "AQJC" followed by a 14-digit timestamp, down to the

@@ -119,8 +119,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     // was loaded whenever CHECK_TYPE_LEVEL_ID has a value.
                     if (safecheck.CHECK_TYPE_LEVEL_ID.HasValue && safecheck.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.HasValue)
                     {
-                        var enums = GetEntity<T_FM_ENUMS>(safecheck.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value);
-                        safecheck.Nav_CheckTypeLevel.Nav_Enums = enums;
+                        safecheck.Nav_CheckTypeLevel.Nav_Enums = GetEntity<T_FM_ENUMS>(safecheck.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value);
                     }
                     retSum.Nav_SafeCheck = safecheck;
                     //2.安全排查记录的详细表信息

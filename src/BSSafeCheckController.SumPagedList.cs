@@ -467,9 +467,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // PageIndex is 1-based; with PageIndex 3 and Limit 20, rows 41–60 are returned. A
                 // PageIndex of 0 gives a negative skip, which Skip treats as zero.
-                var data = listSorted.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
+                result.Data = listSorted.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
                  .Take(pageFilter.Limit).ToList();
-                result.Data = data;
                 // TotalCount is taken after all in-memory filters, so it matches the rows that
                 // paging can reach.
                 result.TotalCount = listSorted.Count();

@@ -284,9 +284,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             if (property.Name == "TenantInfo")
                             {
-                                object propertyValue = property.GetValue(_unitOfWork);
-
-                                tenantInfo = (TenantInfo)propertyValue;
+                                tenantInfo = (TenantInfo)property.GetValue(_unitOfWork);
                                 break;
                             }
                         }

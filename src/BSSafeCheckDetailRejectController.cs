@@ -204,8 +204,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (!CreaterID.HasValue) CreaterID = safeCheckDetail.USERID_REJECT;
                 if (CreaterID.HasValue)
                 {
-                    var createrUser = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(CreaterID.Value);
-                    modelReject.Nav_User = createrUser;
+                    modelReject.Nav_User = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(CreaterID.Value);
                 }
 
                 if (DataHelper.GetRequestType(Request.Headers) == RequestType.Web)
