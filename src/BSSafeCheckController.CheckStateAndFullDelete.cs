@@ -154,48 +154,41 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 //删除危险区域
                 if (entity.Nav_ListCheckRiskArea != null && entity.Nav_ListCheckRiskArea.Any())
                 {
-                    var ids = entity.Nav_ListCheckRiskArea.Select(t => t.ID).ToList();
-                    areaIds.AddRange(ids);
+                    areaIds.AddRange(entity.Nav_ListCheckRiskArea.Select(t => t.ID).ToList());
 
                 }
                 //删除人员个人签名
                 if (entity.Nav_ListCheckUserSign != null && entity.Nav_ListCheckUserSign.Any())
                 {
-                    var ids = entity.Nav_ListCheckUserSign.Select(t => t.ID).ToList();
-                    signIds.AddRange(ids);
+                    signIds.AddRange(entity.Nav_ListCheckUserSign.Select(t => t.ID).ToList());
 
                 }
                 //删除检查项目
                 if (entity.Nav_ListCheckProject != null && entity.Nav_ListCheckProject.Any())
                 {
-                    var ids = entity.Nav_ListCheckProject.Select(t => t.ID).ToList();
-                    projectIds.AddRange(ids);
+                    projectIds.AddRange(entity.Nav_ListCheckProject.Select(t => t.ID).ToList());
 
                 }
                 //删除安全检查种类
                 if (entity.Nav_ListCheckProjectCategory != null && entity.Nav_ListCheckProjectCategory.Any())
                 {
-                    var ids = entity.Nav_ListCheckProjectCategory.Select(t => t.ID).ToList();
-                    categoryIds.AddRange(ids);
+                    categoryIds.AddRange(entity.Nav_ListCheckProjectCategory.Select(t => t.ID).ToList());
 
                 }
                 //删除责任人
                 if (entity.Nav_ListSafeCheckDetail != null && entity.Nav_ListSafeCheckDetail.Any())
                 {
-                    var ids = entity.Nav_ListSafeCheckDetail.Select(t => t.ID).ToList();
-                    detailIds.AddRange(ids);
+                    detailIds.AddRange(entity.Nav_ListSafeCheckDetail.Select(t => t.ID).ToList());
                     entity.Nav_ListSafeCheckDetail.ForEach((t) =>
                     {
-                        var userids = t.Nav_ListCheckDetailUser.Select(e => e.ID).ToList();
-                        detailUserIds.AddRange(userids);
+                        detailUserIds.AddRange(t.Nav_ListCheckDetailUser.Select(e => e.ID).ToList());
                     });
 
                 }
                 //删除检查附件
                 if (entity.Nav_Files != null && entity.Nav_Files.Any())
                 {
-                    var ids = entity.Nav_Files.Select(t => t.ID).ToList();
-                    filesIds.AddRange(ids);
+                    filesIds.AddRange(entity.Nav_Files.Select(t => t.ID).ToList());
 
                 }
                 if (entity.APPROVE_ID.HasValue)
