@@ -63,7 +63,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             List<T_BS_SAFE_CHECK_DETAIL_FILE> listDetailFile = new List<T_BS_SAFE_CHECK_DETAIL_FILE>();
             List<T_BS_SAFE_CHECK_DETAIL_REASON> listDetailReason = null;
             T_BS_SAFE_CHECK_DETAIL_USER detailuser = null;
-            T_BS_SAFE_CHECK_DETAIL_USER detailusersecond = null;
+            T_BS_SAFE_CHECK_DETAIL_USER rowMainUser = null;
             List<Guid> listNoticeUserID = new List<Guid>();
             List<string> ListNoticeUserName = new List<string>();
             Guid AQGLY = new Guid("55555555-5555-5555-5555-555555555555");
@@ -230,7 +230,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     noquestion.Add(i + 1);
                 }
-                detailusersecond = listDetail[i].Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISMAINCHECK);
+                rowMainUser = listDetail[i].Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISMAINCHECK);
                 if (detailuser.ISMAINCHECK)
                 {
                     if (listDetail[i].CHECKRESULT == null || listDetail[i].CHECKRESULT == 0)
@@ -256,7 +256,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    if (detailusersecond != null && !detailusersecond.ISCHECK)
+                    if (rowMainUser != null && !rowMainUser.ISCHECK)
                     {
                         continue;
                     }
@@ -495,10 +495,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 STATECHECK stateIn = entity.STATECHECK;
                 entity.STATECHECK = STATECHECK.Checking;
-                IEnumerable<T_BS_SAFE_CHECK_DETAIL_USER> useroklist = this.GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>
+                IEnumerable<T_BS_SAFE_CHECK_DETAIL_USER> listUserUnfinished = this.GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>
                (e => e.SAFE_CHECK_ID == entity.ID && e.USER_ID != UserID && e.SAFECHECKSTATE.HasValue && e.SAFECHECKSTATE != (int)SafeCheckDetailUserState.检查结束);
 
-                if (useroklist != null && useroklist.Count() > 0)//检查内容未全部检查
+                if (listUserUnfinished != null && listUserUnfinished.Count() > 0)//检查内容未全部检查
                 {
                     if (listOpLog == null) listOpLog = new List<T_BS_OPERATE_LOG>();
                     if (ismaincheck)
@@ -570,11 +570,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             TASKID_PEREFIX.Add(DateTime.Now.ToString("yyyyMMddHHmmss") + p.ToString());
                         }
-                        string[] src = TASKID_PEREFIX.ToArray();
+                        string[] taskCodes = TASKID_PEREFIX.ToArray();
                         DateTime TASK_ENDDT = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.AutoAlarm, entity.ORG_ID.Value,
                         DateTime.Now, null, entity.LIMITDATETIME, null);
 
-                        listTaskSign = NotificationTaskService.InsertUserNoticeTaskModels(src, ListConfirmNoticeUserNames,
+                        listTaskSign = NotificationTaskService.InsertUserNoticeTaskModels(taskCodes, ListConfirmNoticeUserNames,
                         listSourceIds, entity.ORG_ID, listConfirmNoticeUserIDs, ListNoticeUserName, DateTime.Now, TASK_ENDDT, 0, "BS034");
                     }
 

@@ -242,11 +242,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                                     // An EQ filter whose value is a JSON list of more than one
                                     // entry is rewritten to IN, and also yields the empty result;
                                     // a single-entry list keeps EQ and is queried normally.
-                                    var s = JsonHelper.FromJson<List<int>>(item.Value.ToString());
-                                    if (s != null && s.Count() > 1)
+                                    var listValue = JsonHelper.FromJson<List<int>>(item.Value.ToString());
+                                    if (listValue != null && listValue.Count() > 1)
                                     {
                                         item.Operator = BaseFilter.LogicOperator.IN;
-                                        item.Value = s;
+                                        item.Value = listValue;
                                         isEmptyResult = true;
                                         break;
                                     }
@@ -269,11 +269,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                                 if (item.Operator == BaseFilter.LogicOperator.EQ)
                                 {
-                                    var s = JsonHelper.FromJson<List<string>>(item.Value.ToString());
-                                    if (s != null && s.Count() > 1)
+                                    var listValue = JsonHelper.FromJson<List<string>>(item.Value.ToString());
+                                    if (listValue != null && listValue.Count() > 1)
                                     {
                                         item.Operator = BaseFilter.LogicOperator.IN;
-                                        item.Value = s;
+                                        item.Value = listValue;
                                         isEmptyResult = true;
                                         break;
                                     }
@@ -313,11 +313,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                     if (filters.Any())
                     {
-                        var filter2 = new LogicFilter(filters);
+                        var countFilter = new LogicFilter(filters);
 
                         // A separate count under the same filters; when it is zero, the stored
                         // function call and the summary copy below are skipped.
-                        var total = GetEntityCount<T_BS_SAFE_CHECK_SUM>(filter2);
+                        var total = GetEntityCount<T_BS_SAFE_CHECK_SUM>(countFilter);
                         if (total == 0)
                         {
                             result.COUNTCHECK = 0;

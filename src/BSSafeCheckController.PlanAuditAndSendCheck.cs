@@ -73,7 +73,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // Built by formatting today's date with a 23:59:59 time and parsing it back, so it
                 // is the last second of the current local day.
                 var EndTime = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd 23:59:59"));
-                T_BS_SAFE_CHECK_DETAIL_USER myTaskDetailUser = null;
+                T_BS_SAFE_CHECK_DETAIL_USER userNotConfirmed = null;
                 var LoginID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.UserID.Value;
                 List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUser = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
                 // Stays true only while every detail's users have reached state 60. In that case
@@ -96,8 +96,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // stays false and later details are not checked. The check runs after the
                         // current user's row has been set to 60 in this same pass, so the caller's
                         // own rows never hold it back.
-                        myTaskDetailUser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => e.SAFECHECKSTATE.GetValueOrDefault() < (int)SafeCheckDetailUserState.NoStart);
-                        if (myTaskDetailUser != null)
+                        userNotConfirmed = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => e.SAFECHECKSTATE.GetValueOrDefault() < (int)SafeCheckDetailUserState.NoStart);
+                        if (userNotConfirmed != null)
                         {
                             isAllConfirmed = false;
                         }

@@ -809,13 +809,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
 
                     //处理 T_BS_SAFE_CHECK_DETAIL 数据，将 T_BS_SAFE_CHECK_DETAIL 的 DEPARTMENT_ID 清空了的情况,防止数据有空的情况下无法审批
-                    foreach (var itemNull in listDetail)
+                    foreach (var itemDetail in listDetail)
                     {
                         // Rows with no department take the current user's department, so the
                         // approval has a department to route to.
-                        if (itemNull.DEPARTMENT_ID == null || itemNull.DEPARTMENT_ID == Guid.Empty)
+                        if (itemDetail.DEPARTMENT_ID == null || itemDetail.DEPARTMENT_ID == Guid.Empty)
                         {
-                            itemNull.DEPARTMENT_ID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.DepartmentID.Value;
+                            itemDetail.DEPARTMENT_ID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.DepartmentID.Value;
                         }
                     }
 
