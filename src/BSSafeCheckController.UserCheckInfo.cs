@@ -54,14 +54,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             }
 
             //检查明细
-            var noruledetails = result.Data.Nav_ListSafeCheckDetail;
+            var listDetail = result.Data.Nav_ListSafeCheckDetail;
             var LoginUserId = Infrastructure.Api.AppContext.CurrentSession.UserID.Value;
 
             List<T_BS_SAFE_CHECK_DETAIL> rdetils = new List<T_BS_SAFE_CHECK_DETAIL>();
             T_BS_SAFE_CHECK_DETAIL_USER detailuser = null;
             T_BS_SAFE_CHECK_DETAIL_USER defaultuser = null;
             List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
-            foreach (var detail in noruledetails)
+            foreach (var detail in listDetail)
             {
                 detailuser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => !e.ISCHECK && e.USER_ID == LoginUserId);
                 if (detailuser != null)
@@ -187,10 +187,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //当前用户驳回中的明细
-                var noruledetails = result.Nav_ListSafeCheckDetail.Where(e => e.IS_REJECTING && e.USERID_REJECT != null && e.USERID_REJECT == LoginUserId).ToList();
-                if ((noruledetails != null) && (noruledetails.Any()))
+                var listRejecting = result.Nav_ListSafeCheckDetail.Where(e => e.IS_REJECTING && e.USERID_REJECT != null && e.USERID_REJECT == LoginUserId).ToList();
+                if ((listRejecting != null) && (listRejecting.Any()))
                 {
-                    foreach (var item in noruledetails)
+                    foreach (var item in listRejecting)
                     {
                         result.Nav_ListSafeCheckDetail.Remove(item);
                     }

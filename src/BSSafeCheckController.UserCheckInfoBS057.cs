@@ -172,7 +172,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 #region 删除不需要评价的数据
                 var listNew = result.Nav_ListSafeCheckDetail;
-                List<T_BS_SAFE_CHECK_DETAIL> listOld = new List<T_BS_SAFE_CHECK_DETAIL>();
+                List<T_BS_SAFE_CHECK_DETAIL> listDetailKept = new List<T_BS_SAFE_CHECK_DETAIL>();
                 T_BS_SAFE_CHECK_DETAIL_USER PeopleMain = null;
                 T_BS_SAFE_CHECK_DETAIL_USER checkedMainUser = null;
                 List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
@@ -243,9 +243,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         #endregion
 
-                        // listOld collects only the items kept for this user; it replaces the
+                        // listDetailKept collects only the items kept for this user; it replaces the
                         // detail list at the end.
-                        listOld.Add(item);
+                        listDetailKept.Add(item);
                     }
                 }
                 #endregion
@@ -253,7 +253,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 #region 处理自动加载当出现不合格的时候
 
-                // The default entry is also added to items that were filtered out of listOld,
+                // The default entry is also added to items that were filtered out of listDetailKept,
                 // which has no effect on the response.
                 if (result.Nav_ListSafeCheckDetail != null && result.Nav_ListSafeCheckDetail.Any())
                 {
@@ -344,14 +344,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 #endregion
 
                 #region 排序，按照序号升序
-                if (listOld != null && listOld.Any())
+                if (listDetailKept != null && listDetailKept.Any())
                 {
                     // Kept items are returned in ascending ROW_NO order.
-                    listOld = listOld.OrderBy(e => e.ROW_NO).ToList();
+                    listDetailKept = listDetailKept.OrderBy(e => e.ROW_NO).ToList();
                 }
                 #endregion
 
-                result.Nav_ListSafeCheckDetail = listOld;
+                result.Nav_ListSafeCheckDetail = listDetailKept;
                 return result;
             }, 0);
         }
