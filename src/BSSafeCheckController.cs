@@ -88,13 +88,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             {
                 // Requires FilterGroup and its Rules to be non-null. There is no fallback, so a
                 // filter without them fails inside SafeGetPagedData.
-                var s = pageFilter.FilterGroup.Rules.ToList();
+                var listRule = pageFilter.FilterGroup.Rules.ToList();
                 // Stays empty when no DESCREPTION rule is sent, so the code 20 entry then has an
                 // empty NAME.
                 string desc = "";//DESCREPTION
 
 
-                foreach (var item in s)
+                foreach (var item in listRule)
                 {
                     switch (item.Field)
                     {
@@ -115,7 +115,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 enumValues.Add(new ResultDESCREPTION()
                 {
                     NAME = CHECKRESULTEnum.未发现问题.GetDescription().ToString(),
-                    CODE = 10
+                    CODE = (int)CHECKRESULTEnum.未发现问题
                 });
 
                 // The middle outcome takes its label from the caller's filter rather than from
@@ -123,13 +123,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 enumValues.Add(new ResultDESCREPTION()
                 {
                     NAME = desc,
-                    CODE =20
+                    CODE =(int)CHECKRESULTEnum.问题
                 });
 
                 enumValues.Add(new ResultDESCREPTION()
                 {
                     NAME = CHECKRESULTEnum.其他.GetDescription().ToString(),
-                    CODE = 30
+                    CODE = (int)CHECKRESULTEnum.其他
                 });
 
                 // Set by hand to match the three entries added above; change it together with the

@@ -148,7 +148,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
         {
             return this.SafeExecute(() =>
             {
-                T_BS_SAFE_CHECK_DETAIL aaa = null;
+                T_BS_SAFE_CHECK_DETAIL safeCheckDetail = null;
                 T_BS_SAFE_CHECK_DETAIL_REJECT modelReject = null;
                 Guid ID = Guid.Empty;
                 foreach (var rule in filiter.FilterGroup.Rules)
@@ -186,33 +186,32 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 filiter.Include = include;
 
                 // 获取检查结果对象
-                aaa = GetEntity<T_BS_SAFE_CHECK_DETAIL>(null, filiter);
-                if (aaa == null)
+                safeCheckDetail = GetEntity<T_BS_SAFE_CHECK_DETAIL>(null, filiter);
+                if (safeCheckDetail == null)
                 {
                     throw new Exception("获取检查结果信息失败！");
                 }
 
                 // 重新排序登记人员
-                if (aaa != null && aaa.Nav_ListCheckDetailUser != null)
+                if (safeCheckDetail != null && safeCheckDetail.Nav_ListCheckDetailUser != null)
                 {
-                    aaa.Nav_ListCheckDetailUser = aaa.Nav_ListCheckDetailUser.OrderByDescending(e => e.ISMAINCHECK).ToList();
+                    safeCheckDetail.Nav_ListCheckDetailUser = safeCheckDetail.Nav_ListCheckDetailUser.OrderByDescending(e => e.ISMAINCHECK).ToList();
                 }
 
                 // 赋值退回人、申请退回人
-                aaa.Nav_Reject = modelReject;
+                safeCheckDetail.Nav_Reject = modelReject;
                 var CreaterID = modelReject.CREATER_ID;
-                if (!CreaterID.HasValue) CreaterID = aaa.USERID_REJECT;
+                if (!CreaterID.HasValue) CreaterID = safeCheckDetail.USERID_REJECT;
                 if (CreaterID.HasValue)
                 {
-                    var createrUser = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(CreaterID.Value);
-                    modelReject.Nav_User = createrUser;
+                    modelReject.Nav_User = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(CreaterID.Value);
                 }
 
                 if (DataHelper.GetRequestType(Request.Headers) == RequestType.Web)
                 {
-                    if (aaa.Nav_ListCheckDetailQuestion != null && aaa.Nav_ListCheckDetailQuestion.Any())
+                    if (safeCheckDetail.Nav_ListCheckDetailQuestion != null && safeCheckDetail.Nav_ListCheckDetailQuestion.Any())
                     {
-                        aaa.Nav_ListCheckDetailQuestion.ForEach(e =>
+                        safeCheckDetail.Nav_ListCheckDetailQuestion.ForEach(e =>
                         {
                             if (e.Nav_Question != null)
                             {
@@ -229,7 +228,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                 }
 
-                return aaa;
+                return safeCheckDetail;
             });
         }
 
@@ -292,15 +291,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (Result.SAFE_CHECK_QUESTION_ID == new Guid("55555555-5555-5555-5555-555555555555"))
                 {
                     // 检查明细结果类型：合格（未勾选【隐患问题】的任何问题）
-                    entity.CHECKRESULT = 10;
+                    entity.CHECKRESULT = (int)MS.Domain.Enums.CHECKRESULTEnum.未发现问题;
                 }
                 else
                 {
                     // 检查明细结果类型：不合格（已勾选【隐患问题】的任一问题
-                    entity.CHECKRESULT = 20;
+                    entity.CHECKRESULT = (int)MS.Domain.Enums.CHECKRESULTEnum.问题;
                 }
                 if (entity.CHECKRESULT == 0) throw new Exception("请选择问题描述！");
-                if (entity.CHECKRESULT == 20 && string.IsNullOrEmpty(entity.ADDRESS)) throw new Exception("请输入隐患地点！");
+                if (entity.CHECKRESULT == (int)MS.Domain.Enums.CHECKRESULTEnum.问题 && string.IsNullOrEmpty(entity.ADDRESS)) throw new Exception("请输入隐患地点！");
 
                 // 保持原样
                 if (ResultOld.SAFE_CHECK_QUESTION_ID == Result.SAFE_CHECK_QUESTION_ID)
@@ -316,15 +315,15 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 var safeCheckObj = GetEntity<T_BS_SAFE_CHECK>(entity.SAFE_CHECK_ID);
                 if (Reject.RESULT == MS.Domain.Enums.RejectResult.OutletKeepGoing)
                 {
-                    var listUserIDRejectIsOutIet = entity.USERID_REJECT;
-                    var UserName = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(listUserIDRejectIsOutIet.Value);
+                    var userIDReject = entity.USERID_REJECT;
+                    var userReject = GetEntity<NORNEZA.BaseData.Domain.Entities.FM.T_FM_USER>(userIDReject.Value);
                     // 单次待办
                     listTaskToday.Add(NotificationTaskService.InsertUserNoticeTaskModel(
                         "检查退回结果保持不变【编号：" + safeCheckObj.CODE + "，序号：" + entity.ROW_NO + "】",
                         entity.ID,
                         entity.ORG_ID,
-                        UserName.ID,
-                        UserName.NAME,
+                        userReject.ID,
+                        userReject.NAME,
                         DateTime.Now,
                         2,
                         "")

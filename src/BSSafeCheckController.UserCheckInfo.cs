@@ -54,14 +54,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             }
 
             //检查明细
-            var noruledetails = result.Data.Nav_ListSafeCheckDetail;
+            var listDetail = result.Data.Nav_ListSafeCheckDetail;
             var LoginUserId = Infrastructure.Api.AppContext.CurrentSession.UserID.Value;
 
             List<T_BS_SAFE_CHECK_DETAIL> rdetils = new List<T_BS_SAFE_CHECK_DETAIL>();
             T_BS_SAFE_CHECK_DETAIL_USER detailuser = null;
             T_BS_SAFE_CHECK_DETAIL_USER defaultuser = null;
-            List<T_BS_SAFE_CHECK_DETAIL_USER> errresluts = null;
-            foreach (var detail in noruledetails)
+            List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
+            foreach (var detail in listDetail)
             {
                 detailuser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => !e.ISCHECK && e.USER_ID == LoginUserId);
                 if (detailuser != null)
@@ -79,16 +79,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         detail.CHECKRESULT_DESCRIPTION = ((CHECKRESULTEnum)detail.CHECKRESULT.Value).GetDescription();
                         detail.QUESTION_LEVEL_DESCRIPTION = (detail.QUESTION_LEVEL == null || detail.QUESTION_LEVEL == 0) ? "" : ((BSQuestionLevelEnum)detail.QUESTION_LEVEL.Value).GetDescription();
                     }
-                    errresluts = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
-                    errresluts.Add(detailuser);
+                    listDetailUserSorted = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
+                    listDetailUserSorted.Add(detailuser);
                     foreach (var item in detail.Nav_ListCheckDetailUser)
                     {
                         if (item.ID != detailuser.ID)
                         {
-                            errresluts.Add(item);
+                            listDetailUserSorted.Add(item);
                         }
                     }
-                    detail.Nav_ListCheckDetailUser = errresluts;
+                    detail.Nav_ListCheckDetailUser = listDetailUserSorted;
                     rdetils.Add(detail);
                 }
             }
@@ -147,7 +147,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (checkrecord.ISCHECK)
                     {
                         // 通知结束
-                        var task = this.GetEntity<T_FM_NOTIFICATION_TASK>(e => e.NOTICE_STATUS == 0 && e.SOURCE_DATA_ID == RecordID && e.USER_ID == LoginUserId && e.SOURCE_FORMCODE == "BS034");
+                        var task = this.GetEntity<T_FM_NOTIFICATION_TASK>(e => e.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated && e.SOURCE_DATA_ID == RecordID && e.USER_ID == LoginUserId && e.SOURCE_FORMCODE == "BS034");
                         if (task != null)
                         {
                             task.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
@@ -187,10 +187,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //当前用户驳回中的明细
-                var noruledetails = result.Nav_ListSafeCheckDetail.Where(e => e.IS_REJECTING && e.USERID_REJECT != null && e.USERID_REJECT == LoginUserId).ToList();
-                if ((noruledetails != null) && (noruledetails.Any()))
+                var listRejecting = result.Nav_ListSafeCheckDetail.Where(e => e.IS_REJECTING && e.USERID_REJECT != null && e.USERID_REJECT == LoginUserId).ToList();
+                if ((listRejecting != null) && (listRejecting.Any()))
                 {
-                    foreach (var item in noruledetails)
+                    foreach (var item in listRejecting)
                     {
                         result.Nav_ListSafeCheckDetail.Remove(item);
                     }
@@ -220,13 +220,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //检查明细
-                var details3 = result.Nav_ListSafeCheckDetail;
+                var listCheckDetail = result.Nav_ListSafeCheckDetail;
                 List<T_BS_SAFE_CHECK_DETAIL> rdetils = new List<T_BS_SAFE_CHECK_DETAIL>();
                 T_BS_SAFE_CHECK_DETAIL_USER detailuser = null;
                 T_BS_SAFE_CHECK_DETAIL_USER defaultuser = null;
-                List<T_BS_SAFE_CHECK_DETAIL_USER> errresluts = null;
+                List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
                 List<T_BS_SAFE_CHECK_DETAIL_QUESTION> questionlist = null;
-                foreach (var detail in details3)
+                foreach (var detail in listCheckDetail)
                 {
                     detailuser = detail.Nav_ListCheckDetailUser.FirstOrDefault(e => !e.ISCHECK && e.USER_ID == LoginUserId);
                     if (detailuser != null)
@@ -249,16 +249,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             detail.QUESTION_LEVEL_DESCRIPTION = (detail.QUESTION_LEVEL == null || detail.QUESTION_LEVEL == 0) ? "" : ((BSQuestionLevelEnum)detail.QUESTION_LEVEL.Value).GetDescription();
                         }
 
-                        errresluts = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
-                        errresluts.Add(detailuser);
+                        listDetailUserSorted = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
+                        listDetailUserSorted.Add(detailuser);
                         foreach (var item in detail.Nav_ListCheckDetailUser)
                         {
                             if (item.ID != detailuser.ID)
                             {
-                                errresluts.Add(item);
+                                listDetailUserSorted.Add(item);
                             }
                         }
-                        detail.Nav_ListCheckDetailUser = errresluts;
+                        detail.Nav_ListCheckDetailUser = listDetailUserSorted;
 
                         // 检查问题要求拼接
                         if (detail.Nav_ListCheckDetailQuestion != null && detail.Nav_ListCheckDetailQuestion.Count > 0)

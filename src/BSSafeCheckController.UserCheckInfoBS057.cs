@@ -172,10 +172,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 #region 删除不需要评价的数据
                 var listNew = result.Nav_ListSafeCheckDetail;
-                List<T_BS_SAFE_CHECK_DETAIL> listOld = new List<T_BS_SAFE_CHECK_DETAIL>();
+                List<T_BS_SAFE_CHECK_DETAIL> listDetailKept = new List<T_BS_SAFE_CHECK_DETAIL>();
                 T_BS_SAFE_CHECK_DETAIL_USER PeopleMain = null;
-                T_BS_SAFE_CHECK_DETAIL_USER http = null;
-                List<T_BS_SAFE_CHECK_DETAIL_USER> listOld2 = null;
+                T_BS_SAFE_CHECK_DETAIL_USER checkedMainUser = null;
+                List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUserSorted = null;
 
                 List<T_BS_SAFE_CHECK_DETAIL_QUESTION> questionList = null;
 
@@ -191,8 +191,8 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         // main checker and has checked it.
                         if (!PeopleMain.ISMAINCHECK)
                         {
-                            http = item.Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISCHECK && e.ISMAINCHECK);
-                            if (http == null)
+                            checkedMainUser = item.Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISCHECK && e.ISMAINCHECK);
+                            if (checkedMainUser == null)
                                 continue;
                         }
 
@@ -208,16 +208,16 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                         // The signed-in user's assignee row is moved to the front and the others
                         // keep their order.
-                        listOld2 = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
-                        listOld2.Add(PeopleMain);
-                        foreach (var item2 in item.Nav_ListCheckDetailUser)
+                        listDetailUserSorted = new List<T_BS_SAFE_CHECK_DETAIL_USER>();
+                        listDetailUserSorted.Add(PeopleMain);
+                        foreach (var detailUser in item.Nav_ListCheckDetailUser)
                         {
-                            if (item2.ID != PeopleMain.ID)
+                            if (detailUser.ID != PeopleMain.ID)
                             {
-                                listOld2.Add(item2);
+                                listDetailUserSorted.Add(detailUser);
                             }
                         }
-                        item.Nav_ListCheckDetailUser = listOld2;
+                        item.Nav_ListCheckDetailUser = listDetailUserSorted;
 
                         #region 处理检查描述
                         if (item.Nav_ListCheckDetailQuestion != null && item.Nav_ListCheckDetailQuestion.Count > 0)
@@ -243,9 +243,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         #endregion
 
-                        // listOld collects only the items kept for this user; it replaces the
+                        // listDetailKept collects only the items kept for this user; it replaces the
                         // detail list at the end.
-                        listOld.Add(item);
+                        listDetailKept.Add(item);
                     }
                 }
                 #endregion
@@ -253,7 +253,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 #region 处理自动加载当出现不合格的时候
 
-                // The default entry is also added to items that were filtered out of listOld,
+                // The default entry is also added to items that were filtered out of listDetailKept,
                 // which has no effect on the response.
                 if (result.Nav_ListSafeCheckDetail != null && result.Nav_ListSafeCheckDetail.Any())
                 {
@@ -284,9 +284,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             if (property.Name == "TenantInfo")
                             {
-                                object propertyValue = property.GetValue(_unitOfWork);
-
-                                tenantInfo = (TenantInfo)propertyValue;
+                                tenantInfo = (TenantInfo)property.GetValue(_unitOfWork);
                                 break;
                             }
                         }
@@ -318,7 +316,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     foreach (var item in existItem)
                     {
                         //通过安全检查结果来给默认值
-                        if (item.CHECKRESULT != null && item.CHECKRESULT != 10 && item.CHECKRESULT != 0)
+                        if (item.CHECKRESULT != null && item.CHECKRESULT != (int)CHECKRESULTEnum.未发现问题 && item.CHECKRESULT != 0)
                         {
                             //不自动加载空白的题
                             item.ISAUTOLOAD = false;
@@ -346,14 +344,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 #endregion
 
                 #region 排序，按照序号升序
-                if (listOld != null && listOld.Any())
+                if (listDetailKept != null && listDetailKept.Any())
                 {
                     // Kept items are returned in ascending ROW_NO order.
-                    listOld = listOld.OrderBy(e => e.ROW_NO).ToList();
+                    listDetailKept = listDetailKept.OrderBy(e => e.ROW_NO).ToList();
                 }
                 #endregion
 
-                result.Nav_ListSafeCheckDetail = listOld;
+                result.Nav_ListSafeCheckDetail = listDetailKept;
                 return result;
             }, 0);
         }
@@ -385,9 +383,9 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                     foreach (var item in listDetail)
                     {
-                        foreach (var item2 in item.Nav_ListCheckDetailUser)
+                        foreach (var detailUser in item.Nav_ListCheckDetailUser)
                         {
-                            item2.Nav_User = listUser.FirstOrDefault(e => e.ID == item2.USER_ID);
+                            detailUser.Nav_User = listUser.FirstOrDefault(e => e.ID == detailUser.USER_ID);
                         }
                     }
 

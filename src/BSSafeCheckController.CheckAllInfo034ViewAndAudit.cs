@@ -43,14 +43,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     // When the ID matches a record, every "ID" rule is rewritten to that record's
                     // SAFE_CHECK_ID, so the following GetEntity loads the parent check. If no
                     // record matches, the ID is used as a check ID directly.
-                    var wife = GetEntity<T_BS_SAFE_CHECK_RECORD>(safe_check_id);
-                    if (wife != null)
+                    var checkRecord = GetEntity<T_BS_SAFE_CHECK_RECORD>(safe_check_id);
+                    if (checkRecord != null)
                     {
                         foreach (var f in filter.FilterGroup.Rules)
                         {
                             if (f.Field == "ID")
                             {
-                                f.Value = wife.SAFE_CHECK_ID;
+                                f.Value = checkRecord.SAFE_CHECK_ID;
                             }
                         }
                     }
@@ -117,8 +117,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 if (entity.Nav_ApproveCheckAudit != null && entity.Nav_ApproveCheckAudit.Nav_ApproveDetails.Count > 0)
                 {
-                    var temlist = entity.Nav_ApproveCheckAudit.Nav_ApproveDetails.OrderBy(e => e.NUM);
-                    entity.Nav_ApproveCheckAudit.Nav_ApproveDetails = temlist.ToList();//根据序号进行还原
+                    entity.Nav_ApproveCheckAudit.Nav_ApproveDetails = entity.Nav_ApproveCheckAudit.Nav_ApproveDetails.OrderBy(e => e.NUM).ToList();//根据序号进行还原
                 }
                 return entity;
             });
@@ -165,11 +164,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // If no CHECK_TYPE_ID rule is sent, the ID stays Guid.Empty and almost certainly
                 // matches no mapping, so the page is empty.
-                var TListCheck = GetEntities<T_BS_CHECK_PROJECT_CATEGORY_CHECKTYPE>(e => e.CHECK_TYPE_ID.HasValue && e.CHECK_TYPE_ID == CHECK_TYPE_ID, null, new string[] { "Nav_ProjectCategory" });
+                var listCategoryCheckType = GetEntities<T_BS_CHECK_PROJECT_CATEGORY_CHECKTYPE>(e => e.CHECK_TYPE_ID.HasValue && e.CHECK_TYPE_ID == CHECK_TYPE_ID, null, new string[] { "Nav_ProjectCategory" });
 
 
 
-                if (TListCheck == null || !TListCheck.Any())
+                if (listCategoryCheckType == null || !listCategoryCheckType.Any())
                 {
                     // Data is left unset here; only the count is reported as zero.
                     result.TotalCount = 0;
@@ -178,13 +177,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // Mappings are one-to-many, so a category may appear more than once. Contains
                     // treats duplicates as one.
-                    IEnumerable<Guid?> listPROJECT_CATEGORY_ID = TListCheck.Select(e => e.PROJECT_CATEGORY_ID);
+                    IEnumerable<Guid?> listPROJECT_CATEGORY_ID = listCategoryCheckType.Select(e => e.PROJECT_CATEGORY_ID);
 
                     // Deleted project categories are excluded on top of whatever rules are left in
                     // the filter.
-                    Expression<Func<T_BS_CHECK_PROJECT_PROJECT_CATEGORY, bool>> GC_ITEM_CONTROL_LEVEL = e => !e.IS_DELETED && listPROJECT_CATEGORY_ID.Contains(e.CHECK_PROJECT_CATEGORY_ID);
+                    Expression<Func<T_BS_CHECK_PROJECT_PROJECT_CATEGORY, bool>> expression = e => !e.IS_DELETED && listPROJECT_CATEGORY_ID.Contains(e.CHECK_PROJECT_CATEGORY_ID);
 
-                    var paged = GetOrderPageEntities<T_BS_CHECK_PROJECT_PROJECT_CATEGORY>(GC_ITEM_CONTROL_LEVEL, pageFilter);
+                    var paged = GetOrderPageEntities<T_BS_CHECK_PROJECT_PROJECT_CATEGORY>(expression, pageFilter);
                     result.Data = paged.Data;
                     result.TotalCount = paged.TotalCount;
 
@@ -219,10 +218,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 if (entity.STATUS == 0)
                 {
                     // IS_AUDITED is cleared so the plan goes back to its first-submission state.
-                    T_BS_SAFE_CHECK T_BS_checkreortListCheck = GetEntity<T_BS_SAFE_CHECK>(e => e.ID == entity.THIRDBILLID);
-                    T_BS_checkreortListCheck.IS_AUDITED = false;
+                    T_BS_SAFE_CHECK safeCheck = GetEntity<T_BS_SAFE_CHECK>(e => e.ID == entity.THIRDBILLID);
+                    safeCheck.IS_AUDITED = false;
                     BSSafeCheckService service = (BSSafeCheckService)ServiceProvider.GetService(typeof(BSSafeCheckService));
-                    service.UpdateT_BS_SAFE_CHECK(T_BS_checkreortListCheck, true);
+                    service.UpdateT_BS_SAFE_CHECK(safeCheck, true);
                     return true;
                 }
                 return false;
@@ -241,10 +240,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     // THIRDBILLID is cast to Guid directly, so a missing bill ID throws instead of
                     // being skipped.
-                    T_BS_SAFE_CHECK entity2 = GetEntity((Guid)entity.THIRDBILLID);
+                    T_BS_SAFE_CHECK safeCheck = GetEntity((Guid)entity.THIRDBILLID);
 
                     BSSafeCheckService service = (BSSafeCheckService)ServiceProvider.GetService(typeof(BSSafeCheckService));
-                    service.BackCheckAudit(entity2);
+                    service.BackCheckAudit(safeCheck);
                 }
                 // This returns true whether or not the status led to a rollback.
                 return true;
@@ -324,7 +323,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 // Inspectors whose SAFECHECKSTATE is 80 are left out. Distinct keeps a user who
                 // appears on several detail rows from being listed twice.
-                IEnumerable<Guid> listUserID = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == ID && e.SAFECHECKSTATE != 80).Select(e => e.USER_ID).Distinct();
+                IEnumerable<Guid> listUserID = GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>(e => e.SAFE_CHECK_ID == ID && e.SAFECHECKSTATE != (int)SafeCheckDetailUserState.检查结束).Select(e => e.USER_ID).Distinct();
                 // An empty result is reported as an error, not an empty list. The message says
                 // whether the check itself is missing or only has no eligible inspectors, and in
                 // the second case it includes the check's state.
@@ -342,8 +341,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
 
                 }
-                IEnumerable<T_FM_USER> list = GetEntities<T_FM_USER>(e => listUserID.Contains(e.ID));
-                return list;
+                return GetEntities<T_FM_USER>(e => listUserID.Contains(e.ID));
             });
         }
     }

@@ -184,7 +184,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // choice returns no checks.
                 Expression<Func<T_BS_SAFE_CHECK, bool>> pmCheck =
                     e => e.IS_DELETED == false &&
-                         e.STATUSPLAN > 0 && e.ENABLE_STATUS == 0;
+                         e.STATUSPLAN > (int)BSStatusPlanEnum.待完成 && e.ENABLE_STATUS == (int)BSEnableStatusEnum.Enable;
                 if (CODE != string.Empty)
                 {
                     // Checks are date-filtered on CREATE_TIME while submissions use CHECKTIME, so
@@ -227,13 +227,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else if (stateMake == 10)
                     {
-                        pmCheck = pmCheck.And(e => e.STATUSPLAN > 0 && e.STATUSPLAN !=20
-                     && (int)e.STATECHECK != 10 && (int)e.STATECHECK != 20 && (int)e.STATECHECK != 30 && (int)e.STATECHECK != 40);
+                        pmCheck = pmCheck.And(e => e.STATUSPLAN > (int)BSStatusPlanEnum.待完成 && e.STATUSPLAN !=(int)BSStatusPlanEnum.已归档
+                     && e.STATECHECK != STATECHECK.Checking && e.STATECHECK != STATECHECK.Checkaudit && e.STATECHECK != STATECHECK.不符合 && e.STATECHECK != STATECHECK.符合);
                     }
                     else if (stateMake == 20)
                     {
                         pmCheck = pmCheck.And(e => e.STATUSPLAN == stateMake
-                     || (int)e.STATECHECK == 10 || (int)e.STATECHECK == 20 || (int)e.STATECHECK == 30 || (int)e.STATECHECK == 40);
+                     || e.STATECHECK == STATECHECK.Checking || e.STATECHECK == STATECHECK.Checkaudit || e.STATECHECK == STATECHECK.不符合 || e.STATECHECK == STATECHECK.符合);
                     }
                     else if (stateMake == 30)
                     {
@@ -241,7 +241,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        pmCheck = pmCheck.And(e =>  e.STATUSPLAN>0 && e.STATUSPLAN != 20);
+                        pmCheck = pmCheck.And(e =>  e.STATUSPLAN>(int)BSStatusPlanEnum.待完成 && e.STATUSPLAN != (int)BSStatusPlanEnum.已归档);
                     } 
                 }
                 if (stateCheck!=null)
@@ -269,7 +269,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                    e => e.IS_DELETED == false &&
                    e.SUBMIT_STATUS!=null &&
                    (e.SUBMIT_TYPE == (int)SUBMIT_TYPE.隐患整改 ||
-                   (e.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报 && e.SUBMIT_STATUS.Value > 5));
+                   (e.SUBMIT_TYPE == (int)SUBMIT_TYPE.手动上报 && e.SUBMIT_STATUS.Value > (int)BS_RISK_SubmitStatus.UnSubmit));
 
                 if (CODE != string.Empty)
                 {
@@ -348,36 +348,36 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             break;
                         case (int)BS_STATUS_CHECK_SUBMIT.待整改录入:
                             pmCheck = pmCheck.And(e => e.STATECHECK == STATECHECK.不符合);
-                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS==null || e.SUBMIT_STATUS<20);
+                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS==null || e.SUBMIT_STATUS<(int)BS_RISK_SubmitStatus.处理中);
                             pmTest = e => e.SUBMITID != null;
                             break;
                         case (int)BS_STATUS_CHECK_SUBMIT.待确认:
                             pmCheck = pmCheck.And(e => e.STATECHECK == STATECHECK.不符合);
                             // ">= 20 || == 50" reduces to ">= 20"; together with "!= 40" this
                             // means submitted but not yet archived.
-                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && (e.SUBMIT_STATUS.Value >= 20 || e.SUBMIT_STATUS.Value == 50) && e.SUBMIT_STATUS.Value != 40);
+                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && (e.SUBMIT_STATUS.Value >= (int)BS_RISK_SubmitStatus.处理中 || e.SUBMIT_STATUS.Value == 50) && e.SUBMIT_STATUS.Value != (int)BS_RISK_SubmitStatus.END);
                             pmTest = e => e.SUBMITID != null;
                             break;
                         case (int)BS_STATUS_CHECK_SUBMIT.已归档:
                             pmCheck = pmCheck.And(e => e.STATECHECK == STATECHECK.不符合);
-                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && e.SUBMIT_STATUS.Value == 40);
+                            pmSubmit = pmSubmit.And(e => e.SUBMIT_STATUS != null && e.SUBMIT_STATUS.Value == (int)BS_RISK_SubmitStatus.END);
                             pmTest = e => e.SUBMITID != null;
                             break;
                     }
                 }
                 
-                var kw = GetEntities(pmCheck,null,"Nav_Department", "Nav_CheckType",
+                var listCheck = GetEntities(pmCheck,null,"Nav_Department", "Nav_CheckType",
                     "Nav_CheckTypeLevel.Nav_Enums");
 
 
                 // Submissions are materialised with ToList, so the join, the union, sorting and
                 // paging below all run in memory over every matching row.
-                var subsn = GetEntities(pmSubmit, null,      "Nav_Department",  "Nav_CheckType",  "Nav_CheckTypeLevel.Nav_Enums","Nav_User").ToList();
+                var listSubmit = GetEntities(pmSubmit, null,      "Nav_Department",  "Nav_CheckType",  "Nav_CheckTypeLevel.Nav_Enums","Nav_User").ToList();
               
                 // Submissions linked to a check are joined to it; unlinked ones become standalone
                 // hand-filed rows.
-                var subs =subsn.Where(e => e.CHECK_ID != null );
-                var subn = subsn.Where(e => e.CHECK_ID == null);
+                var listSubmitLinked =listSubmit.Where(e => e.CHECK_ID != null );
+                var listSubmitAlone = listSubmit.Where(e => e.CHECK_ID == null);
 
 #pragma warning disable CS8073 // 表达式的结果从不等于 "null"
            
@@ -385,7 +385,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // Left join: each check yields one row per linked submission, or one row with sub
                 // null. ID is "checkId_submitId", e.g. "a1_" for a check without a submission.
                 // Links whose check was filtered out are lost, not listed on their own.
-                var two = kw.GroupJoin(subs, check => (Guid?)check.ID, sub => sub.CHECK_ID, (check, temp) => new { check, temp })
+                var listCheckSum = listCheck.GroupJoin(listSubmitLinked, check => (Guid?)check.ID, sub => sub.CHECK_ID, (check, temp) => new { check, temp })
                     .SelectMany(c => c.temp.DefaultIfEmpty(), (c, sub) => new T_BS_SAFE_CHECK_SUM
                     {
                         ID = string.Concat(c.check == null ? "" : c.check.ID.ToString(), "_", sub == null ? "" : sub.ID.ToString()),
@@ -399,13 +399,13 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         CHECKTIME = (c.check == null ? sub==null? null:sub.CREATE_TIME: c.check.CHECKTIME),
                         CheckUsers = (c.check != null ? c.check.CheckUsers : sub != null ? sub.Nav_User?.NAME : null),
 
-                        stateMake = (c.check != null ? (c.check.STATUSPLAN == 0 ?
-                        "草稿" : (c.check.STATUSPLAN == 20 || (int)c.check.STATECHECK == 10
-                        || (int)c.check.STATECHECK == 20
-                        || (int)c.check.STATECHECK == 30
-                        || (int)c.check.STATECHECK == 40) ? "已归档" : "处理中") : "手动上报"),
+                        stateMake = (c.check != null ? (c.check.STATUSPLAN == (int)BSStatusPlanEnum.待完成 ?
+                        "草稿" : (c.check.STATUSPLAN == (int)BSStatusPlanEnum.已归档 || c.check.STATECHECK == STATECHECK.Checking
+                        || c.check.STATECHECK == STATECHECK.Checkaudit
+                        || c.check.STATECHECK == STATECHECK.不符合
+                        || c.check.STATECHECK == STATECHECK.符合) ? "已归档" : "处理中") : "手动上报"),
                         stateCheck = (c.check != null ? c.check.STATECHECK.GetDescription() : "手动上报"), 
-                        stateSubmit = sub==null? c.check.STATECHECK==STATECHECK.符合?"无需整改":"": !sub.ISORDEREND ? ((!sub.SUBMIT_STATUS.HasValue ||sub.SUBMIT_STATUS.Value >= 20) ? "处理中" : "草稿") : "已归档",
+                        stateSubmit = sub==null? c.check.STATECHECK==STATECHECK.符合?"无需整改":"": !sub.ISORDEREND ? ((!sub.SUBMIT_STATUS.HasValue ||sub.SUBMIT_STATUS.Value >= (int)BS_RISK_SubmitStatus.处理中) ? "处理中" : "草稿") : "已归档",
                         SUBMIT_TYPE = c.check != null ? SUBMIT_TYPE.隐患整改: SUBMIT_TYPE.手动上报,
                         CREATE_TIME=c.check==null? sub==null?null:sub.CREATE_TIME:c.check.CREATE_TIME,
                         Nav_Submit = sub
@@ -418,12 +418,12 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 // filter returns only check-based rows plus the archived match below.
                 if (pmTest != null)
                 {
-                    two = two.Where(pmTest);  
+                    listCheckSum = listCheckSum.Where(pmTest);  
                 }
 
                 // Standalone rows get an ID starting with "_", so they cannot collide with
                 // "checkId_..." IDs from the join.
-                var threen = subn.Select(subn => new T_BS_SAFE_CHECK_SUM
+                var listSubmitAloneSum = listSubmitAlone.Select(subn => new T_BS_SAFE_CHECK_SUM
                 {
                     ID = string.Concat("_", subn.ID.ToString()),
                     CODE = subn.CODE,
@@ -437,14 +437,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     CheckUsers =  subn.Nav_User?.NAME,
                     stateMake = "手动上报" ,
                     stateCheck = "手动上报" ,
-                    stateSubmit =  !subn.ISORDEREND ? ((!subn.SUBMIT_STATUS.HasValue || subn.SUBMIT_STATUS.Value >= 20) ? "处理中" : "草稿") : "已归档",
+                    stateSubmit =  !subn.ISORDEREND ? ((!subn.SUBMIT_STATUS.HasValue || subn.SUBMIT_STATUS.Value >= (int)BS_RISK_SubmitStatus.处理中) ? "处理中" : "草稿") : "已归档",
                      SUBMIT_TYPE = SUBMIT_TYPE.手动上报,
                     CREATE_TIME = subn.CREATE_TIME,
                     Nav_Submit =subn
                 });
                 // Union compares whole objects; two SUM rows count as duplicates only if their
                 // type defines equality, otherwise every row is kept.
-                var three = two.Union(threen);
+                var listAllSum = listCheckSum.Union(listSubmitAloneSum);
 
                 if (stateSubmit != null)
                 {
@@ -452,7 +452,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // "Archived" is also tested on the display label, which depends on
                         // ISORDEREND and may differ from the SUBMIT_STATUS 40 test above.
-                        three = three.Where(e => e.stateSubmit == "已归档");
+                        listAllSum = listAllSum.Where(e => e.stateSubmit == "已归档");
                     }
                     
                 }
@@ -461,18 +461,17 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 // Newest first; ties fall back to CHECKOBJECT and then to the stateMake label
                 // text, which sorts by string value, not by stage.
-                var one = three.OrderByDescending(e => e.CREATE_TIME)
+                var listSorted = listAllSum.OrderByDescending(e => e.CREATE_TIME)
                     .ThenBy(e => e.CHECKOBJECT)
                     .ThenBy(e => e.stateMake).ToList();
 
                 // PageIndex is 1-based; with PageIndex 3 and Limit 20, rows 41–60 are returned. A
                 // PageIndex of 0 gives a negative skip, which Skip treats as zero.
-                var data = one.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
+                result.Data = listSorted.Skip((pageFilter.PageIndex - 1) * pageFilter.Limit)
                  .Take(pageFilter.Limit).ToList();
-                result.Data = data;
                 // TotalCount is taken after all in-memory filters, so it matches the rows that
                 // paging can reach.
-                result.TotalCount = one.Count();
+                result.TotalCount = listSorted.Count();
 
                  
       

@@ -38,14 +38,14 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             List<T_BS_SAFE_CHECK_DETAIL> listDetail = entity.Nav_ListSafeCheckDetail.ToList();
             List<T_BS_SAFE_CHECK_DETAIL_USER> listDetailUser = listDetail[0].Nav_ListCheckDetailUser.ToList();
             int checkState = listDetailUser[0].SAFECHECKSTATE.Value;
-            if (!(checkState == 70 || checkState == 80))
+            if (!(checkState == (int)SafeCheckDetailUserState.Current || checkState == (int)SafeCheckDetailUserState.检查结束))
             {
                 throw new Exception("获取操作有误!");
             }
             Guid UserID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.UserID.Value;
             bool ismaincheck = false;
             T_BS_SAFE_CHECK_DETAIL_USER maindetailuser = listDetailUser.FirstOrDefault(e => e.USER_ID == UserID && e.ISMAINCHECK);
-            if (maindetailuser != null && listDetailUser[0].SAFECHECKSTATE == 80)
+            if (maindetailuser != null && listDetailUser[0].SAFECHECKSTATE == (int)SafeCheckDetailUserState.检查结束)
             {
                 ismaincheck = true;
             }
@@ -63,7 +63,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             List<T_BS_SAFE_CHECK_DETAIL_FILE> listDetailFile = new List<T_BS_SAFE_CHECK_DETAIL_FILE>();
             List<T_BS_SAFE_CHECK_DETAIL_REASON> listDetailReason = null;
             T_BS_SAFE_CHECK_DETAIL_USER detailuser = null;
-            T_BS_SAFE_CHECK_DETAIL_USER detailusersecond = null;
+            T_BS_SAFE_CHECK_DETAIL_USER rowMainUser = null;
             List<Guid> listNoticeUserID = new List<Guid>();
             List<string> ListNoticeUserName = new List<string>();
             Guid AQGLY = new Guid("55555555-5555-5555-5555-555555555555");
@@ -71,7 +71,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             List<Guid> listIDOhter = new List<Guid>() { AQGLY, OtherID };
             List<Guid> listIDDel = new List<Guid>();
             //1行表，2二维表
-            int tableatype = DataHelper.GetRequestType(Request.Headers);
+            int requestType = DataHelper.GetRequestType(Request.Headers);
             for (int i = 0; i < listDetail.Count; i++)
             {
                 detailuser = null;
@@ -127,7 +127,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             itemQuestion.SAFE_CHECK_ID = entity.ID;
                             if (itemQuestion.SAFE_CHECK_QUESTION_ID == AQGLY)
                             {
-                                listDetail[i].CHECKRESULT = 10;
+                                listDetail[i].CHECKRESULT = (int)CHECKRESULTEnum.未发现问题;
                                 if (listDetail[i].QUESTION_LEVEL > 0)
                                 {
                                     noproblemTxt.Add(i + 1);
@@ -135,7 +135,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             }
                             else if (itemQuestion.SAFE_CHECK_QUESTION_ID == OtherID)
                             {
-                                listDetail[i].CHECKRESULT = 30;
+                                listDetail[i].CHECKRESULT = (int)CHECKRESULTEnum.其他;
                                 if (string.IsNullOrEmpty(listDetail[i].ADDRESS))
                                 {
                                     addressIsNull.Add(i + 1);
@@ -143,7 +143,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             }
                             else
                             {
-                                listDetail[i].CHECKRESULT = 20;
+                                listDetail[i].CHECKRESULT = (int)CHECKRESULTEnum.问题;
                                 if (string.IsNullOrEmpty(listDetail[i].ADDRESS))
                                 {
                                     addressIsNull.Add(i + 1);
@@ -173,7 +173,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         }
                         listDetailQuestion.AddRange(listQuestion);
 
-                        if (listDetail[i].CHECKRESULT == 20
+                        if (listDetail[i].CHECKRESULT == (int)CHECKRESULTEnum.问题
                             && (listDetail[i].QUESTION_LEVEL == null || listDetail[i].QUESTION_LEVEL == 0))
                         {
 
@@ -204,8 +204,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             listDetailReason = new List<T_BS_SAFE_CHECK_DETAIL_REASON>();
                         }
-                        var ListreasonTemp = listDetail[i].Nav_ListCheckDetailReason.ToList();
-                        listDetailReason.AddRange(ListreasonTemp);
+                        listDetailReason.AddRange(listDetail[i].Nav_ListCheckDetailReason.ToList());
                         listDetail[i].Nav_ListCheckDetailReason = null;
                     }
                 }
@@ -214,7 +213,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     if (!detailuser.ISMAINCHECK)
                     {
-                        if (checkState == 70)
+                        if (checkState == (int)SafeCheckDetailUserState.Current)
                         {
                             detailuser.ISCHECK = false;
                         }
@@ -231,7 +230,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 {
                     noquestion.Add(i + 1);
                 }
-                detailusersecond = listDetail[i].Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISMAINCHECK);
+                rowMainUser = listDetail[i].Nav_ListCheckDetailUser.FirstOrDefault(e => e.ISMAINCHECK);
                 if (detailuser.ISMAINCHECK)
                 {
                     if (listDetail[i].CHECKRESULT == null || listDetail[i].CHECKRESULT == 0)
@@ -239,7 +238,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         unresultchecklist.Add(i + 1);
 
                     }
-                    else if (listDetail[i].CHECKRESULT == 30
+                    else if (listDetail[i].CHECKRESULT == (int)CHECKRESULTEnum.其他
                         && (string.IsNullOrEmpty(listDetail[i].REMARK_RESULT) || listDetail[i].QUESTION_LEVEL == null || listDetail[i].QUESTION_LEVEL == 0))
                     {
                         problemTxtNoRemarkList.Add(i + 1);
@@ -257,19 +256,19 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 else
                 {
-                    if (detailusersecond != null && !detailusersecond.ISCHECK)
+                    if (rowMainUser != null && !rowMainUser.ISCHECK)
                     {
                         continue;
                     }
                 }
-                detailuser.ISCHECK = checkState == 70 ? false : true;
+                detailuser.ISCHECK = checkState == (int)SafeCheckDetailUserState.Current ? false : true;
 
                 detailuser.CHECKTIME = DateTime.Now;
                 detailuser.ISSAMEMAINCHECKOK = true;
                 detailuser.MODIFY_TIME = DateTime.Now;
                 listDetailUserEdit.Add(detailuser);
             }
-            if (checkState == 80)
+            if (checkState == (int)SafeCheckDetailUserState.检查结束)
             {
                 if (unresultchecklist.Count > 0 ||
                 mutilneedreset.Count > 0 ||
@@ -278,7 +277,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 noproblemTxt.Count > 0 ||
                 addressIsNull.Count > 0)
                 {
-                    if (tableatype == 2)
+                    if (requestType == 2)
                     {
                         if (unresultchecklist.Count > 0)
                         {
@@ -305,7 +304,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             checksubresult += $"{(string.IsNullOrEmpty(checksubresult) ? "请" : ",")}填写子项【{string.Join(",", addressIsNull)}】的隐患地点";
                         }
                     }
-                    else if (tableatype == 1)
+                    else if (requestType == 1)
                     {
                         if (unresultchecklist.Count > 0)
                         {
@@ -339,7 +338,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     throw new Exception(checksubresult);
                 }
             }
-            if (listDetailUserEdit.Count < 1 && checkState == 70)
+            if (listDetailUserEdit.Count < 1 && checkState == (int)SafeCheckDetailUserState.Current)
             {
                 return true;
             }
@@ -348,7 +347,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
             ICollection<T_BS_SAFE_CHECK_USERSIGN> checkusersignedit = entity.Nav_ListCheckUserSign;
             List<T_BS_SAFE_CHECK_USERSIGN> listLoginSign = new List<T_BS_SAFE_CHECK_USERSIGN>();
             entity.Nav_ListCheckUserSign = null;
-            if (checkState == 80)
+            if (checkState == (int)SafeCheckDetailUserState.检查结束)
             {
                 //先处理签名再保存
                 if (checkusersignedit != null && checkusersignedit.Count > 0)
@@ -399,7 +398,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     item.SAFE_CHECK_ID = entity.ID;
                 }
             }
-            if (checkState == 70)
+            if (checkState == (int)SafeCheckDetailUserState.Current)
             {
                 foreach (var item in listDetail)
                 {
@@ -470,24 +469,24 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     if (Record != null)
                     {//多检查内容推送的任务
                         taskCheck = this.GetEntity<T_FM_NOTIFICATION_TASK>(e => e.SOURCE_DATA_ID.HasValue &&
-                        e.SOURCE_DATA_ID == Record.SAFE_CHECK_ID && e.NOTICE_STATUS == 0 &&
+                        e.SOURCE_DATA_ID == Record.SAFE_CHECK_ID && e.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated &&
                         e.SOURCE_FORMCODE == "BS032_SHOWPRINT" && e.USER_ID == UserID);
                     }
                     else
                     {//单个检查内容推送的任务
                         taskCheck = this.GetEntity<T_FM_NOTIFICATION_TASK>(
                            e => e.SOURCE_DATA_ID.HasValue && e.SOURCE_DATA_ID == task.SOURCE_DATA_ID
-                           && e.NOTICE_STATUS == 0
+                           && e.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated
                            && e.SOURCE_FORMCODE == "BS032_SHOWPRINT"
                            && e.USER_ID == UserID);
                     }
                     if (taskCheck != null)
                     {
                         taskCheck.TASK_DT = DateTime.Now;
-                        taskCheck.NOTICE_STATUS = 1;
+                        taskCheck.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
                         if (taskCheck.TASK_ENDDT < taskCheck.TASK_DT)
                         {
-                            taskCheck.NOTICE_STATUS = 2;
+                            taskCheck.NOTICE_STATUS = (int)FMNoticeStatusEnum.Overdue;
                         }
                         listOpLog = OperateLogService.
                         GetListOperateLog(OPERATEPOINT_Enums.SAFECHECK_SCORE_BEGIN, entity.ID, UserID,
@@ -496,10 +495,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
                 STATECHECK stateIn = entity.STATECHECK;
                 entity.STATECHECK = STATECHECK.Checking;
-                IEnumerable<T_BS_SAFE_CHECK_DETAIL_USER> useroklist = this.GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>
-               (e => e.SAFE_CHECK_ID == entity.ID && e.USER_ID != UserID && e.SAFECHECKSTATE.HasValue && e.SAFECHECKSTATE != 80);
+                IEnumerable<T_BS_SAFE_CHECK_DETAIL_USER> listUserUnfinished = this.GetEntities<T_BS_SAFE_CHECK_DETAIL_USER>
+               (e => e.SAFE_CHECK_ID == entity.ID && e.USER_ID != UserID && e.SAFECHECKSTATE.HasValue && e.SAFECHECKSTATE != (int)SafeCheckDetailUserState.检查结束);
 
-                if (useroklist != null && useroklist.Count() > 0)//检查内容未全部检查
+                if (listUserUnfinished != null && listUserUnfinished.Count() > 0)//检查内容未全部检查
                 {
                     if (listOpLog == null) listOpLog = new List<T_BS_OPERATE_LOG>();
                     if (ismaincheck)
@@ -571,11 +570,11 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         {
                             TASKID_PEREFIX.Add(DateTime.Now.ToString("yyyyMMddHHmmss") + p.ToString());
                         }
-                        string[] src = TASKID_PEREFIX.ToArray();
+                        string[] taskCodes = TASKID_PEREFIX.ToArray();
                         DateTime TASK_ENDDT = NotificationTaskService.GetTaskEndTime(FMTASKTYPE.AutoAlarm, entity.ORG_ID.Value,
                         DateTime.Now, null, entity.LIMITDATETIME, null);
 
-                        listTaskSign = NotificationTaskService.InsertUserNoticeTaskModels(src, ListConfirmNoticeUserNames,
+                        listTaskSign = NotificationTaskService.InsertUserNoticeTaskModels(taskCodes, ListConfirmNoticeUserNames,
                         listSourceIds, entity.ORG_ID, listConfirmNoticeUserIDs, ListNoticeUserName, DateTime.Now, TASK_ENDDT, 0, "BS034");
                     }
 
@@ -586,7 +585,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     entity.STATECHECK = STATECHECK.Checking;
 
-                    if (tableatype == 2)
+                    if (requestType == 2)
                     {
                         if (listDetailQuestion != null && listDetailQuestion.Any())
                         {
@@ -627,10 +626,10 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                             var taskRedo = this.GetEntity<T_FM_NOTIFICATION_TASK>(entity.TaskID);
                             if (taskRedo != null)
                             {
-                                if (taskRedo.NOTICE_STATUS == 0)
+                                if (taskRedo.NOTICE_STATUS == (int)FMNoticeStatusEnum.Untreated)
                                 {
                                     taskRedo.TASK_DT = DateTime.Now;
-                                    taskRedo.NOTICE_STATUS = 1;
+                                    taskRedo.NOTICE_STATUS = (int)FMNoticeStatusEnum.Normal;
                                     taskRedo.SOURCE_FORMCODE = "BS034_SHOWPRINT";
                                     UnifiedCommit(() =>
                                     {
@@ -654,8 +653,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        var enums = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value);
-                        level = enums.VALUE;
+                        level = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value).VALUE;
                     }
                     LEVEL = level.ToString();
                     DateTime? TaskEndTime = null;

@@ -200,7 +200,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     {
                         // Draft saves (STATUSPLAN 0) skip the required-field checks. Only
                         // submission enforces them.
-                        if (entity.STATUSPLAN != 0)
+                        if (entity.STATUSPLAN != (int)BSStatusPlanEnum.待完成)
                         {
 
                             if (listDetail[i].Nav_ListCheckDetailUser == null || listDetail[i].Nav_ListCheckDetailUser.Count < 1)
@@ -350,7 +350,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                 }
 
                 //2.5、提示明细中的必填项
-                if (entity.STATUSPLAN != 0)
+                if (entity.STATUSPLAN != (int)BSStatusPlanEnum.待完成)
                 {
                     // The inspector errors are reported together in one message. The other
                     // required fields are reported one kind at a time, in this order.
@@ -712,7 +712,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
                 //检查类别和检查级别处理
 
-                if (entity.STATUSPLAN == 0)
+                if (entity.STATUSPLAN == (int)BSStatusPlanEnum.待完成)
                 {
                     // A draft is written in one unified commit, and no approval is started.
                     UnifiedCommit(() =>
@@ -758,8 +758,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        var enumsCheckLev = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value);
-                        check_Level_Value = enumsCheckLev.VALUE;
+                        check_Level_Value = GetEntity<T_FM_ENUMS>(entity.Nav_CheckTypeLevel.CheckLevel_ENUMS_ID.Value).VALUE;
                     }
 
                     // The process number is "AQJC" followed by a 14-digit timestamp, down to the
@@ -810,26 +809,26 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
 
 
                     //处理 T_BS_SAFE_CHECK_DETAIL 数据，将 T_BS_SAFE_CHECK_DETAIL 的 DEPARTMENT_ID 清空了的情况,防止数据有空的情况下无法审批
-                    foreach (var itemNull in listDetail)
+                    foreach (var itemDetail in listDetail)
                     {
                         // Rows with no department take the current user's department, so the
                         // approval has a department to route to.
-                        if (itemNull.DEPARTMENT_ID == null || itemNull.DEPARTMENT_ID == Guid.Empty)
+                        if (itemDetail.DEPARTMENT_ID == null || itemDetail.DEPARTMENT_ID == Guid.Empty)
                         {
-                            itemNull.DEPARTMENT_ID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.DepartmentID.Value;
+                            itemDetail.DEPARTMENT_ID = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.DepartmentID.Value;
                         }
                     }
 
 
-                    Guid? UameUserID = null;
+                    Guid? departmentUserID = null;
                     // When the sheet belongs to another department, any one user of that
                     // department is passed to the approval call. Otherwise the value stays null.
                     if (entity.DEPARTMENTID != NORNEZA.Infrastructure.Api.AppContext.CurrentSession.DepartmentID)
                     {
-                        var userNull = GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID == entity.DEPARTMENTID);
-                        if (userNull != null)
+                        var departmentUser = GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID == entity.DEPARTMENTID);
+                        if (departmentUser != null)
                         {
-                            UameUserID = userNull.ID;
+                            departmentUserID = departmentUser.ID;
                         }
                     }
 
@@ -876,7 +875,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                         null,
                         null,
                         "BS032_SHOWPRINT",
-                        UameUserID,
+                        departmentUserID,
                         busunitkey,//标题
                         NORNEZA.BaseData.Domain.Enums.FMTASKTYPE.安全检查表,
                         null,
