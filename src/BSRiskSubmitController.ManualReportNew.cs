@@ -134,7 +134,7 @@ namespace NORNEZA.BS.WebApi.Controllers.Api
                     }
                     else
                     {
-                        if (master.Nav_Department.DEPARTMENT_TYPE == (int)FMDepartmentTypeEnum.Team)//上报人所在部门为中心级部门
+                        if (master.Nav_Department.DEPARTMENT_TYPE == 2)//上报人所在部门为中心级部门
                         {
                             if (master.Nav_Department.USER_ID.HasValue)
                             {
